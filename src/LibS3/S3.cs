@@ -30,6 +30,10 @@ namespace LibS3
 		public bool IsSecure { get { return m_s3Info.UseSecure; } }
 		public bool IsCompatible { get { return m_s3Info.IsCompatible; } }
 		public string EndPoint { get { return m_s3Info.EndPoint; } }
+		/// <summary>
+		/// The port of a full URL end point, null when none was given.
+		/// </summary>
+		public int? Port { get { return m_s3Info.Port; } }
 
 		public void Buckets(Action<S3Bucket[], S3Error> completion)
 		{

@@ -10,6 +10,13 @@ namespace LibS3 {
     public S3DeleteFolderProcessor(S3Info s3Info) : base(s3Info) {}
 
     /// <summary>
+    /// Cancels the listing or delete step now running.
+    /// </summary>
+    public override void Cancel() {
+      m_s3Request?.Cancel();
+    }
+
+    /// <summary>
     /// Object keys have no leading slash, so "/a/b/" is listed and deleted as "a/b/".
     /// </summary>
     public async Task Request(string bucketName, string regionName, string remotePath) {
@@ -17,19 +24,31 @@ namespace LibS3 {
         remotePath = remotePath.Substring(1);
       }
 
-      var getFilesRequest = new S3RawListBucketRequest(S3Info);
-      m_s3Request = getFilesRequest;
-      var subfiles = new List<S3RawListBucketRequest.S3RawFile>(await getFilesRequest.Request(bucketName, regionName, remotePath, null, false));
+      // A listing gives at most 1000 keys, so pages are read on from the last key while the
+      // server reports more.
+      var subfiles = new List<S3RawListBucketRequest.S3RawFile>();
+      string marker = null;
+      S3RawListBucketRequest getFilesRequest;
+      do {
+        getFilesRequest = new S3RawListBucketRequest(S3Info);
+        m_s3Request = getFilesRequest;
+        var page = await getFilesRequest.Request(bucketName, regionName, remotePath, marker, false);
+        subfiles.AddRange(page);
+        marker = page.LastOrDefault().Key;
+      } while (getFilesRequest.IsTruncated);
       // The folder marker object may not show up in the listing. It is added in front so the
-      // marker is deleted too; deleting a missing key is sent along in the same batch.
+      // marker is deleted too; deleting a missing key is sent along in the first batch.
       if (subfiles.Any(rawFile => rawFile.Key == remotePath) == false) {
         subfiles.Insert(0, new S3RawListBucketRequest.S3RawFile(remotePath, null, null));
       }
 
-      var keys = subfiles.Select(rawFile => rawFile.Key);
-      var deleteMultipleRequest = new S3DeleteMultipleRequest(S3Info);
-      m_s3Request = deleteMultipleRequest;
-      await deleteMultipleRequest.Request(bucketName, regionName, keys.ToArray());
+      // One multiple-delete request takes at most 1000 keys.
+      var keys = subfiles.Select(rawFile => rawFile.Key).ToArray();
+      for (int i = 0; i < keys.Length; i += 1000) {
+        var deleteMultipleRequest = new S3DeleteMultipleRequest(S3Info);
+        m_s3Request = deleteMultipleRequest;
+        await deleteMultipleRequest.Request(bucketName, regionName, keys.Skip(i).Take(1000).ToArray());
+      }
     }
   }
 }

@@ -9,8 +9,9 @@ namespace LibS3 {
     public S3GetObjectACLRequest(S3Info s3Info) : base(s3Info) { }
 
     /// <summary>
-    /// Owner and AccessControlList are required. An unknown grantee type, permission or group URI
-    /// fails the whole read with InvalidXml rather than dropping the grant.
+    /// Owner and AccessControlList are required; a DisplayName the server leaves out gives null.
+    /// An unknown grantee type, permission or group URI fails the whole read with InvalidXml
+    /// rather than dropping the grant.
     /// </summary>
     public async Task<S3ACL> Request(string bucketName, string regionName, string remotePath) {
       var path = BuildPath(bucketName, remotePath, new StringMap() { { "acl", null } });
@@ -29,7 +30,7 @@ namespace LibS3 {
 
       var acl = new S3ACL(
             new ACL.Owner(xmlOwner.SelectSingleNode("ID", true).InnerText,
-                          xmlOwner.SelectSingleNode("DisplayName", true).InnerText),
+                          xmlOwner.SelectSingleNode("DisplayName", false)?.InnerText),
             grants.ToArray());
 
       return acl;
@@ -57,7 +58,7 @@ namespace LibS3 {
 
       if (type == LibS3.ACL.GranteeTypeExtensions.StringValue(LibS3.ACL.GranteeType.User)) {
         return new ACL.GranteeUser(xmlGrantee.SelectSingleNode("ID", true).InnerText,
-                                   xmlGrantee.SelectSingleNode("DisplayName", true).InnerText);
+                                   xmlGrantee.SelectSingleNode("DisplayName", false)?.InnerText);
       }
       if (type == LibS3.ACL.GranteeTypeExtensions.StringValue(LibS3.ACL.GranteeType.EMail)) {
         return new ACL.GranteeEMail(xmlGrantee.SelectSingleNode("EmailAddress", true).InnerText);

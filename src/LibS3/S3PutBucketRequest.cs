@@ -25,14 +25,20 @@ namespace LibS3 {
       // An empty path gives "/bucket", the bucket itself and not a key inside it.
       string path = BuildPath(bucketName, "", null);
 
-      string xml = "";
-      xml += "<CreateBucketConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\">";
-      // The region is put in as is, with no XML escaping.
-      xml += "<LocationConstraint>" + regionName + "</LocationConstraint>";
-      xml += "</CreateBucketConfiguration>";
-      Data body = new Data(Encoding.UTF8.GetBytes(xml));
+      // us-east-1 is the default location and S3 refuses it as a LocationConstraint, so that
+      // region is created with no body.
+      Data body = null;
+      StringMap headers = null;
+      if (regionName != "us-east-1") {
+        string xml = "";
+        xml += "<CreateBucketConfiguration xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\">";
+        // The region is put in as is, with no XML escaping.
+        xml += "<LocationConstraint>" + regionName + "</LocationConstraint>";
+        xml += "</CreateBucketConfiguration>";
+        body = new Data(Encoding.UTF8.GetBytes(xml));
 
-      StringMap headers = new StringMap { { "Content-Type", "application/xml" } };
+        headers = new StringMap { { "Content-Type", "application/xml" } };
+      }
       S3RestResponse res = await RequestRest("PUT", regionName, path, body, headers, false);
 
       return new S3Bucket(S3Info, bucketName, regionName);

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 
-using fennerix.Util;
 using Lib;
 using System.Drawing.Drawing2D;
 

@@ -27,7 +27,7 @@ namespace fennerix {
 
     public void ApplyLanguage() {
       var strings = StringManager.Instance;
-      Text = strings.Get(m_edit ? StringID.accountEditFormTitle : StringID.accountRegistryFormTitle,
+      Text = strings.Get(m_edit ? StringID.editAccountTitle2 : StringID.newAccountTitle2,
         new StringMap { { "@ACCOUNT", m_accountName } });
       m_control.ApplyLanguage();
     }

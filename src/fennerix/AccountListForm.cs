@@ -44,7 +44,7 @@ namespace fennerix {
     public void ApplyLanguage() {
       var strings = StringManager.Instance;
       // The title follows whichever view was created.
-      Text = strings.Get(m_newAccountListView != null ? StringID.newAccountListFormTitle : StringID.accountListFormTitle);
+      Text = strings.Get(m_newAccountListView != null ? StringID.newAccountTitle : StringID.editAccountTitle);
       if (m_newAccountListView != null) {
         m_newAccountListView.ApplyLanguage();
       } else {

@@ -142,7 +142,7 @@ namespace fennerix
 			account.EncodedSecretAccessKey = EncodeDecodePassword.Encode(this.passwordTextBox.Text) ?? "";
 			account.AccountName = this.nameTextBox.Text;
 			account.InitialPath = this.initialFolderTextBox.Text;
-			account.EncodedPassCode = this.m_newEncodedPassCode ?? account.EncodedPassCode;
+			account.EncodedPassCode = this.m_newEncodedPassCode ?? this.m_editAccount?.EncodedPassCode ?? account.EncodedPassCode;
 			this.Save(account);
 		}
 

@@ -149,9 +149,9 @@ namespace fennerix {
                 AccountName = nameTextBox.Text,
                 InitialPath = initialFolderTextBox.Text,
             };
-            // Without a newly set passcode, the account keeps the passcode its constructor gave
-            // it.
-            account.EncodedPassCode = m_newEncodedPassCode ?? account.EncodedPassCode;
+            // Without a newly set passcode, an edited account keeps its stored passcode and a new
+            // one keeps the passcode its constructor gave it.
+            account.EncodedPassCode = m_newEncodedPassCode ?? m_editAccount?.EncodedPassCode ?? account.EncodedPassCode;
             Save(account);
         }
 

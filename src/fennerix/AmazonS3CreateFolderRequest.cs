@@ -4,7 +4,7 @@ namespace fennerix
 {
     /// <summary>
     /// Creates one folder in a bucket; the execution callback reports the start and the completion
-    /// callback reports true or false.
+    /// callback reports true, or null on failure.
     /// </summary>
     class AmazonS3CreateFolderRequest : StorageLogHelper, StorageRequest
     {
@@ -62,7 +62,7 @@ namespace fennerix
                     });
                 } else {
                     DispatchQueue.Main.Async(() => {
-                        m_completion(this, false);
+                        m_completion(this, null);
                         completion(AmazonS3StorageItem.ToStorageError(s3Error));
                     });
                 }

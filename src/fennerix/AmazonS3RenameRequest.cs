@@ -39,7 +39,7 @@ namespace fennerix
 
 		public string DisplayName {
 			get {
-				var target = Path.RemoveFirstSlash (m_storageItem.FullPath ());
+				var target = Path.RemoveFirstSlash (StorageItemUtil.FullPath (m_storageItem));
 				return StringManager.Instance.Get(StringID.storageRenameRequest, new StringMap{{ "@TARGET", target }});
 			}
 		}

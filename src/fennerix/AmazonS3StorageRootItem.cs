@@ -77,7 +77,7 @@ namespace fennerix
 			var options = new Dictionary<Language,FolderOption> ();
 			foreach (Language lang in LanguageExtensions.All) {
 				switch (lang) {
-				case Language.Unspecified:	// skip
+				case Language.System:	// skip
 					break;
 				default:
 					var listitems = new List<string> ();
@@ -108,7 +108,7 @@ namespace fennerix
 		public override FolderOption? FolderOption
 		{
 			get {
-				// Indexing throws if the current language has no entry. Language.Unspecified never
+				// Indexing throws if the current language has no entry. Language.System never
 				// has one.
 				return m_root?.m_s3.IsCompatible ?? false ? m_compatibleFolderOptions [SystemInfos.Language ()] : m_folderOptions [SystemInfos.Language ()];
 			}
@@ -402,7 +402,8 @@ namespace fennerix
 		internal string PublicURLEndPoint (S3Bucket s3Bucket)
 		{
 			if (m_s3.IsCompatible) {
-				return m_s3.EndPoint;
+				// A full URL end point may carry a port, which the public URL needs too.
+				return m_s3.EndPoint + (m_s3.Port != null ? ":" + m_s3.Port : "");
 			} else {
 				var regionName = s3Bucket.RegionName ();
 				// Throws if the bucket's region is not one of the known endpoints.

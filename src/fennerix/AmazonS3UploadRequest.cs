@@ -80,7 +80,7 @@ namespace fennerix
 						completion(null);
 					});
 				} else {
-					var storageError = ToStorageError (s3Error);
+					var storageError = AmazonS3StorageItem.ToStorageError (s3Error);
 					DispatchQueue.Main.Async(() => {
 						m_completion(this, null, storageError);
 						completion(storageError);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LibS3;
-using fennerix.StorageRootItemNS;
 using System.Net.Http;
 
 namespace fennerix
@@ -1012,13 +1011,14 @@ namespace fennerix
                 var messageJa = sm.Get(Language.Ja, messageID);
                 var messageEn = sm.Get(Language.En, messageID);
                 var notify = new BriveliaNotify(
-                    isDisplay: true,
+                    valid: true,
                     id: null,
-                    whose: "",
+                    room: "",
                     action: action,
                     path: path,
                     date: DateTimeOffset.Now,
-                    message: new BriveliaNotifyNS.Message(en: messageEn, ja: messageJa));
+                    message: new BriveliaNotifyNS.Message(en: messageEn, ja: messageJa),
+                    meta: null);
                 var application = Application.Instance;
                 // The notice is dropped when the application has no account for this item.
                 var account = application.Account(this);

@@ -422,13 +422,13 @@ namespace fennerix {
             while(m_accountInfos.Count!=0) {
                 m_accountInfos.RemoveAt(0);
             }
+            // The history is removed while the store still exists; its Save inside
+            // TerminateApplication then writes nothing.
+            m_historyStore.Remove();
             TerminateApplication();
             fennerix.Config.Remove();
             m_initializeInfo.Remove();
             m_license.Remove();
-            // m_historyStore was set to null by TerminateApplication, so this call throws
-            // NullReferenceException.
-            m_historyStore.Remove();
         }
         public InitializeInfo InitializeInfo() {
             return m_initializeInfo;
@@ -444,6 +444,9 @@ namespace fennerix {
             return m_accountInfos[m_accountInfos.FindIndex(item => item.Account.ID == account.ID)].FormState;
         }
         public void FileInformation(StorageItem storageItem, Account account) {
+            var form = new FileInformationForm(storageItem);
+            form.Bounds = Form.CalcFormRect(Cursor.Position, form.Bounds);
+            form.Show();
         }
 
         /// <summary>
@@ -493,14 +496,14 @@ namespace fennerix {
             var r = m_liceneRestrict.Check();
             if(r!=null) {
                 switch(r.Value) {
-                    case LicenseRestrict.Restrict.FreeTrialClose:
+                    case LicenseRestrict.Restrict.closeFreeTrialAccount:
                     RestrictCloseFreeTrialAccount();
                     break;
                 }
             }
         }
         /// <summary>
-        /// Runs when the license check reports FreeTrialClose; any paid account cancels all
+        /// Runs when the license check reports closeFreeTrialAccount; any paid account cancels all
         /// restriction.
         /// </summary>
         private void RestrictCloseFreeTrialAccount() {
@@ -511,10 +514,10 @@ namespace fennerix {
                     return;
                 }
             }
-            // The application quits only when no account still has the ok status.
+            // The application quits only when no account is left without restriction.
             bool quit = true;
             foreach(AccountInfo info in m_accountInfos) {
-                if(info.Account.HasFreeTrialRestrict == FreeTrialRestrict.ok) {
+                if(info.Account.HasFreeTrialRestrict == FreeTrialRestrict.none) {
                     quit = false;
                 }
             }
@@ -549,13 +552,14 @@ namespace fennerix {
                     }
                 });
                 m_restrictResultForm.Show();
-                // This timer is never started, so the delayed Activate does not run.
+                // The alert is activated again after a second, so it comes to the front.
                 var t = new System.Windows.Forms.Timer();
                 t.Interval = 1000;
                 t.Tick += (object o, EventArgs args) => {
                     t.Stop();
-                    m_restrictResultForm.Activate();
+                    m_restrictResultForm?.Activate();
                 };
+                t.Start();
                 // Stops the check timer and hides the icon so the restriction is not raised again
                 // while waiting for the alert to be dismissed.
                 if(quit) {

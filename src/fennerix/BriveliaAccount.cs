@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -123,6 +124,28 @@ namespace fennerix
         }
 
         public void PrepareRemove()
+        {
+        }
+
+        public void Open(bool forinternal, Action<StorageItem, StorageError> completion)
+        {
+            // Logs in first, then opens the storage with the S3 credentials and end point the
+            // log-in returns. A failed log-in or bucket list reaches the caller as an error with
+            // no item.
+            var request = new BriveliaLoginRequest();
+            request.Request(UserID, EncodeDecodePassword.Decode(EncodedPassword) ?? "", (user, storageError) =>
+            {
+                if (storageError != null)
+                {
+                    completion(null, storageError);
+                    return;
+                }
+                var root = new AmazonS3StorageRootItem(ID, true, StorageCapability.Empty, user.aws_access_key_id, user.aws_secret_access_key, user.aws_endpoint, true, LibS3.SignVersion.V4);
+                root.Initialize(error => completion(error != null ? null : root, error));
+            });
+        }
+
+        public void Closed(StorageItem storageItem)
         {
         }
 

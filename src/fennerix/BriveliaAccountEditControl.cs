@@ -138,7 +138,7 @@ namespace fennerix
 			account.AutoLogin = autoLoginCheckBox.Checked;
 			account.AccountName = nameTextBox.Text;
 			account.InitialPath = initialFolderTextBox.Text;
-			account.EncodedPassCode = m_newEncodedPassCode ?? account.EncodedPassCode;
+			account.EncodedPassCode = m_newEncodedPassCode ?? m_editAccount?.EncodedPassCode ?? account.EncodedPassCode;
 
 			Save(account);
 		}

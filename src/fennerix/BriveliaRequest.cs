@@ -20,7 +20,7 @@ namespace fennerix {
     // URL
     //---------------------------------------------------------
     public string BuildUrl(string path, Lib.StringMap parameters) {
-      string url = "https://api.storage-service.example/v1";
+      string url = Environment.GetEnvironmentVariable("FENNERIX_API_URL") ?? "https://api.storage-service.example/v1";
       url += path;
       for (int i = 0; i < parameters.Keys.Count; ++i) {
         // Keys are copied to an array on every pass, so order follows the map's key enumeration.

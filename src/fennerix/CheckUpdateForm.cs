@@ -76,7 +76,7 @@ namespace fennerix
 				else
 				{
                     var stringManager = StringManager.Instance;
-					var message = String.Format(stringManager.Get("IDS_downloadOrganizationInfoFailed"), storageError.Message);
+					var message = String.Format(stringManager.Get(StringID.updateCheckErrorMessage), storageError.Message);
 
 					// Retry starts a new download, with no limit on attempts. Cancel closes the
 					// dialog.

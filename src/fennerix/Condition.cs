@@ -1,23 +1,33 @@
+using System;
+
 namespace fennerix
 {
     /// <summary>
-    /// Pulse wakes at most one thread already waiting. A Pulse sent before Wait is lost.
+    /// Waits on the lock its owner guards the shared state with. Wait tests the state under that
+    /// lock and Pulse takes the same lock, so a Pulse sent before Wait is not lost.
     /// </summary>
     internal class Condition
     {
-        private object m_object = new object();
+        private object m_object;
 
-        public void Wait()
+        public Condition(object mutex)
+        {
+            m_object = mutex;
+        }
+
+        public void Wait(Func<bool> done)
         {
             lock (m_object) {
-                System.Threading.Monitor.Wait(m_object);
+                while (!done()) {
+                    System.Threading.Monitor.Wait(m_object);
+                }
             }
         }
 
         public void Pulse()
         {
             lock (m_object) {
-                System.Threading.Monitor.Pulse(m_object);
+                System.Threading.Monitor.PulseAll(m_object);
             }
         }
     }

@@ -141,7 +141,7 @@ namespace fennerix
             foreach (var parameter in folderOption.Parameters)
             {
                 var y = itemCount * itemHeight;
-                if (parameter.Type == FolderOption.Parameter.T.LIST)
+                if (parameter.Type == FolderOption.Type.List)
                 {
                     var list = parameter.List.Value;
 
@@ -194,7 +194,7 @@ namespace fennerix
             for (var i = 0; i < folderOption.Parameters.Length; ++ i)
             {
                 var parameter = folderOption.Parameters[i];
-                if (parameter.Type == FolderOption.Parameter.T.LIST)
+                if (parameter.Type == FolderOption.Type.List)
                 {
                     // Each parameter is expected to have added a label and then its combo, so
                     // parameter i's combo sits at index 2*i+1 (the third at 5).

@@ -4,39 +4,9 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using Lib;
 using LibS3;
-using Lib.Drive;
 
 namespace fennerix
 {
-    /// <summary>
-    /// Each identifier names one icon and indexes the map built in the ImageManager constructor, so
-    /// every value added here also needs a map entry there.
-    /// </summary>
-    enum ImageID
-    {
-        FennerixLogo,
-        Brivelia,
-        BriveliaAccount,
-        Zalralin,
-        ZalralinAccount,
-        AmazonS3,
-        AmazonS3Account,
-        AmazonS3Compatible,
-        AmazonS3CompatibleAccount,
-        GoogleDrive,
-        GoogleDriveAccount,
-        Dropbox,
-        DropboxAccount,
-        BackButton,
-        ForwardButton,
-        RefreshButton,
-        CreateFolderButton,
-        FileInformationButton,
-        QueueButton,
-        IconTypeButton,
-        RemoveButton,
-    }
-
     /// <summary>
     /// Process-wide registry that hands out the three-scale icon set for each ImageID.
     /// </summary>

@@ -7,9 +7,7 @@ using System.Net.Http;
 using System.Text;
 using System.Security.Cryptography;
 using Lib;
-using Lib.Aws;
 using LibS3;
-using Lib.Drive;
 using System.Reflection;
 
 namespace fennerix

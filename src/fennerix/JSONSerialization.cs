@@ -46,7 +46,7 @@ namespace fennerix
         private class Decoder
         {
             private const char SPACE = ' ';
-            private const char TAB = '\u0008';
+            private const char TAB = '\t';
             private const char CR = '\r';
             private const char LF = '\n';
             private const char SQ = '\'';
@@ -171,7 +171,7 @@ namespace fennerix
                                 s += ch;
                                 break;
                             case 'b':
-                                s += TAB;
+                                s += '\b';
                                 break;
                             case 'f':
                                 s += '\f';
@@ -214,6 +214,7 @@ namespace fennerix
             {
                 int n = 0;
                 for (int i = 0; i < 4; i++) {
+                    ThrowIf(!MoveNext(), "文字列\\uの桁数不足");
                     var ch = Current();
                     if ('0' <= ch && ch <= '9') {
                         n = n * 16 + (ch - '0');
@@ -222,9 +223,6 @@ namespace fennerix
                     } else {
                         Throw("文字列\\uの異常な値");
                     }
-                    // Each digit must be followed by another character, because the string still
-                    // needs its closing quote.
-                    ThrowIf(!MoveNext(), (i == 3) ? "文字列が途中で中断" : "文字列\\uの桁数不足");
                 }
                 return (char)n;
             }
@@ -352,6 +350,8 @@ namespace fennerix
                 if (Current() == '\n') {
                     m_line++;
                     m_column = 0;
+                } else {
+                    m_column++;
                 }
                 return ++m_i < m_buffer.Count();
             }

@@ -3,9 +3,7 @@ using System;
 using System.Net.Http;
 using System.Security.Cryptography;
 using Lib;
-using Lib.Aws;
 using LibS3;
-using Lib.Drive;
 
 namespace fennerix
 {

@@ -53,13 +53,13 @@ namespace fennerix
         }
 
         /// <summary>
-        /// Entering FreeTrial again restarts the timer; any other state turns off the restriction.
+        /// Entering Free again restarts the timer; any other state turns off the restriction.
         /// </summary>
         private void StateChaned(LicenseState newState)
         {
             switch (newState)
             {
-                case LicenseState.FreeTrial:
+                case LicenseState.Free:
                     m_freeTrialStartDateTimeOffset = DateTimeOffset.Now;
                     break;
                 default:

@@ -4,7 +4,7 @@ using System.IO;
 namespace fennerix
 {
     /// <summary>
-    /// Deletes one local file. Progress only jumps from 0 to 100, and the request cannot be
+    /// Deletes one local file or folder. Progress only jumps from 0 to 100, and the request cannot be
     /// cancelled once started.
     /// </summary>
     class LocalFileDeleteRequest : StorageLogHelper, StorageRequest
@@ -57,8 +57,8 @@ namespace fennerix
             try
             {
                 // Runs synchronously on the calling thread; only the completion is deferred to the
-                // main queue.
-                File.Delete(m_path);
+                // main queue. A folder is deleted with its contents.
+                if (Directory.Exists(m_path)) Directory.Delete(m_path, true); else File.Delete(m_path);
             }
             catch (Exception e)
             {

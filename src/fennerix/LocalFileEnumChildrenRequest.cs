@@ -66,8 +66,9 @@ namespace fennerix
                 var children = new List<LocalFileStorageItem>();
                 try
                 {
-                    // The root "/" lists the logical drives as folder items, with no size or date.
-                    if (path == "/")
+                    // The root "/" lists the logical drives as folder items, with no size or date;
+                    // where '/' separates folders (not Windows), the root is listed as a folder.
+                    if (path == "/" && System.IO.Path.DirectorySeparatorChar == '\\')
                     {
                         foreach (string drive in Directory.GetLogicalDrives())
                         {
@@ -89,7 +90,8 @@ namespace fennerix
                         path = LocalFileStorageItem.ToLocalPath(path);
                         // Appending a backslash makes a bare drive name like "C:" mean the drive
                         // root rather than the current directory on that drive.
-                        path += "\\";//フォルダだと明示
+                        // Elsewhere the root "/" keeps its single separator ("//" would read as UNC).
+                        path = path.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;//フォルダだと明示
                         var paths = new List<string>(Directory.GetDirectories(path));
 
                         // Folders come first, then files, each in the order the file system
@@ -106,7 +108,7 @@ namespace fennerix
                             // entry does not cut the listing short.
                             try
                             {
-                                var fileInfo = new FileInfo(childPath);
+                                var fileInfo = new System.IO.FileInfo(childPath);
                                 var isFolder = fileInfo.Attributes.HasFlag(FileAttributes.Directory);
 
                                 long? size = null;

@@ -15,6 +15,8 @@ namespace fennerix
         public static string ToStoragePath(string localPath)
         {
             //Windowsのpathを、StorageのPathに変換
+            // Where '/' separates folders (not Windows), a local path already is the storage path.
+            if (System.IO.Path.DirectorySeparatorChar == '/') return localPath;
             localPath = "/" + localPath;
 
             var storagePath = localPath.Replace('\\', '/');
@@ -35,6 +37,8 @@ namespace fennerix
 
         public static string ToLocalPath(string path)
         {
+            // Where '/' separates folders (not Windows), the storage path already is the local path.
+            if (System.IO.Path.DirectorySeparatorChar == '/') return path;
             path = Path.RemoveFirstSlash(path);
             path = path.Replace('/', '\\');
 

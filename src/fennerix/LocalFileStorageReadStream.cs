@@ -21,7 +21,7 @@ namespace fennerix
             m_path = LocalFileStorageItem.ToLocalPath(path);
             try
             {
-                FileInfo fileInfo = new FileInfo(m_path);
+                System.IO.FileInfo fileInfo = new System.IO.FileInfo(m_path);
                 // If the file cannot be inspected, Size stays 0 and the failure surfaces on the
                 // first Read instead.
                 m_size = fileInfo.Length;

@@ -25,7 +25,8 @@ namespace fennerix
             m_size = size;
 
             // Same conversion as ToLocalPath: the leading slash is dropped and slashes become
-            // backslashes.
+            // backslashes, on Windows only; elsewhere the path is kept as it is.
+            if (System.IO.Path.DirectorySeparatorChar == '/') return;
             if (m_path.First() == '/')
             {
                 m_path = m_path.Substring(1, m_path.Count() - 1);

@@ -212,6 +212,8 @@ namespace fennerix
                 this.FromFileItem = fromFileItem;
                 this.ToFolderItem = toFolderItem;
                 this.m_receivedData = new Data((byte[])null);
+                this.m_readCondition = new Condition(this.m_mutex);
+                this.m_writeCondition = new Condition(this.m_mutex);
             }
 
             public StorageError LastError // Note: main thread
@@ -256,7 +258,7 @@ namespace fennerix
                 }
                 if (needsWaking) {
                     this.debugTrace(0, "r:waiting...");
-                    this.m_readCondition.Wait();
+                    this.m_readCondition.Wait(() => this.m_readSize <= this.m_receivedData.Length || this.m_canceled || this.m_closed);
                     this.debugTrace(0, "r:waiting...done");
                 }
                 Data data = null;
@@ -304,12 +306,12 @@ namespace fennerix
                         this.m_readCondition.Pulse();
                     }
                 }
-                // Once 32 MiB (0x1000000 * 2) are buffered, the writer waits for a Read to consume
-                // data. The check runs after appending, so the buffer can go past the limit by one
-                // block.
+                // Once 32 MiB (0x1000000 * 2) are buffered, the writer waits until Reads have
+                // brought the buffer below that. The check runs after appending, so the buffer can
+                // go past the limit by one block.
                 if (this.m_writeLimitSize <= appendedReceivedDataLength) {
                     this.debugTrace(0, string.Format("w:waiting...({0})", this.m_writeLimitSize));
-                    this.m_writeCondition.Wait();
+                    this.m_writeCondition.Wait(() => this.m_receivedData.Length < this.m_writeLimitSize || this.m_canceled);
                     this.debugTrace(0, "w:waitint...done");
                 }
                 bool arrived = false;
@@ -325,6 +327,7 @@ namespace fennerix
             {
                 // This wakes a reader waiting for data that will never come. Read then finds the
                 // buffer short and throws.
+                this.m_closed = true;
                 this.m_readCondition.Pulse();
             }
 
@@ -360,13 +363,14 @@ namespace fennerix
             private volatile Data m_receivedData;
             private volatile int m_readSize;
             private volatile bool m_canceled;
+            private volatile bool m_closed;
             private volatile StorageError m_lastError;
 
             private readonly long m_writeLimitSize = 0x1000000 * 2;
 
             private readonly object m_mutex = new Object();
-            private readonly Condition m_readCondition = new Condition();
-            private readonly Condition m_writeCondition = new Condition();
+            private readonly Condition m_readCondition;
+            private readonly Condition m_writeCondition;
         }
 
         private readonly String m_fromFilePath;

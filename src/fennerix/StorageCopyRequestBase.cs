@@ -44,6 +44,10 @@ namespace fennerix
     }
     public virtual void Cancel() {
       m_currentRequest?.Cancel();
+      // An open overwrite question is withdrawn; its Abort answer then ends the request.
+      if (m_state == State.Confirming) {
+        m_listener?.CancelConfirmOverwrite(this);
+      }
     }
     /// <summary>
     /// Runs one sub-request; on success continues with completion, on any error finishes the whole

@@ -97,14 +97,14 @@ namespace fennerix {
       viewTypeListToolStripMenuItem.SetParent(this);
       viewTypeDetailsToolStripMenuItem.SetParent(this);
                                  
-      backToolStripButton.Image         = imageManager.Get(ImageID.BackButton);
-      forwardToolStripButton.Image      = imageManager.Get(ImageID.ForwardButton);
-      refreshToolStripButton.Image      = imageManager.Get(ImageID.RefreshButton);
-      newFolderToolStripButton.Image    = imageManager.Get(ImageID.CreateFolderButton);
-      fileInformationToolStripButton.Image = imageManager.Get(ImageID.FileInformationButton);
-      queueToolStripButton.Image        = imageManager.Get(ImageID.QueueButton);
-      viewTypeToolStripDropDownButton.Image = imageManager.Get(ImageID.IconTypeButton);
-      removeToolStripButton.Image       = imageManager.Get(ImageID.RemoveButton);
+      backToolStripButton.Image         = imageManager.Get(ImageID.BackButton).Current(m_dpiScale);
+      forwardToolStripButton.Image      = imageManager.Get(ImageID.ForwardButton).Current(m_dpiScale);
+      refreshToolStripButton.Image      = imageManager.Get(ImageID.RefreshButton).Current(m_dpiScale);
+      newFolderToolStripButton.Image    = imageManager.Get(ImageID.CreateFolderButton).Current(m_dpiScale);
+      fileInformationToolStripButton.Image = imageManager.Get(ImageID.FileInformationButton).Current(m_dpiScale);
+      queueToolStripButton.Image        = imageManager.Get(ImageID.QueueButton).Current(m_dpiScale);
+      viewTypeToolStripDropDownButton.Image = imageManager.Get(ImageID.IconTypeButton).Current(m_dpiScale);
+      removeToolStripButton.Image       = imageManager.Get(ImageID.RemoveButton).Current(m_dpiScale);
 
       UpdateToolStripSize();
 
@@ -424,8 +424,8 @@ namespace fennerix {
     public void CancelConfirmOverwrite(StorageCopyRequestBase sender) {
       var index = m_confirmOverwriteFormInfos.FindIndex(item => item.Request == sender);
       if (index != -1) {
+        // Closing answers Abort, and that answer callback already removes the record.
         m_confirmOverwriteFormInfos[index].Form?.Close();
-        m_confirmOverwriteFormInfos.RemoveAt(index);
       }
     }
 
@@ -687,9 +687,10 @@ namespace fennerix {
     }
 
     private void queueCancelButton_Click(Object sender, EventArgs e) {
-      // Cancel is sent to every request, whatever its state.
+      // Cancelled through the queue, so requests still waiting are marked canceled and never
+      // start, while running ones are told to cancel.
       foreach (var request in m_storageRequestQueue) {
-        request.Cancel();
+        m_storageRequestQueue.Cancel(request);
       }
     }
 
@@ -940,13 +941,13 @@ namespace fennerix {
     }
 
     /// <summary>
-    /// Only completed items below the root qualify. Null rather than an empty list means nothing
-    /// can be downloaded.
+    /// Only items in the Normal state below the root qualify. Null rather than an empty list
+    /// means nothing can be downloaded.
     /// </summary>
     private List<StorageItem> DownloadTargetStorageItems() {
       var ret = new List<StorageItem>();
       foreach (var item in StorageView().TargetStorageItems()) {
-        if (item.State == StorageItemState.Completed && item.Parent != null) {
+        if (item.State == StorageItemState.Normal && item.Parent != null) {
           ret.Add(item);
         }
       }
@@ -1135,7 +1136,19 @@ namespace fennerix {
       requestQueueListView.SetBounds(0, queueButtonPanel.Height, queuePanel.Width, queuePanel.Height - queueButtonPanel.Height);
     }
 
+    /// <summary>
+    /// An enumeration still pending belongs to the account being left: it is forgotten before it
+    /// is cancelled, so its callback no longer matches m_enumRequestItem and cannot move the view
+    /// of the next account, and its progress is closed here.
+    /// </summary>
     private void InternalCleanup() {
+      var enumRequest = m_enumRequest;
+      m_enumRequest = null;
+      m_enumRequestItem = null;
+      if (enumRequest != null) {
+        enumRequest.Cancel();
+        CloseProgress();
+      }
       requestQueueListView.Cleanup();
     }
 

@@ -118,7 +118,8 @@ namespace fennerix
         /// <summary>
         /// Cancels any listing still running, then closes the folder and lists its children again.
         /// The callback checks that its request is still the current one, so results from a listing
-        /// that was replaced are ignored. Errors other than cancellation are rethrown.
+        /// that was replaced are ignored. Errors other than cancellation are shown through the
+        /// listener's Alert.
         /// </summary>
         public void Refresh()
         {
@@ -141,7 +142,7 @@ namespace fennerix
                     }
                     if (!storageError.IsCanceled)
                     {
-                        throw storageError;
+                        this.m_listener.Alert(storageError, null);
                     }
                 }
             });
@@ -746,7 +747,7 @@ namespace fennerix
 
         private void ProcessReceivedDataObject(System.Runtime.InteropServices.ComTypes.IDataObject rawData, StorageItem item, bool? moves)
         {
-            var dataObject = new DataObject(rawData);
+            var dataObject = new System.Windows.Forms.DataObject(rawData);
             // With no effect from a drop, as when pasting, the effect comes from the Preferred
             // DropEffect clipboard format. A 4-byte value of 2 (Move) means cut, and anything
             // else, or a short or missing stream, means copy.

@@ -26,12 +26,12 @@ namespace fennerix
         }
 
         /// <summary>
-        /// StringID.none yields an empty string; any other id missing from the table for that
+        /// StringID.empty yields an empty string; any other id missing from the table for that
         /// language throws KeyNotFoundException.
         /// </summary>
         public string Get(Language language, StringID id, SortedDictionary<string, string> replaces = null)
         {
-            if(id == StringID.none) {
+            if(id == StringID.empty) {
                 return "";
             }
 
@@ -52,14 +52,14 @@ namespace fennerix
         }
 
         /// <summary>
-        /// Maps an error code to its message; Nothing yields null, and an unlisted code throws
+        /// Maps an error code to its message; Success yields null, and an unlisted code throws
         /// ArgumentException.
         /// </summary>
         public string Get(Code code)
         {
             switch (code)
             {
-                case Code.Nothing:
+                case Code.Success:
                     return null;
                 case Code.Canceled:
                     return Get(StringID.errorMessageCanceled);

@@ -13,7 +13,9 @@ namespace fennerix
 		public string EncodedSecretAccessKey;
 
 		static string ACCOUNT_TYPE = "zalralin";
-		readonly string ZALRALIN_END_POINT = "s3.zalralin.com";
+		// FENNERIX_ZALRALIN_ENDPOINT may name another end point; a full URL such as
+		// "http://127.0.0.1:80" also sets the scheme and port.
+		readonly string ZALRALIN_END_POINT = Environment.GetEnvironmentVariable("FENNERIX_ZALRALIN_ENDPOINT") ?? "s3.zalralin.com";
 
 		private static string CONFIG_ACCESSKEYID_KEY = "accesskey";
 		private static string CONFIG_ENCODED_SECRETACCESSKEY_KEY = "secretaccesskey";

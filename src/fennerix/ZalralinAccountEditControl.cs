@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Lib;
-using fennerix.Util;
 
 namespace fennerix
 {
@@ -147,8 +146,9 @@ namespace fennerix
 			account.EncodedSecretAccessKey = EncodeDecodePassword.Encode(passwordTextBox.Text);     //PW暗号化
 			account.AccountName = nameTextBox.Text;
 			account.InitialPath = initialFolderTextBox.Text;
-			// When m_newEncodedPassCode is null, the new instance keeps the value it started with.
-			account.EncodedPassCode = m_newEncodedPassCode ?? account.EncodedPassCode;
+			// When m_newEncodedPassCode is null, an edited account keeps its stored passcode and a
+			// new one keeps the value it started with.
+			account.EncodedPassCode = m_newEncodedPassCode ?? m_editAccount?.EncodedPassCode ?? account.EncodedPassCode;
 			Save(account);
 		}
 

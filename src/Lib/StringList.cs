@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Lib
+{
+    public class StringList : List<string>
+    {
+    }
+}
