@@ -17,14 +17,17 @@ namespace LibS3 {
         return await m_multiPartRequest.Request(bucketName, regionName, uploadStream, remotePath);
       }
 
+      // Read off the caller's thread, as the multipart upload does: the stream may be filled from it.
       var body = new Data();
-      while (body.Length < uploadStream.Size) {
-        var data = uploadStream.Read((int)uploadStream.Size - body.Length);
-        if (data.Length == 0) {
-          throw S3Error.InvalidResponse;
+      await Task.Run(() => {
+        while (body.Length < uploadStream.Size) {
+          var data = uploadStream.Read((int)uploadStream.Size - body.Length);
+          if (data.Length == 0) {
+            throw S3Error.InvalidResponse;
+          }
+          body.Append(data);
         }
-        body.Append(data);
-      }
+      });
       var path = BuildPath(bucketName, remotePath, null);
       var res = await RequestRest("PUT", regionName, path, body, null, false);
       var date = S3Util.ToDate(res.Headers["Date"] ?? "");

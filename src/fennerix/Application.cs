@@ -283,16 +283,13 @@ namespace fennerix {
                     }
                 }
 
-                // Runs before the account is removed from m_accountInfos, so the saved config
-                // still contains the account being removed.
-                SaveAccountsConfig();
-
                 CloseinternalStorage(accountInfo);
                 m_historyStore.Remove(account);
 
                 account.PrepareRemove();
                 account.Deactivate();
                 m_accountInfos.RemoveAt(index);
+                SaveAccountsConfig();
 
                 UpdateStorageForm();
                 logger.N($"{LOG}:remove account {account.ID}:{account.Name}/{account.Description}");
@@ -385,20 +382,20 @@ namespace fennerix {
             m_feedbackForm.Show();
         }
         public void Logfile() {
-            System.Diagnostics.Process.Start(SystemInfos.LogFilePath());
+            SystemInfos.Open(SystemInfos.LogFilePath());
         }
         public void OpenSourceInformation() {
-            System.Diagnostics.Process.Start(m_initializeInfo.OpensourceURL);
+            SystemInfos.Open(m_initializeInfo.OpensourceURL);
         }
         public void CreateFreeZalralinAccount(ZalralinAccountType type) {
             if(type == ZalralinAccountType.Brivelia) {
-                System.Diagnostics.Process.Start(m_initializeInfo.BriveliaFreeAccountURL);
+                SystemInfos.Open(m_initializeInfo.BriveliaFreeAccountURL);
             } else if(type == ZalralinAccountType.Zalralin) {
-                System.Diagnostics.Process.Start(m_initializeInfo.ZalralinFreeAccountURL);
+                SystemInfos.Open(m_initializeInfo.ZalralinFreeAccountURL);
             }
         }
         public void Help() {
-            System.Diagnostics.Process.Start(m_initializeInfo.HelpURL);
+            SystemInfos.Open(m_initializeInfo.HelpURL);
         }
         public void SetLanguage(Language language) {
             m_config.Language = language;
@@ -485,7 +482,7 @@ namespace fennerix {
             m_licenseForm = null;
         }
         public void OpenPurchaseURL() {
-            System.Diagnostics.Process.Start(m_initializeInfo.PurchaseURL);
+            SystemInfos.Open(m_initializeInfo.PurchaseURL);
         }
         public void AccountRootStorage(string accountID, Action<StorageItem, StorageError> completion) {
             OpeninternalRootStorage(accountID, completion);
@@ -544,7 +541,7 @@ namespace fennerix {
                 if(m_restrictResultForm==null) {
                     m_restrictResultForm = new RestrictResultForm();
                 }
-                System.Diagnostics.Process.Start(Constants.CM_URL);
+                SystemInfos.Open(Constants.CM_URL);
                 m_restrictResultForm.Initialize(quit, () => {
                     m_restrictResultForm = null;
                     if(quit) {

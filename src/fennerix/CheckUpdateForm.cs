@@ -110,7 +110,7 @@ namespace fennerix
 				if (Uri.TryCreate(url, UriKind.Absolute, out uri) &&
 					(uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
 				{
-					System.Diagnostics.Process.Start(uri.AbsoluteUri);
+					SystemInfos.Open(uri.AbsoluteUri);
 					logger.D($"{LOG}:open url {url}");
 				}
 				else

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Microsoft.Win32;
 
 namespace fennerix
 {
@@ -11,10 +10,11 @@ namespace fennerix
     /// </summary>
     internal class Form : System.Windows.Forms.Form
     {
+        const int WM_QUERYENDSESSION = 0x0011;
         const int WM_DPICHANGED = 0x02E0;
 
         /// <summary>
-        /// Raised once when the Windows session is ending.
+        /// Raised on the UI thread when Windows asks a form whether the session may end.
         /// </summary>
         public static event Action QueryEndSession;
 
@@ -24,11 +24,6 @@ namespace fennerix
         /// Current DPI of the form, 96 at a scale of 1.
         /// </summary>
         private SizeF m_dpi;
-
-        static Form()
-        {
-            SystemEvents.SessionEnding += (o, e) => QueryEndSession?.Invoke();
-        }
 
         public Form()
         {
@@ -135,7 +130,11 @@ namespace fennerix
         protected override void WndProc(ref Message m)
         {
             base.WndProc(ref m);
-            if (m.Msg == WM_DPICHANGED)
+            if (m.Msg == WM_QUERYENDSESSION)
+            {
+                QueryEndSession?.Invoke();
+            }
+            else if (m.Msg == WM_DPICHANGED)
             {
                 // The new DPI is in the low (X) and high (Y) words of wParam.
                 var oldDpi = m_dpi;

@@ -83,7 +83,7 @@ namespace fennerix
 
 		private void licenseLinkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			System.Diagnostics.Process.Start(m_initializeInfo.LicenseURL);
+			SystemInfos.Open(m_initializeInfo.LicenseURL);
 		}
 
 		private void acceptButton_Click(object sender, EventArgs e)

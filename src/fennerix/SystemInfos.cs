@@ -11,6 +11,18 @@ namespace fennerix {
     internal static class SystemInfos {
         private static Language m_language = fennerix.Language.System;
 
+        /// <summary>
+        /// Opens a URL or file with the desktop's handler. Off Windows, Mono's shell execute does
+        /// not reach xdg-open, so it is started directly there.
+        /// </summary>
+        public static void Open(string target) {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+                System.Diagnostics.Process.Start(target);
+            } else {
+                System.Diagnostics.Process.Start("xdg-open", "\"" + target + "\"");
+            }
+        }
+
         public static void Initialize() {
             Directory.CreateDirectory(ApplicationDataDirectory());
         }

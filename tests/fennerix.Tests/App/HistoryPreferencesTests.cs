@@ -40,7 +40,7 @@ namespace fennerix.Tests.App
 			}, m_home);
 			ProgramRun.Run(application => {
 				var histories = application.Histories();
-				Assert.Equal(new[] { HistoryNS.Action.Download, HistoryNS.Action.Upload }, histories.Select(item => item.Action));
+				Assert.Equal("Download,Upload", string.Join(",", histories.Select(item => item.Action)));
 				application.RemoveHistories(new List<string> { histories[1].ID });
 			}, m_home);
 			ProgramRun.Run(application => {

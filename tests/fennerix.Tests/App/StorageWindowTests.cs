@@ -40,6 +40,53 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
+		public void AFailedRefreshAlerts()
+		{
+			var bucket = UniqueName("refresh");
+			S3("PUT", "/" + bucket);
+			Run(application => {
+				var form = OpenForm(application, "refresh");
+				Activate(form, bucket);
+				S3("DELETE", "/" + bucket);
+				Field<ToolStripButton>(form, "refreshToolStripButton").PerformClick();
+				WaitForForm<MessageBoxForm>().Close();
+			});
+		}
+
+		[Fact]
+		public void AnEnumerationPendingOnAccountSwitchDoesNotMoveTheNewAccount()
+		{
+			var bucket = UniqueName("switch");
+			S3("PUT", "/" + bucket);
+			Run(application => {
+				var form = OpenForm(application, "left");
+				var other = OpenForm(application, "switched to").Account;
+				form.Activate(Field<StorageListView>(form, "listView"), Rows(form).Single(row => row.Name == bucket));
+				var combo = Field<ToolStripComboBox>(form, "accounToolStripComboBox");
+				combo.SelectedIndex = Field<List<Account>>(form, "m_accounts").FindIndex(item => item.ID == other.ID);
+				WaitFor(() => false, 2);
+				Assert.Same(other, form.Account);
+				Assert.Same(application.RootStorageItem(other), Current(form));
+				Assert.Null(Field<ProgressControl>(form, "m_progress"));
+			});
+		}
+
+		[Fact]
+		public void DraggingTheQueueButtonsResizesTheQueue()
+		{
+			Run(application => {
+				var form = OpenForm(application, "drag");
+				Field<ToolStripButton>(form, "queueToolStripButton").PerformClick();
+				var panel = Field<QueueButtonPanel>(form, "queueButtonPanel");
+				var height = form.GetQueueHeight(panel);
+				Mouse(panel, "OnMouseDown", 20);
+				Mouse(panel, "OnMouseMove", -30);
+				Mouse(panel, "OnMouseUp", -30);
+				Assert.Equal(height + 50, form.GetQueueHeight(panel));
+			});
+		}
+
+		[Fact]
 		public void FolderIsCreatedRenamedAndDeleted()
 		{
 			var bucket = UniqueName("folder");
@@ -224,6 +271,11 @@ namespace fennerix.Tests.App
 		static void ClickColumn(StorageListView listView, int column)
 		{
 			typeof(StorageListView).GetMethod("OnColumnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(listView, new object[] { new ColumnClickEventArgs(column) });
+		}
+
+		static void Mouse(Control control, string name, int y)
+		{
+			control.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, y, 0) });
 		}
 
 		static void Call(object target, string name)

@@ -151,6 +151,7 @@ namespace fennerix.Tests.App
 				ProgramRun.Activate(form, bucket);
 				form.Copy(LocalFileStorageItem.ToStoragePath(new[] { file }), ProgramRun.Current(form));
 				var confirm = ProgramRun.WaitForForm<ConfirmOverwriteForm>();
+				ProgramRun.Field<ToolStripButton>(form, "queueToolStripButton").PerformClick();
 				ProgramRun.Field<Button>(form, "queueCancelButton").PerformClick();
 				ProgramRun.WaitForQueue(form, StorageRequestState.Canceled);
 				Assert.True(confirm.IsDisposed);
@@ -192,31 +193,40 @@ namespace fennerix.Tests.App
 	}
 
 	/// <summary>
-	/// One start of the program as Main does it, on the test run's one UI thread (UIThread; Mono
-	/// sends every await continuation of a UI thread to the first UI thread of the process) with a
-	/// settings folder of its own: Application, ApplicationForm, the initialize info from the API
-	/// stand-in (downloaded beforehand so the start asks nothing) and Initialize; afterwards the
-	/// windows are closed and the application terminated as Quit does, without ending the UI
-	/// thread's message loop. Also the S3 stand-in's plain (unsigned) requests used to set up and
-	/// check.
+	/// One start of the program as Main does it, on a UI thread of its own with a settings folder
+	/// of its own: Application, ApplicationForm, the main dispatch queue, the initialize info from
+	/// the API stand-in (downloaded beforehand so the start asks nothing) and Initialize; Quit
+	/// afterwards. Await continuations return to the UI thread through the main dispatch queue, as
+	/// in the program (Mono's own context for that serves only the first UI thread of a process).
+	/// Also the S3 stand-in's plain requests to set up and check.
 	/// </summary>
 	internal static class ProgramRun
 	{
 		static readonly string EndPoint = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("FENNERIX_S3_PORT") ?? "80");
 
+		class MainQueueContext : SynchronizationContext
+		{
+			public override void Post(SendOrPostCallback d, object state)
+			{
+				DispatchQueue.Main.Async(() => d(state));
+			}
+		}
+
 		public static void Run(Action<global::fennerix.Application> body, string home = null)
 		{
 			home = home ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fennerix-run-" + Guid.NewGuid().ToString("N"));
-			UIThread.Ensure();
 			Exception error = null;
-			DispatchQueue.Main.Sync(() => {
-				var formsBefore = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList();
-				global::fennerix.Application application = null;
+			var autoInstall = WindowsFormsSynchronizationContext.AutoInstall;
+			var thread = new Thread(() => {
 				try {
+					// New windows would put Mono's context back in place of the main queue's.
+					WindowsFormsSynchronizationContext.AutoInstall = false;
 					Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
 					SystemInfos.Initialize();
-					application = new global::fennerix.Application();
+					var application = new global::fennerix.Application();
 					var applicationForm = new ApplicationForm();
+					DispatchQueue.InitializeMainThread();
+					SynchronizationContext.SetSynchronizationContext(new MainQueueContext());
 					var info = new InitializeInfo();
 					StorageError downloadError = null;
 					var downloaded = false;
@@ -225,18 +235,21 @@ namespace fennerix.Tests.App
 					Assert.Null(downloadError);
 					info.Save();
 					Assert.True(application.Initialize(applicationForm));
-					body(application);
+					try {
+						body(application);
+					} finally {
+						application.Quit();
+					}
 				} catch (Exception e) {
 					error = e;
-				} finally {
-					var forms = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Except(formsBefore).ToList();
-					forms.OfType<StorageForm>().ToList().ForEach(item => item.Close());
-					if (application != null) {
-						typeof(global::fennerix.Application).GetMethod("TerminateApplication", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(application, null);
-					}
-					forms.ForEach(item => item.Dispose());
 				}
 			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.IsBackground = true;
+			thread.Start();
+			var finished = thread.Join(TimeSpan.FromMinutes(4));
+			WindowsFormsSynchronizationContext.AutoInstall = autoInstall;
+			Assert.True(finished, "the UI thread is blocked");
 			if (error != null) {
 				ExceptionDispatchInfo.Capture(error is TargetInvocationException ? error.InnerException : error).Throw();
 			}
@@ -353,6 +366,8 @@ namespace fennerix.Tests.App
 			var request = (HttpWebRequest)WebRequest.Create(EndPoint + path);
 			request.Method = method;
 			request.Timeout = 120000;
+			// The stand-in checks no signature, but needs a key to let a private object be read.
+			request.Headers["Authorization"] = "AWS testing:unsigned";
 			if (method == "PUT") {
 				body = body ?? new byte[0];
 				request.ContentLength = body.Length;
