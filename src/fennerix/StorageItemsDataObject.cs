@@ -614,7 +614,8 @@ namespace fennerix
         bytes.AddRange(str);
         bytes.Add(0);
       }
-      IntPtr mem = Marshal.AllocHGlobal(bytes.Count);
+      // GMEM_FIXED (0): the handle is the pointer, and GlobalSize reports the size written.
+      IntPtr mem = Win32.GlobalAlloc(0, (UIntPtr)bytes.Count);
       Marshal.Copy(bytes.ToArray(), 0, mem, bytes.Count);
 
       return mem;

@@ -747,7 +747,11 @@ namespace fennerix
 
         private void ProcessReceivedDataObject(System.Runtime.InteropServices.ComTypes.IDataObject rawData, StorageItem item, bool? moves)
         {
-            var dataObject = new System.Windows.Forms.DataObject(rawData);
+            // Mono's DataObject(object) does not read the formats of a COM data object, so off
+            // Windows a reader does what it does on Windows.
+            System.Windows.Forms.IDataObject dataObject = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? new System.Windows.Forms.DataObject(rawData)
+                : (System.Windows.Forms.IDataObject)new ComDataObjectReader(rawData);
             // With no effect from a drop, as when pasting, the effect comes from the Preferred
             // DropEffect clipboard format. A 4-byte value of 2 (Move) means cut, and anything
             // else, or a short or missing stream, means copy.

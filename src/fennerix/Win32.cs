@@ -130,6 +130,9 @@ static class Win32
     #region kernel32
 
     [DllImport("kernel32.dll", SetLastError = true)]
+    public static extern IntPtr GlobalAlloc(uint uFlags, UIntPtr dwBytes);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
     public static extern IntPtr GlobalSize(IntPtr hMem);
 
     [DllImport("kernel32.dll", SetLastError = true)]

@@ -83,11 +83,69 @@ HRESULT CoCreateInstance(const void *clsid, IUnknown *outer, UINT context, const
     return REGDB_E_CLASSNOTREG;
 }
 
-/* ---- kernel32: Global* over malloc'd blocks (Mono's Marshal.AllocHGlobal is malloc) ---- */
+/* ---- kernel32: Global* over malloc'd blocks (Mono's Marshal.AllocHGlobal is malloc) ----
+   GlobalAlloc keeps each block's size, so GlobalSize reports the size asked for, as Windows does;
+   for other blocks (Marshal.AllocHGlobal) only malloc's usable size is known, which may be larger. */
+
+typedef struct Block {
+    void *mem;
+    size_t size;
+    struct Block *next;
+} Block;
+
+static Block *g_blocks;
+
+HANDLE GlobalAlloc(UINT flags, size_t size)
+{
+    Block *block = malloc(sizeof(Block));
+    void *mem = calloc(1, size ? size : 1);
+    if (!block || !mem) {
+        free(block);
+        free(mem);
+        return NULL;
+    }
+    block->mem = mem;
+    block->size = size;
+    pthread_mutex_lock(&g_lock);
+    block->next = g_blocks;
+    g_blocks = block;
+    pthread_mutex_unlock(&g_lock);
+    return mem;
+}
 
 size_t GlobalSize(HANDLE mem)
 {
-    return mem ? malloc_usable_size(mem) : 0;
+    Block *block;
+    size_t size;
+    if (!mem)
+        return 0;
+    size = malloc_usable_size(mem);
+    pthread_mutex_lock(&g_lock);
+    for (block = g_blocks; block; block = block->next) {
+        if (block->mem == mem) {
+            size = block->size;
+            break;
+        }
+    }
+    pthread_mutex_unlock(&g_lock);
+    return size;
+}
+
+/* Frees a block from GlobalAlloc or malloc, forgetting its size. */
+static void freeGlobal(HANDLE mem)
+{
+    Block **link, *block = NULL;
+    pthread_mutex_lock(&g_lock);
+    for (link = &g_blocks; *link; link = &(*link)->next) {
+        if ((*link)->mem == mem) {
+            block = *link;
+            *link = block->next;
+            break;
+        }
+    }
+    pthread_mutex_unlock(&g_lock);
+    free(block);
+    free(mem);
 }
 
 void *GlobalLock(HANDLE mem)
@@ -120,8 +178,8 @@ HANDLE OleDuplicateData(HANDLE src, uint16_t format, UINT flags)
     void *copy;
     if (!src)
         return NULL;
-    size = malloc_usable_size(src);
-    copy = malloc(size ? size : 1);
+    size = GlobalSize(src);
+    copy = GlobalAlloc(0, size);
     if (copy)
         memcpy(copy, src, size);
     return copy;
@@ -136,7 +194,7 @@ void ReleaseStgMedium(STGMEDIUM *medium)
         IUnknown *unknown = medium->unionmember;
         unknown->lpVtbl->Release(unknown);
     } else if (medium->tymed == TYMED_HGLOBAL && !medium->pUnkForRelease) {
-        free(medium->unionmember);
+        freeGlobal(medium->unionmember);
     }
     if (medium->pUnkForRelease)
         medium->pUnkForRelease->lpVtbl->Release(medium->pUnkForRelease);

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Runtime.InteropServices.ComTypes;
 using Xunit;
+using Keys = System.Windows.Forms.Keys;
 
 namespace fennerix.Tests.App
 {
@@ -30,6 +32,52 @@ namespace fennerix.Tests.App
 			} finally {
 				Win32.OleSetClipboard(null);
 			}
+		}
+
+		/// <summary>
+		/// Ctrl+C (and Ctrl+X) in one storage window and Ctrl+V in another queue the copy (and the
+		/// move) through the clipboard stand-in; the objects arrive and a cut one leaves its bucket.
+		/// </summary>
+		[Fact]
+		public void CopyAndCutInOneStorageWindowArePastedInAnother()
+		{
+			var from = ProgramRun.UniqueName("clipfrom");
+			var to = ProgramRun.UniqueName("clipto");
+			ProgramRun.S3("PUT", "/" + from);
+			ProgramRun.S3("PUT", "/" + to);
+			ProgramRun.S3("PUT", "/" + from + "/copied.txt", new byte[] { 1 });
+			ProgramRun.S3("PUT", "/" + from + "/moved.txt", new byte[] { 2 });
+			try {
+				ProgramRun.Run(application => {
+					var fromForm = ProgramRun.OpenForm(application, "clipboard-from");
+					var toForm = ProgramRun.OpenForm(application, "clipboard-to");
+					ProgramRun.Activate(fromForm, from);
+					ProgramRun.Activate(toForm, to);
+					Select(fromForm, "copied.txt");
+					Key(fromForm, Keys.Control | Keys.C);
+					Key(toForm, Keys.Control | Keys.V);
+					ProgramRun.WaitForQueue(toForm, StorageRequestState.Completed);
+					Select(fromForm, "moved.txt");
+					Key(fromForm, Keys.Control | Keys.X);
+					Key(toForm, Keys.Control | Keys.V);
+					ProgramRun.WaitForQueue(toForm, StorageRequestState.Completed);
+				});
+			} finally {
+				Win32.OleSetClipboard(null);
+			}
+			Assert.Equal(new[] { "copied.txt" }, ProgramRun.ObjectKeys(from));
+			Assert.Equal(new[] { "copied.txt", "moved.txt" }, ProgramRun.ObjectKeys(to));
+			Assert.Equal(new byte[] { 2 }, ProgramRun.Get(to + "/moved.txt"));
+		}
+
+		static void Select(StorageForm form, string name)
+		{
+			ProgramRun.Field<StorageListView>(form, "listView").SetSelection(new List<int> { Array.FindIndex(ProgramRun.Rows(form), row => row.Name == name) });
+		}
+
+		static void Key(StorageForm form, Keys keys)
+		{
+			typeof(StorageForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { new System.Windows.Forms.Message(), keys });
 		}
 
 		/// <summary>
