@@ -188,6 +188,8 @@ namespace fennerix {
         UpdateControls();
       }
       else {
+        // A switch away from an account that was still connecting leaves that state behind.
+        UpdateState(State.connected);
         m_rootStorageItem = m_accessor.RootStorageItem(account);
         m_storageRequestQueue = m_accessor.StorageRequestQueue(account);
 

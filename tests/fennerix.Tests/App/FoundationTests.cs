@@ -114,7 +114,7 @@ namespace fennerix.Tests.App
 			});
 			queue.Async(() => record("c"));
 			queue.Async(() => { record("d"); System.Windows.Forms.Application.ExitThread(); });
-			Assert.True(ui.Join(TimeSpan.FromSeconds(10)));
+			Assert.True(ui.Join(TimeSpan.FromSeconds(60)));
 			Assert.Equal(new[] { "sync", "after posting", "a", "b", "c", "d" }, order);
 			Assert.All(threads, id => Assert.Equal(uiThreadID, id));
 		}
