@@ -292,6 +292,9 @@ namespace fennerix {
                 SaveAccountsConfig();
 
                 UpdateStorageForm();
+                // The main window's list reads rows from the account array, so it is reloaded
+                // before it paints a row that is gone (a removal from the account list window).
+                m_applicationForm?.Reload();
                 logger.N($"{LOG}:remove account {account.ID}:{account.Name}/{account.Description}");
             }
         }

@@ -42,6 +42,9 @@ namespace fennerix
             if (owner != null)
             {
                 var ownerEnabled = owner.Enabled;
+                // Disabling the owner takes the focus from its control; it is given back on close,
+                // or the owner's keys stay dead under Mono.
+                var ownerActiveControl = owner.ActiveControl;
                 owner.Enabled = false;
                 // Registered first, so the owner is usable again when closedHandler runs.
                 FormClosed += (o, e) =>
@@ -51,6 +54,7 @@ namespace fennerix
                         owner.Enabled = true;
                     }
                     owner.Activate();
+                    ownerActiveControl?.Focus();
                 };
                 // Show does not centre on the owner by itself.
                 if (StartPosition == FormStartPosition.CenterParent)

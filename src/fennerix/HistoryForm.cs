@@ -30,6 +30,7 @@ namespace fennerix {
     public void ApplyLanguage() {
       var strings = StringManager.Instance;
       Text = strings.Get(StringID.accountViewHistoryTitle);
+      removeButton.Text = strings.Get(StringID.removeButtonTitle);
       removeAllButton.Text = strings.Get(StringID.removeAllButtonTitle);
       m_historyListView.Invalidate();
     }

@@ -73,9 +73,13 @@ namespace fennerix
             }
         }
 
+        /// <summary>
+        /// Mono clears a virtual list's selection one item at a time, raising SelectedIndexChanged
+        /// while Reload still holds indices past a shrunk item count: those are left out.
+        /// </summary>
         public new List<T> SelectedItems
         {
-            get { return SelectedIndices.Cast<int>().Select(Item).ToList(); }
+            get { return SelectedIndices.Cast<int>().Where(i => i < ItemCount()).Select(Item).ToList(); }
         }
 
         public void SelectAll()
@@ -180,9 +184,13 @@ namespace fennerix
             LargeImageList = new ImageList { ImageSize = new Size(Math.Min(256, size.Width), Math.Min(256, size.Height)) };
         }
 
+        /// <summary>
+        /// The item text is a space, never drawn: Mono lays out an icon view whose texts all
+        /// measure 0 as if each item were as wide as the view, one item per row.
+        /// </summary>
         protected override void OnRetrieveVirtualItem(RetrieveVirtualItemEventArgs e)
         {
-            e.Item = new ListViewItem(new string[Math.Max(1, Columns.Count)]);
+            e.Item = new ListViewItem(Enumerable.Repeat(" ", Math.Max(1, Columns.Count)).ToArray());
             base.OnRetrieveVirtualItem(e);
         }
 

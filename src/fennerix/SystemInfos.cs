@@ -55,7 +55,8 @@ namespace fennerix {
         }
 
         public static string DesktopDirectory() {
-            return Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            // Off Windows the desktop folder may not exist yet.
+            return Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName;
         }
 
         /// <summary>

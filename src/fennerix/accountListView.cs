@@ -45,6 +45,10 @@ namespace fennerix {
 		protected override Account Item(int index) {
 			return Application.Instance.Accounts()[index];
 		}
+		protected override int SmallIconViewRowHeight() {
+			// Details rows hold the 32-pixel account icon, with the name and description beside it.
+			return (int)((32 + Constants.DRAW_ITEM_SPACE * 2) * CurrentDpiScale().Height);
+		}
 		protected override void DrawItem(DrawContext dc, Account item) {
 			base.DrawItem(dc, item);
 			Account account = item;

@@ -189,7 +189,7 @@ namespace fennerix.Tests.App
         [Fact]
         public void SavedAccountsOfEveryTypeLoadBackAndARemovedOneStaysGone()
         {
-            Run(() => {
+            ProgramRun.Run(application => {
                 var compatible = new AmazonS3CompatibleAccount(Guid.NewGuid().ToString()) { EndPoint = S3Url, SignatureVersion = 2, AccessKey = "AKIALOADCOMPATIBLE", EncodedSecretAccessKey = EncodeDecodePassword.Encode("s1"), AccountName = "compatible", InitialPath = "/b" };
                 compatible.EncodedPassCode = AccountPassCode.EncodedPassCode("9876", compatible);
                 var amazon = new AmazonS3Account(Guid.NewGuid().ToString()) { EndPoint = "s3-eu-west-1.amazonaws.com", IsSecure = false, AccessKeyID = "AKIALOADAMAZON", EncodedSecretAccessKey = EncodeDecodePassword.Encode("s2") };
@@ -201,6 +201,8 @@ namespace fennerix.Tests.App
                     Application.Instance.Add(account);
                 }
                 Application.Instance.Remove(removed);
+                // The main window's list follows at once, so it never paints a row that is gone.
+                Assert.Equal(accounts.Length, ProgramRun.Field<AccountListView>(ProgramRun.Field<ApplicationForm>(application, "m_applicationForm"), "m_accountListView").VirtualListSize);
 
                 var loaded = new Application().Accounts();
                 Assert.Equal(accounts.Select(item => item.ID), loaded.Select(item => item.ID));

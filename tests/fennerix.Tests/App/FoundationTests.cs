@@ -88,35 +88,19 @@ namespace fennerix.Tests.App
 		[Fact]
 		public void DispatchQueueAsyncRunsLaterOnTheUIThreadInOrder()
 		{
-			DispatchQueue queue = null;
-			var uiThreadID = 0;
-			var ready = new ManualResetEventSlim();
-			var ui = new Thread(() => {
-				DispatchQueue.InitializeMainThread();
-				queue = DispatchQueue.Main;
-				uiThreadID = Thread.CurrentThread.ManagedThreadId;
-				ready.Set();
-				System.Windows.Forms.Application.Run(new System.Windows.Forms.ApplicationContext());
-			});
-			ui.IsBackground = true;
-			ui.SetApartmentState(ApartmentState.STA);
-			ui.Start();
-			ready.Wait();
-
-			var order = new List<string>();
-			var threads = new List<int>();
-			Action<string> record = name => { order.Add(name); threads.Add(Thread.CurrentThread.ManagedThreadId); };
-			queue.Sync(() => {
-				record("sync");
-				queue.Async(() => record("a"));
-				queue.Async(() => record("b"));
+			ProgramRun.Run(application => {
+				var uiThreadID = Thread.CurrentThread.ManagedThreadId;
+				var order = new List<string>();
+				var threads = new List<int>();
+				Action<string> record = name => { order.Add(name); threads.Add(Thread.CurrentThread.ManagedThreadId); };
+				DispatchQueue.Main.Async(() => record("a"));
+				DispatchQueue.Main.Async(() => record("b"));
 				order.Add("after posting");
+				new Thread(() => DispatchQueue.Main.Sync(() => record("sync"))).Start();
+				Assert.True(ProgramRun.WaitFor(() => order.Count == 4));
+				Assert.Equal(new[] { "after posting", "a", "b", "sync" }, order);
+				Assert.All(threads, id => Assert.Equal(uiThreadID, id));
 			});
-			queue.Async(() => record("c"));
-			queue.Async(() => { record("d"); System.Windows.Forms.Application.ExitThread(); });
-			Assert.True(ui.Join(TimeSpan.FromSeconds(60)));
-			Assert.Equal(new[] { "sync", "after posting", "a", "b", "c", "d" }, order);
-			Assert.All(threads, id => Assert.Equal(uiThreadID, id));
 		}
 
 		[Fact]

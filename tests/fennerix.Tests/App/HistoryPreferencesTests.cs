@@ -61,6 +61,8 @@ namespace fennerix.Tests.App
 				var preferences = ProgramRun.WaitForForm<PreferencesForm>();
 				var feedback = ProgramRun.WaitForForm<FeedbackForm>();
 				Assert.Equal(StringManager.Instance.Get(Language.En, StringID.feedbackTitle), feedback.Text);
+				var history = ProgramRun.Field<HistoryForm>(ProgramRun.Field<ApplicationForm>(application, "m_applicationForm"), "m_historyForm");
+				Assert.Equal(StringManager.Instance.Get(Language.En, StringID.removeButtonTitle), ProgramRun.Field<Button>(history, "removeButton").Text);
 
 				// The list is: system, Japanese, English.
 				ProgramRun.Field<ComboBox>(preferences, "languageComboBox").SelectedIndex = 1;

@@ -255,6 +255,23 @@ namespace fennerix.Tests.App
 			});
 		}
 
+		[Fact]
+		public void TheSmallIconViewKeepsRowsNarrowerThanTheView()
+		{
+			var bucket = UniqueName("icons");
+			S3("PUT", "/" + bucket);
+			S3("PUT", "/" + bucket + "/a/");
+			S3("PUT", "/" + bucket + "/b/");
+			Run(application => {
+				var form = OpenForm(application, "icons");
+				Activate(form, bucket);
+				var listView = Field<StorageListView>(form, "listView");
+				listView.View = View.SmallIcon;
+				// A row wider than the view would leave one row per line and the rest out of sight.
+				Assert.True(listView.GetItemRect(0).Width < listView.ClientSize.Width);
+			});
+		}
+
 		static string[] RowNames(StorageForm form)
 		{
 			return Rows(form).Select(item => item.Name).ToArray();

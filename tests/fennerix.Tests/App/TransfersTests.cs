@@ -100,6 +100,8 @@ namespace fennerix.Tests.App
 				var moved = ProgramRun.Rows(fromForm).Single(item => item.Name == "moved.txt");
 				toForm.CopyOrMove(new[] { InternalStoragePath.Build(copied) }, ProgramRun.Current(toForm), false);
 				ProgramRun.WaitForQueue(toForm, StorageRequestState.Completed);
+				// The rows stay selected in the source window, as after a cut, while the moved one goes.
+				ProgramRun.Field<StorageListView>(fromForm, "listView").SelectAll();
 				toForm.CopyOrMove(new[] { InternalStoragePath.Build(moved) }, ProgramRun.Current(toForm), true);
 				ProgramRun.WaitForQueue(toForm, StorageRequestState.Completed);
 			});
