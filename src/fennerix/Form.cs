@@ -64,6 +64,13 @@ namespace fennerix
                 }
             }
             FormClosed += (o, e) => closedHandler?.Invoke(DialogResult);
+            // Over an owner in a modal loop the form runs modal too: Mono closes no form while
+            // another modal one is active.
+            if (owner != null && owner.Modal)
+            {
+                base.ShowDialog(owner);
+                return;
+            }
             Show(owner);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -35,6 +36,7 @@ namespace fennerix.Tests.App
 			public bool Initialized;
 			public bool DialogShown;
 			public int ListedAccounts;
+			public bool AlertClicked;
 		}
 
 		[Fact]
@@ -58,7 +60,19 @@ namespace fennerix.Tests.App
 
 			// The stand-in answers an unknown path with a JSON error.
 			Environment.SetEnvironmentVariable("FENNERIX_API_URL", m_apiURL.Replace("/v1", "/missing/v1"));
-			var failed = Run(accept: true);
+			// Its alert is clicked for real under a window manager, which makes the modal dialog the
+			// active form as a user's desktop does.
+			var windowManager = Process.Start("icewm");
+			Thread.Sleep(2000);
+			Start failed;
+			try
+			{
+				failed = Run(accept: true);
+			}
+			finally
+			{
+				windowManager.Kill();
+			}
 			Assert.True(failed.DialogShown);
 			Assert.False(failed.Initialized);
 
@@ -107,8 +121,8 @@ namespace fennerix.Tests.App
 
 		/// <summary>
 		/// One start as Main does it. The initialize-info dialog, once it shows the terms, is
-		/// accepted or declined; a message box (the failed download's alert) is dismissed. A start
-		/// that succeeds is quit again through the application.
+		/// accepted or declined; a message box (the failed download's alert) is dismissed with a
+		/// click. A start that succeeds is quit again through the application.
 		/// </summary>
 		Start Run(bool accept)
 		{
@@ -123,9 +137,12 @@ namespace fennerix.Tests.App
 				timer.Tick += (o, e) => {
 					foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
 					{
-						if (f is MessageBoxForm && f.Visible)
+						if (f is MessageBoxForm && f.Visible && !start.AlertClicked)
 						{
-							f.AcceptButton.PerformClick();
+							start.AlertClicked = true;
+							var button = (Control)f.AcceptButton;
+							var point = button.PointToScreen(new System.Drawing.Point(button.Width / 2, button.Height / 2));
+							Process.Start("xdotool", $"mousemove {point.X} {point.Y} click 1");
 						}
 						else if (f is InitializeInfoDownloadForm && f.Visible)
 						{
