@@ -1,9 +1,11 @@
 /*
  * Stand-in for the Windows system libraries (not part of the program): on hosts without Windows,
  * fennerix.exe.config maps user32.dll, gdi32.dll, kernel32.dll's Global* functions, shell32.dll
- * and ole32.dll to this library. It implements only the entry points fennerix calls, with plain
- * answers: a one-slot OLE clipboard, registered clipboard format names, font smoothing on, no
- * key down, SendMessage 0, and shell, icon, cursor and COM class calls that fail.
+ * and ole32.dll to this library; Mono's own CoCreateInstance (behind `new` on a ComImport class)
+ * finds it as libole32.so on the LD_LIBRARY_PATH that stubs/run sets. It implements only the entry
+ * points fennerix calls, with plain answers: a one-slot OLE clipboard, registered clipboard format
+ * names, font smoothing on, no key down, SendMessage 0, a shell folder picker that answers the
+ * folder named by FENNERIX_PICK_FOLDER, and shell, icon, cursor and other COM class calls that fail.
  * Build: gcc -shared -fPIC -o libwin32stub.so win32stub.c -lpthread
  */
 #include <malloc.h>
@@ -11,6 +13,7 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 
 typedef int32_t HRESULT;
 typedef int32_t BOOL;
@@ -21,6 +24,9 @@ typedef void *HANDLE;
 #define S_OK ((HRESULT)0)
 #define E_FAIL ((HRESULT)0x80004005)
 #define E_INVALIDARG ((HRESULT)0x80070057)
+#define E_NOINTERFACE ((HRESULT)0x80004002)
+#define E_OUTOFMEMORY ((HRESULT)0x8007000E)
+#define HRESULT_FROM_WIN32_ERROR_CANCELLED ((HRESULT)0x800704C7)
 #define REGDB_E_CLASSNOTREG ((HRESULT)0x80040154)
 #define DRAGDROP_S_CANCEL ((HRESULT)0x00040101)
 #define SPI_GETFONTSMOOTHING 0x004A
@@ -76,11 +82,179 @@ HRESULT DoDragDrop(IUnknown *dataObject, IUnknown *dropSource, UINT okEffects, U
     return DRAGDROP_S_CANCEL;
 }
 
+/* ---- ole32/shell: the shell folder picker (FileOpenDialog), the one class CoCreateInstance knows.
+   Show picks the folder named by FENNERIX_PICK_FOLDER at once; unset or not a folder, it answers
+   cancelled. GetFolder then hands back a shell item whose display name is that path. ---- */
+
+typedef struct {
+    uint32_t data1;
+    uint16_t data2, data3;
+    uint8_t data4[8];
+} GUID;
+
+static const GUID IID_IUnknown = {0x00000000, 0x0000, 0x0000, {0xC0, 0, 0, 0, 0, 0, 0, 0x46}};
+static const GUID CLSID_FileOpenDialog = {0xDC1C5A9C, 0xE88A, 0x4DDE, {0xA5, 0xA1, 0x60, 0xF8, 0x2A, 0x20, 0xAE, 0xF7}};
+static const GUID IID_IModalWindow = {0xB4DB1657, 0x70D7, 0x485E, {0x8E, 0x3E, 0x6F, 0xCB, 0x5A, 0x5C, 0x18, 0x02}};
+static const GUID IID_IFileDialog = {0x42F85136, 0xDB7E, 0x439C, {0x85, 0xF1, 0xE4, 0x07, 0x5D, 0x13, 0x5F, 0xC8}};
+static const GUID IID_IFileOpenDialog = {0xD57C7288, 0xD4AD, 0x4768, {0xBE, 0x02, 0x9D, 0x96, 0x95, 0x32, 0xD9, 0x60}};
+static const GUID IID_IShellItem = {0x43826D1E, 0xE718, 0x42EE, {0xBC, 0x55, 0xA1, 0xE2, 0x61, 0xC3, 0x7B, 0xFE}};
+
+/* The dialog and its shell item: a reference count and a path (the dialog's once Show picked it). */
+typedef struct {
+    const void *lpVtbl;
+    int refs;
+    UINT options;
+    char *path;
+} ShellObject;
+
+/* Vtables in the order of src/fennerix/IFileOpenDialog.cs (IModalWindow, IFileDialog, then
+   IFileOpenDialog) and IShellItem.cs after IUnknown's three; slots the program never calls are empty. */
+typedef struct {
+    IUnknownVtbl unknown;
+    HRESULT (*Show)(ShellObject *self, HANDLE owner);
+    void *SetFileTypes, *SetFileTypeIndex, *GetFileTypeIndex, *Advise, *Unadvise;
+    HRESULT (*SetOptions)(ShellObject *self, UINT options);
+    HRESULT (*GetOptions)(ShellObject *self, UINT *options);
+    void *SetDefaultFolder, *SetFolder;
+    HRESULT (*GetFolder)(ShellObject *self, ShellObject **item);
+    void *GetCurrentSelection, *SetFileName, *GetFileName, *SetTitle, *SetOkButtonLabel, *SetFileNameLabel,
+        *GetResult, *AddPlace, *SetDefaultExtension, *Close, *SetClientGuid, *ClearClientData, *SetFilter,
+        *GetResults, *GetSelectedItems;
+} FileOpenDialogVtbl;
+
+typedef struct {
+    IUnknownVtbl unknown;
+    void *BindToHandler, *GetParent;
+    HRESULT (*GetDisplayName)(ShellObject *self, UINT sigdn, WCHAR **name);
+    void *GetAttributes, *Compare;
+} ShellItemVtbl;
+
+static const FileOpenDialogVtbl g_dialogVtbl;
+static const ShellItemVtbl g_itemVtbl;
+
+static ShellObject *newShellObject(const void *vtbl, const char *path)
+{
+    ShellObject *object = calloc(1, sizeof(ShellObject));
+    if (object) {
+        object->lpVtbl = vtbl;
+        object->refs = 1;
+        object->path = path ? strdup(path) : NULL;
+    }
+    return object;
+}
+
+static HRESULT shellQueryInterface(IUnknown *self, const void *riid, void **ppv)
+{
+    int dialog = ((ShellObject *)self)->lpVtbl == &g_dialogVtbl;
+    if (!memcmp(riid, &IID_IUnknown, sizeof(GUID)) ||
+        (dialog && (!memcmp(riid, &IID_IModalWindow, sizeof(GUID)) || !memcmp(riid, &IID_IFileDialog, sizeof(GUID)) ||
+                    !memcmp(riid, &IID_IFileOpenDialog, sizeof(GUID)))) ||
+        (!dialog && !memcmp(riid, &IID_IShellItem, sizeof(GUID)))) {
+        self->lpVtbl->AddRef(self);
+        *ppv = self;
+        return S_OK;
+    }
+    *ppv = NULL;
+    return E_NOINTERFACE;
+}
+
+static UINT shellAddRef(IUnknown *self)
+{
+    return __atomic_add_fetch(&((ShellObject *)self)->refs, 1, __ATOMIC_SEQ_CST);
+}
+
+static UINT shellRelease(IUnknown *self)
+{
+    ShellObject *object = (ShellObject *)self;
+    int refs = __atomic_sub_fetch(&object->refs, 1, __ATOMIC_SEQ_CST);
+    if (refs == 0) {
+        free(object->path);
+        free(object);
+    }
+    return refs;
+}
+
+static HRESULT dialogShow(ShellObject *self, HANDLE owner)
+{
+    const char *folder = getenv("FENNERIX_PICK_FOLDER");
+    struct stat info;
+    if (!folder || stat(folder, &info) != 0 || !S_ISDIR(info.st_mode))
+        return HRESULT_FROM_WIN32_ERROR_CANCELLED;
+    free(self->path);
+    self->path = strdup(folder);
+    return self->path ? S_OK : E_OUTOFMEMORY;
+}
+
+static HRESULT dialogSetOptions(ShellObject *self, UINT options)
+{
+    self->options = options;
+    return S_OK;
+}
+
+static HRESULT dialogGetOptions(ShellObject *self, UINT *options)
+{
+    *options = self->options;
+    return S_OK;
+}
+
+static HRESULT dialogGetFolder(ShellObject *self, ShellObject **item)
+{
+    *item = self->path ? newShellObject(&g_itemVtbl, self->path) : NULL;
+    return *item ? S_OK : E_FAIL;
+}
+
+/* The path as UTF-16 in malloc'd memory: Mono frees an out LPWStr with g_free, which is free. */
+static HRESULT itemGetDisplayName(ShellObject *self, UINT sigdn, WCHAR **name)
+{
+    const unsigned char *s = (const unsigned char *)self->path;
+    WCHAR *out = malloc((strlen(self->path) + 1) * sizeof(WCHAR));
+    *name = out;
+    if (!out)
+        return E_OUTOFMEMORY;
+    while (*s) {
+        /* UTF-8 to UTF-16: a lead byte and its continuation bytes, astral planes as surrogate pairs */
+        int extra = *s >= 0xF0 ? 3 : *s >= 0xE0 ? 2 : *s >= 0xC0 ? 1 : 0;
+        uint32_t c = *s++ & (0x7F >> extra);
+        for (; extra > 0 && (*s & 0xC0) == 0x80; extra--)
+            c = (c << 6) | (*s++ & 0x3F);
+        if (c >= 0x10000) {
+            *out++ = (WCHAR)(0xD800 | ((c - 0x10000) >> 10));
+            c = 0xDC00 | (c & 0x3FF);
+        }
+        *out++ = (WCHAR)c;
+    }
+    *out = 0;
+    return S_OK;
+}
+
+static const FileOpenDialogVtbl g_dialogVtbl = {
+    {shellQueryInterface, shellAddRef, shellRelease},
+    .Show = dialogShow,
+    .SetOptions = dialogSetOptions,
+    .GetOptions = dialogGetOptions,
+    .GetFolder = dialogGetFolder,
+};
+
+static const ShellItemVtbl g_itemVtbl = {
+    {shellQueryInterface, shellAddRef, shellRelease},
+    .GetDisplayName = itemGetDisplayName,
+};
+
 HRESULT CoCreateInstance(const void *clsid, IUnknown *outer, UINT context, const void *iid, void **ppv)
 {
-    if (ppv)
-        *ppv = NULL;
-    return REGDB_E_CLASSNOTREG;
+    IUnknown *dialog;
+    HRESULT hr;
+    if (!ppv)
+        return E_INVALIDARG;
+    *ppv = NULL;
+    if (memcmp(clsid, &CLSID_FileOpenDialog, sizeof(GUID)))
+        return REGDB_E_CLASSNOTREG;
+    dialog = (IUnknown *)newShellObject(&g_dialogVtbl, NULL);
+    if (!dialog)
+        return E_OUTOFMEMORY;
+    hr = shellQueryInterface(dialog, iid, ppv);
+    shellRelease(dialog);
+    return hr;
 }
 
 /* ---- kernel32: Global* over malloc'd blocks (Mono's Marshal.AllocHGlobal is malloc) ----
