@@ -82,6 +82,32 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
+		public void SeveralItemsAreDownloadedIntoTheFolderThePickerAnswers()
+		{
+			var bucket = ProgramRun.UniqueName("pick");
+			var data = ProgramRun.RandomBytes(100000);
+			ProgramRun.S3("PUT", "/" + bucket);
+			ProgramRun.S3("PUT", "/" + bucket + "/f.bin", data);
+			ProgramRun.S3("PUT", "/" + bucket + "/folder/");
+			ProgramRun.S3("PUT", "/" + bucket + "/folder/g.txt", new byte[] { 5, 6 });
+			// The folder the shell folder picker's stand-in answers.
+			Environment.SetEnvironmentVariable("FENNERIX_PICK_FOLDER", m_folder);
+			try {
+				ProgramRun.Run(application => {
+					var form = ProgramRun.OpenForm(application, "picked");
+					ProgramRun.Activate(form, bucket);
+					ProgramRun.Field<StorageListView>(form, "listView").SelectAll();
+					typeof(StorageForm).GetMethod("Download", BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(form, null);
+					ProgramRun.WaitForQueue(form, StorageRequestState.Completed);
+				});
+			} finally {
+				Environment.SetEnvironmentVariable("FENNERIX_PICK_FOLDER", null);
+			}
+			Assert.Equal(data, File.ReadAllBytes(System.IO.Path.Combine(m_folder, "f.bin")));
+			Assert.Equal(new byte[] { 5, 6 }, File.ReadAllBytes(System.IO.Path.Combine(m_folder, "folder", "g.txt")));
+		}
+
+		[Fact]
 		public void ItemsAreCopiedAndMovedBetweenTwoAccounts()
 		{
 			var from = ProgramRun.UniqueName("from");
