@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace fennerix
@@ -38,6 +39,21 @@ namespace fennerix
                 Columns.Add("");
             }
             UpdateItemSize();
+            // Mono's ListView starts a box selection, not an item drag, when a Details row is
+            // pressed in the first column beside the item's text (a blank never drawn here), so
+            // once its item control has taken a press on an item, the box selection is called off.
+            var itemControl = typeof(ListView).GetField("item_control", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(this) as Control;
+            var boxSelectMode = itemControl?.GetType().GetField("box_select_mode", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (boxSelectMode != null)
+            {
+                itemControl.MouseDown += (sender, e) =>
+                {
+                    if (GetItemAt(e.X, e.Y) != null)
+                    {
+                        boxSelectMode.SetValue(itemControl, Enum.ToObject(boxSelectMode.FieldType, 0));
+                    }
+                };
+            }
         }
 
         /// <summary>
