@@ -9,8 +9,8 @@ namespace fennerix
     /// Reads a COM data object through the Windows Forms interface, as Windows Forms' own
     /// DataObject(object) does on Windows: a format name is registered as a clipboard format and
     /// its TYMED_HGLOBAL medium is read into a MemoryStream. Mono's DataObject(object) only keeps
-    /// the object under its type name, so pasting uses this reader where Windows is absent. Only
-    /// the members the paste and drop paths call are implemented.
+    /// the object under its type name, so pasting and dragging use this reader where Windows is
+    /// absent. Only the members the paste and drag paths call are implemented.
     /// </summary>
     class ComDataObjectReader : System.Windows.Forms.IDataObject
     {
@@ -19,6 +19,11 @@ namespace fennerix
         public ComDataObjectReader(IDataObject data)
         {
             m_data = data;
+        }
+
+        public IDataObject ComDataObject
+        {
+            get { return m_data; }
         }
 
         public bool GetDataPresent(string format)
@@ -83,9 +88,12 @@ namespace fennerix
             throw new NotSupportedException();
         }
 
+        /// <summary>
+        /// Mono's DoDragDrop asks for the formats to name them to other programs; none is named.
+        /// </summary>
         public string[] GetFormats(bool autoConvert)
         {
-            throw new NotSupportedException();
+            return new string[0];
         }
 
         public void SetData(object data)

@@ -478,7 +478,9 @@ namespace fennerix
                 this.m_dragging = true;
                 this.m_draggingDataObject = dataObject;
                 this.m_draggingOverEffect = new DragDropEffects?();
-                var effect = DoDragDrop(dataObject, DragDropEffects.Copy | DragDropEffects.Move);
+                // Mono's drag within the program hands a Windows Forms data object to the drop
+                // target as it is, but a COM one only under its type name: off Windows a reader goes.
+                var effect = DoDragDrop(Environment.OSVersion.Platform == PlatformID.Win32NT ? (object)dataObject : new ComDataObjectReader(dataObject), DragDropEffects.Copy | DragDropEffects.Move);
                 // A drop on the recycle bin deletes the dragged items, but only after the user
                 // confirms.
                 if (dataObject.IsRecycleBin)
@@ -588,7 +590,8 @@ namespace fennerix
             var storageItem = this.DropTarget(base.PointToClient(new Point(drgevent.X, drgevent.Y)));
             if (storageItem != null)
             {
-                var rawData = (System.Runtime.InteropServices.ComTypes.IDataObject)drgevent.Data;
+                // Off Windows the data is the reader OnItemDrag gave DoDragDrop.
+                var rawData = drgevent.Data is ComDataObjectReader reader ? reader.ComDataObject : (System.Runtime.InteropServices.ComTypes.IDataObject)drgevent.Data;
                 this.ProcessReceivedDataObject(rawData, storageItem, (drgevent.Effect & DragDropEffects.Move) != 0);
             }
         }
@@ -616,9 +619,12 @@ namespace fennerix
 
         private void ProcessDragOver(DragEventArgs drgevent)
         {
-            // In the drag key state, bit 8 is Control and bit 4 is Shift.
-            bool flag = (drgevent.KeyState & 8) != 0;
-            bool flag2 = (drgevent.KeyState & 4) != 0;
+            // In the drag key state, bit 8 is Control and bit 4 is Shift. Mono's drag events carry
+            // no key state, so off Windows it comes from the modifier keys.
+            var keyState = Environment.OSVersion.Platform == PlatformID.Win32NT ? drgevent.KeyState
+                : ((ModifierKeys & Keys.Control) != 0 ? 8 : 0) | ((ModifierKeys & Keys.Shift) != 0 ? 4 : 0);
+            bool flag = (keyState & 8) != 0;
+            bool flag2 = (keyState & 4) != 0;
             // Holding both keys refuses the drop, matching the copy hook rule in
             // CurrentDraggingEffectForCopyHook.
             if (flag && flag2)
@@ -657,8 +663,9 @@ namespace fennerix
             }
             // While a drag hovers, the selection shows the saved selection plus the item under the
             // pointer. toIndex is -1 when there is no target, so only the saved indices stay
-            // selected.
-            if (this.m_saveSelectedIndices != null)
+            // selected. It is set only when it changes: under Mono's drag, each EndUpdate lays the
+            // list out again and brings another drag-over at once, without end.
+            if (this.m_saveSelectedIndices != null && Enumerable.Range(0, this.ItemCount()).Any(i => Items[i].Selected != (i == toIndex || this.m_saveSelectedIndices.Contains(i))))
             {
                 base.BeginUpdate();
                 for (int i = 0; i < this.ItemCount(); i++)

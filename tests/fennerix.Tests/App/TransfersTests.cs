@@ -110,6 +110,40 @@ namespace fennerix.Tests.App
 			Assert.Equal(new byte[] { 2 }, ProgramRun.Get(to + "/moved.txt"));
 		}
 
+		/// <summary>
+		/// A file dragged from one storage window onto a folder row of another is copied into that
+		/// folder, through the toolkit's own drag loop: inside it the pointer moves onto the row,
+		/// and the source lets go once, when the target has answered.
+		/// </summary>
+		[Fact]
+		public void FileDraggedOntoAFolderRowOfAnotherAccountIsCopiedIntoIt()
+		{
+			var from = ProgramRun.UniqueName("dragfrom");
+			var to = ProgramRun.UniqueName("dragto");
+			ProgramRun.S3("PUT", "/" + from);
+			ProgramRun.S3("PUT", "/" + to);
+			ProgramRun.S3("PUT", "/" + from + "/dragged.txt", new byte[] { 3 });
+			ProgramRun.S3("PUT", "/" + to + "/inner/");
+			ProgramRun.Run(application => {
+				var fromForm = ProgramRun.OpenForm(application, "drag-from");
+				var toForm = ProgramRun.OpenForm(application, "drag-to");
+				ProgramRun.Activate(fromForm, from);
+				ProgramRun.Activate(toForm, to);
+				var source = ProgramRun.Field<StorageListView>(fromForm, "listView");
+				var target = ProgramRun.Field<StorageListView>(toForm, "listView");
+				source.SetSelection(new List<int> { 0 });
+				var row = target.PointToScreen(target.GetItemRect(0).Location + new System.Drawing.Size(20, 5));
+				source.BeginInvoke(new Action(() => Cursor.Position = row));
+				var letGo = DragAction.Drop;
+				source.QueryContinueDrag += (sender, e) => { e.Action = letGo; letGo = DragAction.Continue; };
+				typeof(StorageListView).GetMethod("OnItemDrag", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(source, new object[] { new ItemDragEventArgs(MouseButtons.Left) });
+				ProgramRun.WaitForQueue(toForm, StorageRequestState.Completed);
+			});
+			Assert.Equal(new[] { "dragged.txt" }, ProgramRun.ObjectKeys(from));
+			Assert.Equal(new[] { "inner/", "inner/dragged.txt" }, ProgramRun.ObjectKeys(to));
+			Assert.Equal(new byte[] { 3 }, ProgramRun.Get(to + "/inner/dragged.txt"));
+		}
+
 		[Fact]
 		public void CopyOverAnExistingNameAsks_SkipKeepsIt_OverwriteForAllReplacesBoth()
 		{
