@@ -113,16 +113,16 @@ namespace LibS3
 				endPoint = endPoint.Substring(0, endPoint.Length - 1);
 			}
 
-			// Prefixes checked in order: "s3-" and "s3." must start the host, "s3.dualstack" may
-			// appear anywhere, so for "s3.dualstack.ap-south-1.amazonaws.com" skip 12 then moves
-			// past "s3.dualstack" and its dot.
+			// Prefixes checked in order: "s3-" and "s3." (but not "s3.dualstack") must start the
+			// host, "s3.dualstack" may appear anywhere, so for "s3.dualstack.ap-south-1.amazonaws.com"
+			// skip 13 then moves past "s3.dualstack" and its dot.
 			var skip = 3;
 			var regionStartIndex = endPoint.IndexOf("s3-");
 			if (regionStartIndex != 0) {
 				skip = 3;
 				regionStartIndex = endPoint.IndexOf("s3.");
-				if (regionStartIndex != 0) {
-					skip = 12;
+				if (regionStartIndex != 0 || endPoint.StartsWith("s3.dualstack")) {
+					skip = 13;
 					regionStartIndex = endPoint.IndexOf("s3.dualstack");
 				}
 			}

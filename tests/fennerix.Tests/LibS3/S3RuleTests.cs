@@ -36,6 +36,17 @@ namespace fennerix.Tests.LibS3Tests
 		}
 
 		/// <summary>
+		/// An Amazon S3 account signs for the region its end point names, dual-stack ones included.
+		/// </summary>
+		[Fact]
+		public void RegionNameComesFromEndPoint()
+		{
+			Assert.Equal("eu-west-1", S3.ExtractRegionNameFrom("https://s3-eu-west-1.amazonaws.com/"));
+			Assert.Equal("ap-south-1", S3.ExtractRegionNameFrom("s3.dualstack.ap-south-1.amazonaws.com"));
+			Assert.Equal("ap-south-1", S3.ExtractRegionNameFrom("photos.s3.dualstack.ap-south-1.amazonaws.com"));
+		}
+
+		/// <summary>
 		/// Key names with spaces, '+', '%' and non-ASCII letters reach the server as written.
 		/// </summary>
 		[Fact]
