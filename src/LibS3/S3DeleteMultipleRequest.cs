@@ -34,9 +34,9 @@ namespace LibS3 {
 
       var deleteResult = XmlToDeleteResult(xmlbody);
       // Only the first per-key error is raised, but the full result is kept. Result is readable
-      // only after such a failure; before that it throws, because m_deleteResult is still null.
+      // once a reply has been read; before that it throws, because m_deleteResult is still null.
+      m_deleteResult = deleteResult;
       if (deleteResult.Errors.Length > 0) {
-        m_deleteResult = deleteResult;
         var error = deleteResult.Errors.First();
         throw new S3Error(error.Code, error.Message, "", "");
       }

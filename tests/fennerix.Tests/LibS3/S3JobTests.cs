@@ -143,6 +143,21 @@ namespace fennerix.Tests.LibS3Tests
 			Assert.Equal(new[] { "b.txt" }, (await List(bucket, "/")).Select(f => f.Name).ToArray());
 		}
 
+		/// <summary>
+		/// A multi-object delete, as a folder delete sends it, gives the deleted keys as its result.
+		/// </summary>
+		[Fact]
+		public async Task DeleteMultipleGivesDeletedKeys()
+		{
+			var bucket = await NewBucket(Compatible(), "delete-multiple");
+			await Upload(bucket, new byte[] { 1 }, "/a.txt");
+			await Upload(bucket, new byte[] { 1 }, "/b.txt");
+			var request = new S3DeleteMultipleRequest(new S3Info(true, "k", "s", false, "127.0.0.1", int.Parse(Port), "us-east-1"));
+			await request.Request(bucket.Name(), bucket.RegionName(), new[] { "a.txt", "b.txt" });
+			Assert.Equal(new[] { "a.txt", "b.txt" }, request.Result.Deleteds.OrderBy(k => k));
+			Assert.Empty(await List(bucket, "/"));
+		}
+
 		[Fact]
 		public async Task DeleteBucketWithContent()
 		{
