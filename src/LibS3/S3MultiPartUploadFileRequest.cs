@@ -66,12 +66,16 @@ namespace LibS3 {
           await UploadPart();
         });
 
-        // Response is set only when at least one part was sent; an empty stream leaves it null and
-        // .Value throws here.
+        // Response is set once the parts are sent; an empty stream goes as one empty part.
         return m_partContext.Response.Value;
       }
-      catch (Exception) {
+      catch (Exception e) {
         S3Logger.Debug("MPUpload:request uploadId failed(invalid xml)");
+        // Once an upload id is held, the parts already stored are dropped by an abort, off the
+        // caller's thread as its retries wait.
+        if (m_partContext != null) {
+          await Task.Run(() => requestAbort(new S3Error(e)));
+        }
         throw;
       }
     }
@@ -80,9 +84,9 @@ namespace LibS3 {
       var mutex = m_mutex;
       var context = m_partContext;
       S3RestResponse? res = null;
-      while (context.SendedSize < context.UploadStream.Size) {
+      while (context.SendedSize < context.UploadStream.Size || context.Part == 0) {
         // Every part is the minimum part size; only the last may be shorter. Example: 25 MB goes
-        // as 10, 10 and 5 MB in parts 1 to 3.
+        // as 10, 10 and 5 MB in parts 1 to 3, and an empty stream as one empty part 1.
         long partSize = MIN_SINGLE_PART_SIZE;
         long size = Math.Min(partSize, context.UploadStream.Size - context.SendedSize);
         // Part numbers start at 1 and must match the order of ETags sent at completion.
@@ -150,6 +154,11 @@ namespace LibS3 {
 
       S3Logger.Debug("MPUpload:request complete");
       S3RestResponse res = await RequestRest("POST", regionName, path, requestBody, headers, false);
+      // A 200 reply may still carry an Error body when the server failed to join the parts.
+      S3XmlDocument doc = ToXml(res.Body);
+      if (doc.SelectSingleNode("/Error", false) != null) {
+        throw new S3Error(doc);
+      }
     }
 
     /// <summary>
@@ -187,7 +196,7 @@ namespace LibS3 {
       public int AbortRepeat;
     }
 
-    async void requestAbort(S3Error error) {
+    async Task requestAbort(S3Error error) {
       // Up to four tries, as AbortRepeat counts from 0 through 3, with a 3 second wait after each
       // failure.
       while (m_partContext.AbortRepeat <= 3) { 

@@ -108,6 +108,33 @@ namespace fennerix.Tests.LibS3Tests
 		}
 
 		/// <summary>
+		/// A source that fails after the first part, as a copy from another storage may: the
+		/// upload reports the failure and is aborted, so no part stays stored.
+		/// </summary>
+		[Fact]
+		public async Task UploadMultipartFailureAbortsUpload()
+		{
+			var bucket = await NewBucket(Compatible(), "multipart-abort");
+			var stream = new FailingStream { Size = S3PartUploadFileRequest.MIN_SINGLE_PART_SIZE + 1 };
+			var error = await Assert.ThrowsAsync<S3Error>(() => Call<S3UploadFileResponse?>(done => bucket.Upload(stream, "/big.bin", (r, res, e) => done(res, e))));
+			Assert.Equal("source lost", error.S3Message);
+			using (var http = new HttpClient()) {
+				Assert.DoesNotContain("<Upload>", await http.GetStringAsync(EndPoint + "/" + bucket.Name() + "?uploads"));
+			}
+		}
+
+		class FailingStream : S3UploadStream
+		{
+			int m_reads;
+			public long Size { get; set; }
+			public Lib.Data Read(int size)
+			{
+				if (m_reads++ == 1) throw new IOException("source lost");
+				return new Lib.Data(new byte[size]);
+			}
+		}
+
+		/// <summary>
 		/// The downloaded file holds the object and is closed afterwards.
 		/// </summary>
 		[Fact]
