@@ -58,8 +58,9 @@ namespace LibS3 {
       m_rest = new S3Rest(m_s3Info);
       m_completed = false;
       S3RestResponse res = await m_rest.Request(method, regionName, path, body, headers, downloadStream);
-      // Clearing this before the status check means IsRequested is false again even when an error
-      // is thrown.
+      // Released and cleared before the status check, so IsRequested is false again even when an
+      // error is thrown.
+      m_rest.Cleanup();
       m_rest = null;
       m_completed = true;
 
@@ -86,8 +87,7 @@ namespace LibS3 {
     /// 処理終了後のキャンセル後始末を行う。
     /// </summary>
     public virtual void Cleanup() {
-      // Reaches only a transfer still running; after completion m_rest is null and nothing is
-      // released here.
+      // Reaches only a transfer still running or failed; a completed one was released as it ended.
       if (m_rest != null) {
         m_rest.Cleanup();
       }

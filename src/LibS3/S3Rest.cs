@@ -110,10 +110,11 @@ namespace LibS3 {
       }
 
       m_cancel = new System.Threading.CancellationTokenSource();
+      HttpResponseMessage response = null;
       try {
         // ResponseHeadersRead lets the body be read in chunks below, so download progress can be
         // tracked.
-        var response = await m_httpClient.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, m_cancel.Token);
+        response = await m_httpClient.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, m_cancel.Token);
 
         long? contentLength = response.Content.Headers.ContentLength;
 
@@ -141,8 +142,10 @@ namespace LibS3 {
         return BuildRestResponse(response);
       }
       finally {
-        // Cleared after the send so Abort does nothing on a finished request.
+        // Cleared after the send so Abort does nothing on a finished request. Disposing the
+        // response releases its connection, whether the body was read to the end or not.
         m_cancel = null;
+        response?.Dispose();
       }
     }
 
