@@ -128,16 +128,17 @@ namespace LibS3 {
     #region protected method
 
     protected Data SHA256(Data data) {
-     SHA256CryptoServiceProvider crypto = new SHA256CryptoServiceProvider();
-     return new Data(crypto.ComputeHash(data.Bytes));
+     using (SHA256CryptoServiceProvider crypto = new SHA256CryptoServiceProvider()) {
+      return new Data(crypto.ComputeHash(data.Bytes));
+     }
     }
     protected string SHA256(string text) {
       return ToHexString(SHA256(new Data(Encoding.UTF8.GetBytes(text))));
     }
     protected Data HMAC_SHA256(Data key, Data data) {
-      HMACSHA256 crypto = new HMACSHA256(key.Bytes);
-
-      return new Data(crypto.ComputeHash(data.Bytes));
+      using (HMACSHA256 crypto = new HMACSHA256(key.Bytes)) {
+        return new Data(crypto.ComputeHash(data.Bytes));
+      }
     }
     protected Data HMAC_SHA256(Data key, string text) {
       return HMAC_SHA256(key, new Data(Encoding.UTF8.GetBytes(text)));
@@ -147,10 +148,11 @@ namespace LibS3 {
     /// 指定されたデータのMD5ハッシュを計算します。
     /// </summary>
     protected string MD5String(Data data) {
-      MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-      var hashed = md5.ComputeHash(data.Bytes);
-      var encoded = System.Convert.ToBase64String(hashed);
-      return encoded;
+      using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider()) {
+        var hashed = md5.ComputeHash(data.Bytes);
+        var encoded = System.Convert.ToBase64String(hashed);
+        return encoded;
+      }
     }
 
     protected string UriEncode(string text, bool encodedSlash) {
