@@ -20,7 +20,7 @@ namespace LibS3 {
     /// </summary>
     public static S3EndPoint Default(string language) {
       foreach (var endpoint in All) {
-        if (endpoint.LanguageDefault == language) {
+        if (language != null && endpoint.LanguageDefault == language) {
           return endpoint;
         }
       }
