@@ -26,9 +26,10 @@ namespace LibS3 {
       StringList xml = new StringList();
       xml.Add("<AccessControlPolicy>");
       xml.Add(" <Owner>");
-      // Owner and grant values are joined into the XML without escaping.
+      // Display names and e-mail addresses are XML-escaped; a missing display name gives an
+      // empty element.
       xml.Add("  <ID>" + acl.Owner.ID + "</ID>");
-      xml.Add("  <DisplayName>" + acl.Owner.DisplayName + "</DisplayName>");
+      xml.Add("  <DisplayName>" + S3XML.Escape(acl.Owner.DisplayName ?? "") + "</DisplayName>");
       xml.Add(" </Owner>");
       xml.Add(" <AccessControlList>");
       xml.AddRange(GrantsToXML(acl.Grants));
@@ -83,10 +84,10 @@ namespace LibS3 {
       switch (grantee.Type) {
         case ACL.GranteeType.User:
           ACL.GranteeUser user = grantee.AsUser();
-          return "   <ID>" + user.ID + "</ID> <DisplayName>" + user.DisplayName + "</DisplayName>";
+          return "   <ID>" + user.ID + "</ID> <DisplayName>" + S3XML.Escape(user.DisplayName ?? "") + "</DisplayName>";
         case ACL.GranteeType.EMail:
           ACL.GranteeEMail email = grantee.AsEMail();
-          return "   <EmailAddress>" + email.EMail + "</EmailAddress>";
+          return "   <EmailAddress>" + S3XML.Escape(email.EMail) + "</EmailAddress>";
         case ACL.GranteeType.Group:
           ACL.GranteeGroup group = grantee.AsGroup();
           return "   <URI>" + group.Group.StringValue() + "</URI>";
