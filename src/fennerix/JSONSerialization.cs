@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Text;
@@ -92,7 +93,7 @@ namespace fennerix
                     string name = GetString();
                     ThrowIf(IsLast() || !SkipSpaces(), "オブジェクトの名前の後で中断");
                     ThrowIf(!Matches(":"), "オブジェクトの名前のコロン無し");
-                    ThrowIf(!SkipSpaces(), "オブジェクトの名前のコロンの後で中断");
+                    ThrowIf(IsLast() || !SkipSpaces(), "オブジェクトの名前のコロンの後で中断");
                     // A repeated name overwrites the earlier value, so the last occurrence wins.
                     obj[name] = GetValue(true);
                 }
@@ -102,7 +103,7 @@ namespace fennerix
                 List<object> lst = new List<object>();
                 ThrowIf(!MoveNext() || !SkipSpaces(), "配列が途中で中断");
                 while (true) {
-                    ThrowIf(IsLast(), "配列が途中で中断");
+                    ThrowIf(IsLast() || !SkipSpaces(), "配列が途中で中断");
                     if (Matches("]")) {
                         return lst;
                     } else if (Matches(",")) {
@@ -138,11 +139,11 @@ namespace fennerix
                         // A number that fits in Int32 comes back as int, anything else as double.
                         // For example, "42" gives int 42, while "3000000000" and "1.5" give
                         // double.
-                        if (int.TryParse(s, out i)) {
+                        if (int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out i)) {
                             return i;
                         }
                         double d;
-                        if (double.TryParse(s, out d)) {
+                        if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) {
                             return d;
                         }
                     }
@@ -305,14 +306,14 @@ namespace fennerix
                     if (!Digits()) {
                         return StringError();
                     }
-                    if (Next(i) == 'e' || Next(i) == 'E') {
+                }
+                if (Next(i) == 'e' || Next(i) == 'E') {
+                    ++i;
+                    if (Next(i) == '+' || Next(i) == '-') {
                         ++i;
-                        if (Next(i) == '+' || Next(i) == '-') {
-                            ++i;
-                        }
-                        if (!Digits()) {
-                            return StringError();
-                        }
+                    }
+                    if (!Digits()) {
+                        return StringError();
                     }
                 }
                 return StringBuild();

@@ -17,13 +17,23 @@ namespace fennerix.Tests.App
 		[Fact]
 		public void JSONReadsWhatItWrites()
 		{
-			var text = "{\"s\": \"a \\\"q\\\" \\\\ /\\n\\t日本\", \"i\": -42, \"d\": 1.5, \"big\": 3000000000, \"t\": true, \"f\": false, \"n\": null,\n \"o\": {\"a\": [1, \"x\", {\"k\": []}]}}";
-			var json = new JSON(new Lib.Data(text));
-			var again = new JSON(new Lib.Data(json.ToString()));
+			// Tabs between tokens, a \u escape, an exponent without a fraction and a pretty-printed
+			// array, read where the culture writes numbers with a decimal comma.
+			var text = "{\"s\": \"a \\\"q\\\" \\\\ /\\n\\t日本\\u004C\",\t\"i\": -42, \"d\": 1.5, \"e\": 1e5, \"big\": 3000000000, \"t\": true, \"f\": false, \"n\": null,\n \"o\": {\"a\": [\n\t1 ,\n\t\"x\",\n\t{\"k\": [ ]}\n]}}";
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			JSON json, again;
+			try {
+				json = new JSON(new Lib.Data(text));
+				again = new JSON(new Lib.Data(json.ToString()));
+			} finally {
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 			Assert.Equal(json.ToString(), again.ToString());
-			Assert.Equal("a \"q\" \\ /\n\t日本", again["s"].String());
+			Assert.Equal("a \"q\" \\ /\n\t日本L", again["s"].String());
 			Assert.Equal(-42, again["i"].Int());
 			Assert.Equal(1.5, again["d"].Double());
+			Assert.Equal(100000.0, again["e"].Double());
 			Assert.Equal(3000000000.0, again["big"].Double());
 			Assert.True(again["t"].Bool());
 			Assert.False(again["f"].Bool());
@@ -49,6 +59,7 @@ namespace fennerix.Tests.App
 			Assert.Equal(1, error.Line);
 			Assert.Equal(7, error.Column);
 			Assert.Throws<InvalidJSONException>(() => new JSON(new Lib.Data("[1]")));
+			Assert.Throws<InvalidJSONException>(() => new JSON(new Lib.Data("{\"a\":")));
 
 			var json = new JSON(new Lib.Data("{\"s\": \"1\", \"i\": 1}"));
 			Assert.Throws<InvalidJSONException>(() => json["s"].Int());
