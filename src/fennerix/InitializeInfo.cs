@@ -153,19 +153,19 @@ namespace fennerix
             string ver23 = 3 <= values2.Length ? values2[2] : "0";
             string ver21b = AssemblyVersion.Build;
 
-            // A true result needs only one field of the latest version to be greater. A smaller
-            // field does not return false; checking just moves to the next field.
-            if (string.Compare(ver21, ver11) < 0)
+            // The first field that differs decides: greater in the latest version is an update,
+            // smaller is not.
+            if (string.Compare(ver21, ver11) != 0)
             {
-                return true;
+                return string.Compare(ver21, ver11) < 0;
             }
-            if (string.Compare(ver22, ver12) < 0)
+            if (string.Compare(ver22, ver12) != 0)
             {
-                return true;
+                return string.Compare(ver22, ver12) < 0;
             }
-            if (string.Compare(ver23, ver13) < 0)
+            if (string.Compare(ver23, ver13) != 0)
             {
-                return true;
+                return string.Compare(ver23, ver13) < 0;
             }
             if (string.Compare(ver21b, ver14) < 0)
             {

@@ -51,6 +51,28 @@ namespace fennerix.Tests.App
 			Assert.True(second.Initialized);
 		}
 
+		/// <summary>
+		/// Check for update reads the saved latest version: one of a lower major version is older,
+		/// whatever its minor version; a higher minor version of the same major is newer.
+		/// </summary>
+		[Fact]
+		public void SavedLatestVersionIsComparedFieldByField()
+		{
+			var version = AssemblyVersion.Version.Split('.').Select(int.Parse).ToArray();
+			var exists = new List<bool>();
+			ProgramRun.Run(application => {
+				foreach (var latest in new[] { $"{version[0] - 1}.{version[1] + 1}.0.0", $"{version[0]}.{version[1] + 1}.0.0" })
+				{
+					var info = new InitializeInfo();
+					Assert.True(info.Load());
+					var file = ProgramRun.Field<object>(info, "m_initializeInfoFile");
+					file.GetType().GetField("lastVersion").SetValue(file, latest);
+					exists.Add(info.ExistsNewVersion());
+				}
+			}, m_home);
+			Assert.Equal(new[] { false, true }, exists);
+		}
+
 		[Fact]
 		public void DeclinedOrFailedDownloadQuits()
 		{
