@@ -20,7 +20,7 @@ namespace fennerix
         public static ImageSet IconImage(string fileName, IconSize size)
         {
             // Only the extension is used as the cache key, so every file with the same extension
-            // shares one cached image; an empty extension shares the key used for folders.
+            // shares one cached image.
             var extension = System.IO.Path.GetExtension(fileName);
 
             var cache = FindFromCache(extension, size);
@@ -45,15 +45,14 @@ namespace fennerix
         /// <returns>画像イメージ</returns>
         public static ImageSet FolderIconImage(IconSize size)
         {
-            // The empty string is the folder key; it collides with files that have no extension at
-            // the same size.
-            var cache = FindFromCache("", size);
+            // "/" is the folder key: no extension contains it, so files without one keep their own.
+            var cache = FindFromCache("/", size);
             if (cache == null)
             {
                 using (var icon = SHFileInfo.FolderIcon(size))
                 {
                     cache = new ImageSet(icon, size);
-                    UpdateCache("", size, cache);
+                    UpdateCache("/", size, cache);
                 }
             }
             return cache;

@@ -104,6 +104,8 @@ namespace fennerix.Tests.App
 			var scale = new SizeF(1, 1);
 			Assert.Equal(new Size(16, 16), global::fennerix.FileInfo.IconImage("notes.txt", IconSize.Small).Current(scale).Size);
 			Assert.Equal(new Size(48, 48), global::fennerix.FileInfo.FolderIconImage(IconSize.Large).Current(scale).Size);
+			// A file without an extension gets its own icon, not the folder's.
+			Assert.NotSame(global::fennerix.FileInfo.FolderIconImage(IconSize.Small), global::fennerix.FileInfo.IconImage("README", IconSize.Small));
 		}
 
 		[Fact]
