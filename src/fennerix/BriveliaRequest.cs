@@ -26,10 +26,9 @@ namespace fennerix {
         // Keys are copied to an array on every pass, so order follows the map's key enumeration.
         string key = parameters.Keys.ToArray()[i];
         url += i == 0 ? "?" : "&";
-        // Values for "id" and "pw" go in without escaping, while every other key and value is
-        // percent-encoded.
+        // Every value is percent-encoded; the keys "id" and "pw" go in as they are.
         if (key == "id" || key == "pw") {
-          url = url + key + "=" + parameters[key];
+          url = url + key + "=" + UriEncode(parameters[key]);
         } else {
           url = url + UriEncode(key) + "=" + UriEncode(parameters[key]);
         }
@@ -52,6 +51,11 @@ namespace fennerix {
         headers["Authorization"] = authorization;
       }
       Rest rest = new Rest();
+      // Set under the lock before the request starts, so Cancel reaches it and a fast response
+      // clears it afterwards.
+      lock (m_mutex) {
+        m_rest = rest;
+      }
       // Every request is a GET. Callers send feedback and other data as query parameters.
       rest.Request("GET", url, headers, null, delegate(RestResponse response) {
         lock (m_mutex) {
@@ -102,9 +106,6 @@ namespace fennerix {
         // helpers below do that switch.
         completion(null, storageError);
       });
-      // This is assigned outside the lock and after Request starts, so a very fast response can
-      // clear it first and leave it pointing at a finished request.
-      m_rest = rest;
     }
     public void Cancel() {
       lock (m_mutex) {

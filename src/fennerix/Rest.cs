@@ -32,8 +32,10 @@ namespace fennerix
         public void Request(string method, string url, StringMap headers, Data body, Action<RestResponse> completion)
         {
             // Overwrites the previous source without disposing it, so Abort only reaches the
-            // newest request.
-            m_cancel = new CancellationTokenSource();
+            // newest request; each request keeps its own source for its token.
+            var cancel = new CancellationTokenSource();
+            m_cancel = cancel;
+            m_downloadPercent = 0;
 
             var request = new Lib.HttpRequestMessage(method, url);
 
@@ -63,7 +65,12 @@ namespace fennerix
                 {
                     // ResponseHeadersRead returns as soon as the headers arrive, so the body can
                     // be read in chunks and progress reported while it downloads.
-                    var response = await m_httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, m_cancel.Token);
+                    var response = await m_httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancel.Token);
+                    // Once the response has arrived, the upload is complete.
+                    lock (m_mutex)
+                    {
+                        m_uploadPercent = 100;
+                    }
 
                     var total = response.Content.Headers.ContentLength;
                     var rawStream = await response.Content.ReadAsStreamAsync();
@@ -74,7 +81,7 @@ namespace fennerix
                     byte[] tmp = new byte[1024 * 1024];
                     for(; ; )
                     {
-                        var n = await rawStream.ReadAsync(tmp, 0, tmp.Length, m_cancel.Token);
+                        var n = await rawStream.ReadAsync(tmp, 0, tmp.Length, cancel.Token);
                         length += n;
                         // Without a Content-Length, or when it is 0, the download percentage stays
                         // unchanged until the end.
@@ -112,10 +119,13 @@ namespace fennerix
                 finally
                 {
                     // Cleared under the lock so that Abort and Cleanup never see a source from a
-                    // request that has finished.
+                    // request that has finished; a newer request's source stays.
                     lock (m_mutex)
                     {
-                        m_cancel = null;
+                        if (m_cancel == cancel)
+                        {
+                            m_cancel = null;
+                        }
                     }
                 }
             });
