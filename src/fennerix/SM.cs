@@ -66,6 +66,8 @@ namespace fennerix
             m_logLevel = logLevel;
             m_event = new AutoResetEvent(false);
             m_thread = new Thread(LogThread);
+            // A background thread, so an exit without Close does not keep the process alive.
+            m_thread.IsBackground = true;
             m_thread.Start();
         }
 
@@ -117,7 +119,7 @@ namespace fennerix
             try
             {
                 file = new FileStream(
-                                  SystemInfos.LogFilePath(),
+                                  m_path,
                             FileMode.OpenOrCreate,
                               FileAccess.Write,
                                FileShare.Read
@@ -220,7 +222,7 @@ namespace fennerix
                         var suffix = string.Format("{0:000}", index + 1);
                         int lastPeriodIndex = m_path.LastIndexOf(".");
                         if(lastPeriodIndex != -1)
-                            paths.Add(m_path.Insert(lastPeriodIndex,  (suffix + ".")));
+                            paths.Add(m_path.Insert(lastPeriodIndex,  suffix));
                         else
                             paths.Add(m_path + "." + suffix);
                     }
