@@ -49,9 +49,15 @@ namespace fennerix
             var results = new List<string>();
             if (Children != null)
             {
+                // A top-level key is the path's first component: "" for an absolute path, so a
+                // leaf there is the root "/".
                 foreach (var key in Children.Keys)
                 {
-                    Children[key].Paths("", results);
+                    if (Children[key].Children == null)
+                    {
+                        results.Add(key == "" ? "/" : key);
+                    }
+                    Children[key].Paths(key, results);
                 }
 
             }

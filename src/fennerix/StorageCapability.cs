@@ -12,19 +12,13 @@ namespace fennerix
     }
     /// <summary>
     /// Being a struct, copies share this list, so Insert or Remove on a copy also change the
-    /// original, including PublicURL and Empty.
+    /// original; PublicURL and Empty therefore give a new set on each call.
     /// </summary>
     private readonly List<Value> m_values;
     static Value m_permission = new Value();
     static Value m_publicInsecureURL = new Value();
     static Value m_publicSecureURL = new Value();
     static Value m_defaultsPublicSecureURL = new Value();
-    /// <summary>
-    /// Built from the static Values above, which are declared earlier and so already set when this
-    /// initializer runs.
-    /// </summary>
-    static StorageCapability m_publicURL = BuildPublic();
-    static StorageCapability m_empty = new StorageCapability(null);
     public static Value Permission {
       get {
         return m_permission;
@@ -47,12 +41,12 @@ namespace fennerix
     }
     public static StorageCapability PublicURL {
       get {
-        return m_publicURL;
+        return BuildPublic();
       }
     }
     public static StorageCapability Empty {
       get {
-        return m_empty;
+        return new StorageCapability(null);
       }
     }
     private static StorageCapability BuildPublic() {

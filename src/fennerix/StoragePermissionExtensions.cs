@@ -7,7 +7,7 @@ namespace fennerix
     /// <summary>
     /// Unknown enum values throw ArgumentException rather than returning a text.
     /// </summary>
-    public static string ToString(this StoragePermission permission) {
+    public static string StringValue(this StoragePermission permission) {
       switch (permission) {
         case StoragePermission.Private: return "private";
         case StoragePermission.Public: return "public";
