@@ -135,10 +135,14 @@ namespace fennerix
                 // ターゲットに依存しないフォーマットの場合
                 if (FormatEtcUtil.Exists(m_setItems.Select(item => item.Format).ToList(), formatIn) == Win32.S_OK)
                 {
-                    // すでに登録されているサポートフォーマットの場合
-                    return;
+                    // すでに登録されているサポートフォーマットの場合: the stored medium is released and
+                    // the new one is taken below.
+                    var format = formatIn;
+                    var index = m_setItems.FindIndex(item => FormatEtcUtil.Exists(new List<FORMATETC> { item.Format }, format) == Win32.S_OK);
+                    StgMediumUtil.Release(m_setItems[index].Medium);
+                    m_setItems.RemoveAt(index);
                 }
-                else if (AcceptsSetData(formatIn, medium))
+                if (AcceptsSetData(formatIn, medium))
                 {
                     var item = new SetItem();
                     item.Format = formatIn;

@@ -121,7 +121,7 @@ namespace fennerix
         public void Draw(string text, Rectangle rect, Alignment alignment, LineAlignment lineAlignment, StringTrimming trimming, bool singleLine, Font font)
         {
             rect.Offset(m_origin);
-            // A new StringFormat is created on every call and is not disposed here.
+            // A new StringFormat is created on every call and disposed once the text is drawn.
             var format = new StringFormat();
             switch (alignment)
             {
@@ -143,6 +143,7 @@ namespace fennerix
             format.FormatFlags = singleLine ? StringFormatFlags.NoWrap : 0;
 
             m_graphics.DrawString(text, font, SystemBrushes.WindowText, rect, format);
+            format.Dispose();
         }
 
         /// <summary>

@@ -51,7 +51,8 @@ namespace fennerix
                         numObjectsFetched++;
                     }
                 }
-                returnValue = Win32.S_OK;
+                // S_FALSE when fewer than celt were left.
+                returnValue = numObjectsFetched == celt ? Win32.S_OK : Win32.S_FALSE;
 
             }
             else
@@ -75,9 +76,10 @@ namespace fennerix
         /// <returns></returns>
         public int Skip(int celt)
         {
-            // Skipping past the end clamps to the end and still returns S_OK.
+            // Skipping past the end clamps to the end and returns S_FALSE.
+            var result = m_position + celt <= m_formats.Count() ? Win32.S_OK : Win32.S_FALSE;
             m_position = Math.Min(m_position + celt, m_formats.Count());
-            return Win32.S_OK;
+            return result;
         }
 
         /// <summary>

@@ -4,9 +4,10 @@ using System.Runtime.InteropServices;
 namespace fennerix 
 {
 	/// <summary>
-	/// Field order and the 4-byte BOOL must match the native ICONINFO layout.
+	/// Field order, the 4-byte BOOL and the natural alignment of the handles must match the native
+	/// ICONINFO layout.
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack=4)]
+	[StructLayout(LayoutKind.Sequential)]
 	public struct ICONINFO {
 	    [MarshalAs(UnmanagedType.Bool)]
 	    public bool fIcon;

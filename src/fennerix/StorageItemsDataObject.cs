@@ -383,7 +383,7 @@ namespace fennerix
       {
         if (m_operationed)
         {
-          Marshal.ThrowExceptionForHR(Win32.S_FALSE);
+          Marshal.ThrowExceptionForHR(Win32.E_FAIL);
         }
         m_inOperation = true;
         m_operationed = true;
@@ -878,7 +878,7 @@ namespace fennerix
           break;
         }
       }
-      if (maxCount < displayNameItems.Count())
+      if (maxCount + 1 < displayNameItems.Count())
       {
         displayName += "...";
       }
@@ -992,6 +992,7 @@ namespace fennerix
       int size = Marshal.SizeOf(typeof(COPYINFO));
       byte[] bytes = new byte[size];
       accessor.ReadArray(0, bytes, 0, size);
+      accessor.Dispose();
 
       IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(size);
       COPYINFO copyInfo = new COPYINFO();
@@ -1008,15 +1009,16 @@ namespace fennerix
       {
         // dstDir is the path the shell would create for the dragged folder. Everything before that
         // folder name is the drop folder. For example, "D:\Work\fennerix.dnd.<id>" becomes
-        // "D:\Work" once the trailing backslash is removed.
-        int pos = copyInfo.dstDir.IndexOf(m_copyHookSrcDir);
+        // "D:\Work" once the trailing backslash is removed, and "D:\fennerix.dnd.<id>" becomes the
+        // drive's root "D:\", which keeps its backslash.
+        int pos = copyInfo.dstDir.IndexOf(m_copyHookSrcDir.Substring(1));
         if (pos != -1)
         {
           lock (m_mutex)
           {
             m_copyHookDstPath = copyInfo.dstDir.Substring(0, pos);
             int len = m_copyHookDstPath.Length;
-            if ((0 < len) && m_copyHookDstPath[len - 1] == '\\')
+            if ((3 < len) && m_copyHookDstPath[len - 1] == '\\')
             {
               m_copyHookDstPath = m_copyHookDstPath.Remove(len - 1, 1);
             }
