@@ -167,7 +167,7 @@ namespace fennerix
             }
 
             // Any path that lies inside another path in the set is dropped, leaving only the
-            // outermost ones. Results are rebuilt with a leading '/'.
+            // outermost ones. Each result starts as its path does, with '/' where that is absolute.
             return tree.Paths();
 
         }
