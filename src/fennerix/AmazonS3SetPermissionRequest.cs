@@ -55,7 +55,6 @@ namespace fennerix
                 if (s3Error == null)
                 {
                     var grants = new List<LibS3.ACL.Grant>();
-                    var existsPublic = false;
                     // Every AllUsers Read grant is dropped and all other grants are kept, so a
                     // private result leaves no public read.
                     foreach (var grant in s3ACL.Grants)
@@ -65,7 +64,6 @@ namespace fennerix
                             grantee.AsGroup().Group == LibS3.ACL.GranteeGroupType.AllUsers &&
                             grant.Permission == LibS3.ACL.Permission.Read)
                         {
-                            existsPublic = true;
                             if (m_permission == StoragePermission.Private) { logger.D(LOG + "public -> private"); }
                         }
                         else
@@ -73,9 +71,9 @@ namespace fennerix
                             grants.Add(grant);
                         }
                     }
-                    // Exactly one AllUsers Read grant is added back, and only when public access
-                    // is wanted and none existed.
-                    if (m_permission == StoragePermission.Public && !existsPublic)
+                    // Exactly one AllUsers Read grant is added back when public access is wanted,
+                    // whether or not one existed before.
+                    if (m_permission == StoragePermission.Public)
                     {
                         grants.Add(new LibS3.ACL.Grant(new LibS3.ACL.GranteeGroup(LibS3.ACL.GranteeGroupType.AllUsers), LibS3.ACL.Permission.Read));
                     }

@@ -188,7 +188,12 @@ namespace fennerix.Tests.App
 				applyButton = Field<Button>(infoForm, "aclApplyButton");
 				Assert.True(WaitFor(() => applyButton.Enabled), "permission not read again");
 				Assert.True(Field<RadioButton>(infoForm, "aclPublicRadioButton").Checked);
+
+				// Applying public again to the public object keeps it public.
+				applyButton.PerformClick();
+				Assert.True(WaitFor(() => applyButton.Enabled), "permission not set again");
 				infoForm.Close();
+				Assert.Contains("http://acs.amazonaws.com/groups/global/AllUsers", System.Text.Encoding.UTF8.GetString(S3("GET", "/" + bucket + "/shared/?acl")));
 			});
 		}
 
