@@ -986,7 +986,7 @@ namespace fennerix
                         parent.m_children[index] = newItem;
                         // On success the old item is swapped in place for the new one, keeping its
                         // position in the list.
-                        m_root?.listeners.ForEach(item => item.StorageItemChildReplaced(this, this, newItem));
+                        m_root?.listeners.ForEach(item => item.StorageItemChildReplaced(parent, this, newItem));
                     }
                 }
             }
