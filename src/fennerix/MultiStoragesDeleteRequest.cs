@@ -21,6 +21,7 @@ namespace fennerix
         }
         public MultiStoragesDeleteRequest(StorageItem[] items, bool notifies)
         {
+            this.m_paths = items.Select(item => InternalStoragePath.Build(item)).ToArray();
             this.m_notifies = notifies;
             foreach (var item in items)
             {
@@ -120,10 +121,9 @@ namespace fennerix
                         // Note: background thread
                         if (storageItem != null) {
                             Trace.WriteLine("delete " + storageItem.DisplayName);
-                            // The list is filled from a background callback. Only one resolution
-                            // runs at a time, so the Adds never overlap.
-                            this.m_deleteRequests.Add(new DeleteRequest(storageItem.Delete(this.m_notifies), storageRootItem));
+                            // The list is filled on the main thread, where Progress reads it.
                             DispatchQueue.Main.Async(() => {
+                                this.m_deleteRequests.Add(new DeleteRequest(storageItem.Delete(this.m_notifies), storageRootItem));
                                 this.m_pathIndex++;
                                 this.CreateDeleteRequests();
                             });
@@ -171,9 +171,7 @@ namespace fennerix
         }
 
         /// <summary>
-        /// Because the break comes after index 3 is appended, up to four paths are listed. "..." is
-        /// added whenever there are more than three paths, so exactly four paths are all shown and
-        /// still followed by "...".
+        /// Up to three paths are listed, and "..." is added whenever there are more than three.
         /// </summary>
         private String DisplayNameDestination()
         {
@@ -183,7 +181,7 @@ namespace fennerix
                 string fromPath = this.m_paths[i];
                 // NOTE: DisplayName of RootTopItem == "/"
                 dest += (i != 0 ? "," : "") + Path.RemoveFirstSlash(Path.RemoveFirst(fromPath, 1));
-                if (i == maxDisplayNumber) {
+                if (i + 1 == maxDisplayNumber) {
                     break;
                 }
             }
