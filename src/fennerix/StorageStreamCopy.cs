@@ -39,6 +39,10 @@ namespace fennerix
       while (bytesLeft > 0 && !m_cancel) {
         var readLength = (int)Math.Min(MaxDataLength, bytesLeft);
         var data = m_readStream.Read(readLength);
+        // A short read means the source ended early: the copy fails rather than come out short.
+        if (data.Length < readLength) {
+          throw m_readStream.LastError ?? new StorageError(StorageErrorNS.Code.FileCreationError);
+        }
         m_writeStream.Write(data);
         bytesLeft -= readLength;
         lock (m_mutex) {
