@@ -64,7 +64,7 @@ namespace fennerix
         public override void Execute(Action<StorageError> completion)
         {
             this.m_completion = completion;
-            this.ConfirmOverwrite(this.m_fromFolderItem, this.m_toFolderItem, null, () => {
+            this.ConfirmOverwrite(this.m_fromFolderItem, this.m_toFolderItem, this.m_folderName, () => {
                     this.CreateCopyRequests();
             });
         }
@@ -105,10 +105,9 @@ namespace fennerix
                                 newToItem = this.m_firstNewFolderItem;
                             } else {
                                 foreach (StorageItem childItem in toItem.Children) {
-                                    // The match is made on the source folder's name, not on
-                                    // m_folderName, so a renamed copy would not be found by this
-                                    // lookup. SetFirstNewFolderItem bypasses this search.
-                                    if (childItem.DisplayName == fromItem.DisplayName) {
+                                    // The match is made on the name the folder was created
+                                    // with. SetFirstNewFolderItem bypasses this search.
+                                    if (childItem.DisplayName == this.m_folderName) {
                                         newToItem = childItem;
                                         break;
                                     }
