@@ -91,9 +91,13 @@ namespace fennerix
         int i = Array.FindIndex(children, (item) => item.DisplayName == fileName);
         if (i != -1) {
           m_state = State.Confirming;
-          // If the listener has been collected nothing is called, so neither completion nor
-          // m_completion runs.
-          m_listener?.ConfirmOverwrite(this, fromItem.DisplayName, (result, doNotConfirm) => {
+          // With no listener left to ask, the request ends as if the question were aborted.
+          var listener = m_listener;
+          if (listener == null) {
+            Completion(new StorageError(StorageErrorNS.Code.Canceled));
+            return;
+          }
+          listener.ConfirmOverwrite(this, fromItem.DisplayName, (result, doNotConfirm) => {
             // The "don't ask again" choice is kept so later files in this request skip the dialog.
             m_doNotConfirm = doNotConfirm;
             switch (result) {
