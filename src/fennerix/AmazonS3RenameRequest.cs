@@ -83,14 +83,14 @@ namespace fennerix
 				m_copyRequest.Execute (storageError => {
 					if (storageError == null) {
 						if(m_deleteRequest != null) {
-							// The delete result is not passed on. The rename reports the copy's
-							// success even if the delete fails.
+							// The delete result is passed on, so a rename whose original could
+							// not be removed reports that failure.
 							m_deleteRequest.Execute (deleteStorageError => {
 								DispatchQueue.Main.Async (() => {
-									m_completion(this, storageError);
-									completion (storageError);
+									m_completion(this, deleteStorageError);
+									completion (deleteStorageError);
 								});
-								clog (LOG, log, storageError, m_storageItem);
+								clog (LOG, log, deleteStorageError, m_storageItem);
 							});
 						} else {
 							// A file copy with no delete step finishes through the same path as an
