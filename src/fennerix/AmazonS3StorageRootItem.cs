@@ -310,10 +310,12 @@ namespace fennerix
 				{
 					if (result) {
 						// The index is looked up again at completion, because the list may have
-						// changed while the delete was running.
+						// changed while the delete was running; a refreshed list no longer holds it.
 						int bindex2 = m_bucketItems.FindIndex (item => item == bucketItem);
-						m_bucketItems.RemoveAt(bindex2);
-						m_listeners.ForEach (item => item.StorageItemChildRemoved (this, bucketItem, bindex2));
+						if (bindex2 != -1) {
+							m_bucketItems.RemoveAt(bindex2);
+							m_listeners.ForEach (item => item.StorageItemChildRemoved (this, bucketItem, bindex2));
+						}
 					} else {
 						bucketItem.Set (StorageItemState.Normal);
 						m_listeners.ForEach (item => item.StorageItemStatusChanged (bucketItem));
