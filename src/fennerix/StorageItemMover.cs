@@ -31,6 +31,7 @@ namespace fennerix
     }
     public void Execute(Action<StorageItem?, StorageError?> completion) {
       m_storageItem = m_root;
+      m_pathIndex = 1;
       m_completion = completion;
       Move();
     }
