@@ -62,9 +62,9 @@ namespace fennerix
 
         public void Cancel()
         {
-            // Only the running request is canceled, and Execute never checks for cancellation
-            // afterwards. If the current request does not report an error, the later deletes still
-            // run.
+            // The running request is canceled, and the flag keeps the later deletes from running
+            // even if it does not report an error.
+            this.m_canceled = true;
             this.m_currentRequest?.Cancel();
         }
 
@@ -111,12 +111,12 @@ namespace fennerix
                     // This is cleared before the callback continues, so Cancel and Cleanup act
                     // only on a request that is still running.
                     this.m_currentRequest = null;
-                    if (storageError == null) {
+                    if (storageError == null && !this.m_canceled) {
                         completion();
                     } else {
-                        // The first failing child ends the whole delete, and the items already
-                        // deleted stay deleted.
-                        this.Completion(storageError);
+                        // The first failing child, or a cancel, ends the whole delete, and the
+                        // items already deleted stay deleted.
+                        this.Completion(storageError ?? new StorageError(StorageErrorNS.Code.Canceled));
                     }
             });
         }
@@ -141,6 +141,7 @@ namespace fennerix
         private readonly StorageItem m_folderItem;
         private readonly bool m_notifies;
         private StorageRequest m_currentRequest;
+        private bool m_canceled;
         private List<StorageRequest> m_deleteRequests;
         private int m_deleteRequestsIndex;
         private Action<StorageError> m_completion;
