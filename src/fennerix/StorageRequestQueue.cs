@@ -130,8 +130,14 @@ namespace fennerix
     /// すべてのリクエストを取り消してクリーンアップする（同じリクエストは使い回せない）
     /// </summary>
     public void Cleanup() {
-      m_queue.ForEach((item) => item.Cleanup());
+      m_queue.ForEach((item) => {
+        if (m_state[item] == StorageRequestState.Processing) {
+          item.Cancel();
+        }
+        item.Cleanup();
+      });
       m_queue.Clear();
+      m_state.Clear();
     }
     /// <summary>
     /// Counts running requests and starts at most one waiting request per call; each finished
