@@ -80,7 +80,7 @@ namespace fennerix
 
                     // The original owner is kept so that only the grants change.
                     var modifiedS3ACL = new LibS3.S3ACL(s3ACL.Owner, grants.ToArray());
-                    var setLog = rlog(LOG, "set permission " + m_permission.ToString(), m_storageItem);
+                    var setLog = rlog(LOG, "set permission " + m_permission.StringValue(), m_storageItem);
 
                     // The field is replaced with the write request so Cancel and Cleanup act on
                     // the current step.
