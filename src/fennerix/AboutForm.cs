@@ -86,10 +86,13 @@ namespace fennerix
 		//閉じずに非表示にして、再表示に使えるようにしておく
 		private void AboutForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			// Every close is cancelled, so the form is never disposed by closing and the same
-			// instance can be shown again.
-			e.Cancel = true;
-			this.Visible = false;
+			// The user's close is cancelled, so the form is not disposed by it and the same
+			// instance can be shown again; an application exit or a shutdown closes it.
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				e.Cancel = true;
+				this.Visible = false;
+			}
 		}
 
 		protected override void Dispose(bool disposing)

@@ -6,8 +6,8 @@ using System.Windows.Forms;
 namespace fennerix
 {
 	/// <summary>
-	/// Closing only hides this form, so one instance is reused. Unapplied edits are discarded
-	/// because SetData reloads the saved state each time the hidden form is shown again.
+	/// The user's close only hides this form, so one instance is reused. Unapplied edits are
+	/// discarded because SetData reloads the saved state each time the hidden form is shown again.
 	/// </summary>
 	internal class PreferencesForm : Form
 	{
@@ -88,9 +88,13 @@ namespace fennerix
 
 		private void PreferencesForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			Visible = false;
-			// Cancelling the close keeps the instance alive for the next Show.
-			e.Cancel = true;
+			// Cancelling the user's close keeps the instance alive for the next Show; an
+			// application exit or a shutdown closes it.
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				Visible = false;
+				e.Cancel = true;
+			}
 		}
 
 		private void autoLaunchCheckBox_CheckedChanged(object sender, EventArgs e)

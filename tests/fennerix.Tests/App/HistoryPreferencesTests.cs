@@ -74,6 +74,20 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
+		public void QuitClosesThePreferencesWindowTheUserHid()
+		{
+			ProgramRun.Run(application => {
+				application.Preferences();
+				var preferences = ProgramRun.WaitForForm<PreferencesForm>();
+				// The user's close only hides it; the application's exit closes it.
+				preferences.Close();
+				Assert.False(preferences.IsDisposed || preferences.Visible);
+				application.Quit();
+				Assert.True(preferences.IsDisposed);
+			}, m_home);
+		}
+
+		[Fact]
 		public void LicenseKeyIsRefusedByTheLicenseServer()
 		{
 			ProgramRun.Run(application => {
