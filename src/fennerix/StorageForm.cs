@@ -993,7 +993,7 @@ namespace fennerix {
           dialog.SetOptions(opts);
           if (dialog.Show(this.Handle) == Win32.S_OK) {
             IShellItem result;
-            dialog.GetFolder(out result);
+            dialog.GetResult(out result);
             String folderPath;
             result.GetDisplayName(SIGDN.SIGDN_FILESYSPATH, out folderPath);
 

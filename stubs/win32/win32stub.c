@@ -84,7 +84,8 @@ HRESULT DoDragDrop(IUnknown *dataObject, IUnknown *dropSource, UINT okEffects, U
 
 /* ---- ole32/shell: the shell folder picker (FileOpenDialog), the one class CoCreateInstance knows.
    Show picks the folder named by FENNERIX_PICK_FOLDER at once; unset or not a folder, it answers
-   cancelled. GetFolder then hands back a shell item whose display name is that path. ---- */
+   cancelled. GetResult then hands back a shell item whose display name is that path, and GetFolder
+   (the folder the dialog browses) one for its parent, as when the user picks it in its parent's list. ---- */
 
 typedef struct {
     uint32_t data1;
@@ -117,9 +118,10 @@ typedef struct {
     HRESULT (*GetOptions)(ShellObject *self, UINT *options);
     void *SetDefaultFolder, *SetFolder;
     HRESULT (*GetFolder)(ShellObject *self, ShellObject **item);
-    void *GetCurrentSelection, *SetFileName, *GetFileName, *SetTitle, *SetOkButtonLabel, *SetFileNameLabel,
-        *GetResult, *AddPlace, *SetDefaultExtension, *Close, *SetClientGuid, *ClearClientData, *SetFilter,
-        *GetResults, *GetSelectedItems;
+    void *GetCurrentSelection, *SetFileName, *GetFileName, *SetTitle, *SetOkButtonLabel, *SetFileNameLabel;
+    HRESULT (*GetResult)(ShellObject *self, ShellObject **item);
+    void *AddPlace, *SetDefaultExtension, *Close, *SetClientGuid, *ClearClientData, *SetFilter, *GetResults,
+        *GetSelectedItems;
 } FileOpenDialogVtbl;
 
 typedef struct {
@@ -197,10 +199,22 @@ static HRESULT dialogGetOptions(ShellObject *self, UINT *options)
     return S_OK;
 }
 
-static HRESULT dialogGetFolder(ShellObject *self, ShellObject **item)
+static HRESULT dialogGetResult(ShellObject *self, ShellObject **item)
 {
     *item = self->path ? newShellObject(&g_itemVtbl, self->path) : NULL;
     return *item ? S_OK : E_FAIL;
+}
+
+static HRESULT dialogGetFolder(ShellObject *self, ShellObject **item)
+{
+    char *slash;
+    if (dialogGetResult(self, item) != S_OK)
+        return E_FAIL;
+    /* The path up to its last slash; "/" for a folder at the root. */
+    slash = strrchr((*item)->path, '/');
+    if (slash)
+        slash[slash == (*item)->path] = 0;
+    return S_OK;
 }
 
 /* The path as UTF-16 in malloc'd memory: Mono frees an out LPWStr with g_free, which is free. */
@@ -233,6 +247,7 @@ static const FileOpenDialogVtbl g_dialogVtbl = {
     .SetOptions = dialogSetOptions,
     .GetOptions = dialogGetOptions,
     .GetFolder = dialogGetFolder,
+    .GetResult = dialogGetResult,
 };
 
 static const ShellItemVtbl g_itemVtbl = {

@@ -90,8 +90,10 @@ namespace fennerix.Tests.App
 			ProgramRun.S3("PUT", "/" + bucket + "/f.bin", data);
 			ProgramRun.S3("PUT", "/" + bucket + "/folder/");
 			ProgramRun.S3("PUT", "/" + bucket + "/folder/g.txt", new byte[] { 5, 6 });
-			// The folder the shell folder picker's stand-in answers.
-			Environment.SetEnvironmentVariable("FENNERIX_PICK_FOLDER", m_folder);
+			// The folder the shell folder picker's stand-in answers, chosen in the list of its parent,
+			// the folder the dialog browses.
+			var picked = Directory.CreateDirectory(System.IO.Path.Combine(m_folder, "picked")).FullName;
+			Environment.SetEnvironmentVariable("FENNERIX_PICK_FOLDER", picked);
 			try {
 				ProgramRun.Run(application => {
 					var form = ProgramRun.OpenForm(application, "picked");
@@ -103,8 +105,8 @@ namespace fennerix.Tests.App
 			} finally {
 				Environment.SetEnvironmentVariable("FENNERIX_PICK_FOLDER", null);
 			}
-			Assert.Equal(data, File.ReadAllBytes(System.IO.Path.Combine(m_folder, "f.bin")));
-			Assert.Equal(new byte[] { 5, 6 }, File.ReadAllBytes(System.IO.Path.Combine(m_folder, "folder", "g.txt")));
+			Assert.Equal(data, File.ReadAllBytes(System.IO.Path.Combine(picked, "f.bin")));
+			Assert.Equal(new byte[] { 5, 6 }, File.ReadAllBytes(System.IO.Path.Combine(picked, "folder", "g.txt")));
 		}
 
 		[Fact]
