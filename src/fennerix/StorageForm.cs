@@ -1141,7 +1141,8 @@ namespace fennerix {
     /// <summary>
     /// An enumeration still pending belongs to the account being left: it is forgotten before it
     /// is cancelled, so its callback no longer matches m_enumRequestItem and cannot move the view
-    /// of the next account, and its progress is closed here.
+    /// of the next account, and its progress is closed here. So is a pending initial path's mover,
+    /// whose callback then no longer matches m_initialPathMover.
     /// </summary>
     private void InternalCleanup() {
       var enumRequest = m_enumRequest;
@@ -1151,6 +1152,8 @@ namespace fennerix {
         enumRequest.Cancel();
         CloseProgress();
       }
+      m_initialPathMover?.Cancel();
+      m_initialPathMover = null;
       requestQueueListView.Cleanup();
     }
 

@@ -72,6 +72,26 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
+		public void AnInitialPathPendingOnAccountSwitchDoesNotMoveTheNextAccount()
+		{
+			var bucket = UniqueName("initial");
+			S3("PUT", "/" + bucket);
+			Run(application => {
+				var form = OpenForm(application, "back");
+				var first = form.Account;
+				var other = (AmazonS3CompatibleAccount)OpenForm(application, "initial path").Account;
+				other.InitialPath = bucket;
+				var combo = Field<ToolStripComboBox>(form, "accounToolStripComboBox");
+				var accounts = Field<List<Account>>(form, "m_accounts");
+				combo.SelectedIndex = accounts.FindIndex(item => item.ID == other.ID);
+				combo.SelectedIndex = accounts.FindIndex(item => item.ID == first.ID);
+				WaitFor(() => false, 2);
+				Assert.Same(first, form.Account);
+				Assert.Same(application.RootStorageItem(first), Current(form));
+			});
+		}
+
+		[Fact]
 		public void DraggingTheQueueButtonsResizesTheQueue()
 		{
 			Run(application => {
