@@ -18,13 +18,12 @@ namespace fennerix
             base.HideSelection = false;
             base.MultiSelect = true;
             base.AllowDrop = true;
-            // The column widths scale with DPI. The scale is cast to int, so for example 1.5
-            // becomes 1 and the name column stays 360.
+            // The column widths scale with DPI, for example at 1.5 the name column becomes 540.
             var scale = ControllExtensions.GetCurrentScale(this).Width;
-            this.m_nameHeader = base.Columns.Add("", 360 * (int)scale, HorizontalAlignment.Left);
-            this.m_dateHeader = base.Columns.Add("", 150 * (int)scale, HorizontalAlignment.Left);
-            this.m_sizeHeader = base.Columns.Add("", 80 * (int)scale, HorizontalAlignment.Right);
-            this.m_typeHeader = base.Columns.Add("", 140 * (int)scale, HorizontalAlignment.Left);
+            this.m_nameHeader = base.Columns.Add("", (int)(360 * scale), HorizontalAlignment.Left);
+            this.m_dateHeader = base.Columns.Add("", (int)(150 * scale), HorizontalAlignment.Left);
+            this.m_sizeHeader = base.Columns.Add("", (int)(80 * scale), HorizontalAlignment.Right);
+            this.m_typeHeader = base.Columns.Add("", (int)(140 * scale), HorizontalAlignment.Left);
             this.ApplyLanguage();
         }
 
@@ -41,6 +40,15 @@ namespace fennerix
             this.m_typeHeader.Text = instance.Get(StringID.storageViewTypeColumnTitle, null);
             this.Reload();
             this.m_noCursor = Cursors.No;
+            // The cursors of the previous language are released; the arrow a failed build falls
+            // back to is shared and stays.
+            foreach (var cursor in new[] { this.m_moveCursor, this.m_copyCursor })
+            {
+                if (cursor != null && cursor != Cursors.Arrow)
+                {
+                    cursor.Dispose();
+                }
+            }
             this.m_moveCursor = CursorUtil.CreateDragAndDropCursor(instance.Get(StringID.menuItemMove, null), true);
             this.m_copyCursor = CursorUtil.CreateDragAndDropCursor(instance.Get(StringID.menuItemCopy, null), false);
         }
@@ -53,6 +61,7 @@ namespace fennerix
 
         public void Cleanup()
         {
+            this.m_storageItem?.Remove(this);
             this.m_accessor = null;
             this.m_listener = null;
         }

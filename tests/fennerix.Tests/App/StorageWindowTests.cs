@@ -92,6 +92,20 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
+		public void AClosedWindowNoLongerListensToItsFolder()
+		{
+			Run(application => {
+				var form = OpenForm(application, "closed");
+				var root = (AmazonS3StorageRootItem)Current(form);
+				var listView = Field<StorageListView>(form, "listView");
+				Assert.Contains(listView, root.listeners);
+				form.Close();
+				Assert.True(WaitFor(() => form.IsDisposed), "window not closed");
+				Assert.DoesNotContain(listView, root.listeners);
+			});
+		}
+
+		[Fact]
 		public void DraggingTheQueueButtonsResizesTheQueue()
 		{
 			Run(application => {
