@@ -74,12 +74,12 @@ namespace fennerix
                     rootControl = rootControl.Parent;
                 }
 
-                // Centring uses only the root's width and height, not its position, so the result
-                // is relative to the root's origin. Example: root 1000x700 and box 300x200 gives
-                // 350,250.
+                // Centred over the root window on the screen. Example: root 1000x700 at 100,50 and
+                // box 300x200 gives 450,300.
+                StartPosition = FormStartPosition.Manual;
                 SetBounds(
-                    (rootControl.Bounds.Width - this.Bounds.Width) / 2,
-                    (rootControl.Bounds.Height - this.Bounds.Height) / 2,
+                    rootControl.Bounds.X + (rootControl.Bounds.Width - this.Bounds.Width) / 2,
+                    rootControl.Bounds.Y + (rootControl.Bounds.Height - this.Bounds.Height) / 2,
                     this.Bounds.Width, this.Bounds.Height
                 );
 
@@ -359,7 +359,9 @@ namespace fennerix
                 case DialogResult.Ignore:
                     sid = StringID.ignoreButtonTitle;
                     break;
-                // Abort has no text entry here, so its button shows an empty caption.
+                case DialogResult.Abort:
+                    sid = StringID.abortButtonTitle;
+                    break;
                 default:
                     return "";
             }

@@ -59,6 +59,22 @@ namespace fennerix.Tests.App
         }
 
         [Fact]
+        public void AModelessBoxIsCentredOverItsOwnerWindowAndTitlesEveryButton()
+        {
+            Run(() => {
+                var owner = new Form { StartPosition = WinForms.FormStartPosition.Manual, Bounds = new Rectangle(300, 200, 600, 400) };
+                owner.Show();
+                new MessageBoxForm().Show((WinForms.Control)owner, "abort?", "", WinForms.MessageBoxButtons.AbortRetryIgnore, WinForms.MessageBoxIcon.None, null);
+                Pump();
+                var box = WinForms.Application.OpenForms.OfType<MessageBoxForm>().Single();
+                Assert.InRange(box.Left + box.Width / 2 - (owner.Left + owner.Width / 2), -1, 1);
+                Assert.InRange(box.Top + box.Height / 2 - (owner.Top + owner.Height / 2), -1, 1);
+                var titles = new[] { StringID.abortButtonTitle, StringID.retryButtonTitle, StringID.ignoreButtonTitle };
+                Assert.Equal(titles.Select(id => StringManager.Instance.Get(id)), MessageBoxButtons().Select(button => button.Text));
+            });
+        }
+
+        [Fact]
         public void EscapeClosesTheFormOnlyWhereAllowed()
         {
             Run(() => {
