@@ -286,12 +286,13 @@ namespace fennerix
         {
             m_removed = true;
             // The queue is emptied before Removed runs, so Removed finds no downloaders left to
-            // drop.
+            // drop, except a running one: it stays at slot 0, which its completion removes.
             foreach (var e in m_thumbnailDownloadQueue)
             {
                 e.Cancel();
             }
-            m_thumbnailDownloadQueue.Clear();
+            var running = m_thumbnailDownloadQueueIndex.HasValue ? 1 : 0;
+            m_thumbnailDownloadQueue.RemoveRange(running, m_thumbnailDownloadQueue.Count - running);
             var remove = new List<IndexedHistory>();
             for (int i = 0; i < m_histories.Count; i++)
             {
@@ -453,6 +454,8 @@ namespace fennerix
                         }
                         else
                         {
+                            // Closes the handle and deletes the partial ".tmp" file.
+                            stream.Cancel();
                             failed(donloadStorageError);
                         }
                     });

@@ -72,8 +72,9 @@ namespace fennerix
                             }
                             else
                             {
-                                // For a disposed form no dialog is shown and m_showing stays true,
-                                // so later errors from this handler are not shown.
+                                // For a disposed form no dialog is shown; m_showing is cleared,
+                                // so later errors from this handler are shown again.
+                                m_showing = false;
                                 if (closedHandler != null)
                                 {
                                     closedHandler();

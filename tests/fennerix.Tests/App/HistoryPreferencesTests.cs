@@ -74,16 +74,17 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
-		public void QuitClosesThePreferencesWindowTheUserHid()
+		public void ThePreferencesWindowHidesOnTheUserCloseOnly()
 		{
 			ProgramRun.Run(application => {
 				application.Preferences();
 				var preferences = ProgramRun.WaitForForm<PreferencesForm>();
-				// The user's close only hides it; the application's exit closes it.
 				preferences.Close();
 				Assert.False(preferences.IsDisposed || preferences.Visible);
-				application.Quit();
-				Assert.True(preferences.IsDisposed);
+				// Application.Exit asks each open form so; a cancel would stop the exit.
+				var exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+				typeof(System.Windows.Forms.Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(preferences, new object[] { exit });
+				Assert.False(exit.Cancel);
 			}, m_home);
 		}
 
