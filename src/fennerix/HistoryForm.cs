@@ -78,11 +78,14 @@ namespace fennerix {
     }
 
     /// <summary>
-    /// Hidden instead of closed so the instance can be reused.
+    /// Hidden instead of closed on the user's close, so the instance can be reused; an
+    /// application exit or a shutdown closes it.
     /// </summary>
     private void HistoryForm_FormClosing(object sender, FormClosingEventArgs e) {
-      e.Cancel = true;
-      Visible = false;
+      if (e.CloseReason == CloseReason.UserClosing) {
+        e.Cancel = true;
+        Visible = false;
+      }
     }
 
     private void removeButton_Click(object sender, EventArgs e) {

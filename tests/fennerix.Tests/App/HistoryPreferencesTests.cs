@@ -74,17 +74,21 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
-		public void ThePreferencesWindowHidesOnTheUserCloseOnly()
+		public void ThePreferencesAndHistoryWindowsHideOnTheUserCloseOnly()
 		{
 			ProgramRun.Run(application => {
 				application.Preferences();
 				var preferences = ProgramRun.WaitForForm<PreferencesForm>();
-				preferences.Close();
-				Assert.False(preferences.IsDisposed || preferences.Visible);
-				// Application.Exit asks each open form so; a cancel would stop the exit.
-				var exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
-				typeof(System.Windows.Forms.Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(preferences, new object[] { exit });
-				Assert.False(exit.Cancel);
+				var history = ProgramRun.Field<HistoryForm>(ProgramRun.Field<ApplicationForm>(application, "m_applicationForm"), "m_historyForm");
+				history.Show();
+				foreach (var form in new System.Windows.Forms.Form[] { preferences, history }) {
+					form.Close();
+					Assert.False(form.IsDisposed || form.Visible);
+					// Application.Exit asks each open form so; a cancel would stop the exit.
+					var exit = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+					typeof(System.Windows.Forms.Form).GetMethod("OnFormClosing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(form, new object[] { exit });
+					Assert.False(exit.Cancel);
+				}
 			}, m_home);
 		}
 
