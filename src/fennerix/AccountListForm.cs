@@ -128,8 +128,11 @@ namespace fennerix {
     /// again.
     /// </summary>
     private void AccountListForm_FormClosing(object sender, FormClosingEventArgs e) {
-      e.Cancel = true;
-      Visible = false;
+      // Only the user's close hides the form for reuse; an application exit or a shutdown closes it.
+      if (e.CloseReason == CloseReason.UserClosing) {
+        e.Cancel = true;
+        Visible = false;
+      }
     }
 
     /// <summary>

@@ -39,8 +39,13 @@ namespace fennerix
 
 		private void FeedbackForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			e.Cancel = true;
-			Visible = false;
+			// Only the user's close hides the form for the next Show; an application exit or a
+			// shutdown closes it.
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				e.Cancel = true;
+				Visible = false;
+			}
 		}
 
 		private void textBox_TextChanged(object sender, EventArgs e)

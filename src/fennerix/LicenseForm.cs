@@ -49,10 +49,14 @@ namespace fennerix
 
 		private void LicenseForm_FormClosing( object sender, FormClosingEventArgs e )
 		{
-			// Closing is cancelled and the form only hidden, so this same instance, with its
-			// licence state and entered text, can be shown again.
-			e.Cancel = true;
-			Visible  = false;
+			// The user's close is cancelled and the form only hidden, so this same instance, with
+			// its licence state and entered text, can be shown again; an application exit or a
+			// shutdown closes it.
+			if ( e.CloseReason == CloseReason.UserClosing )
+			{
+				e.Cancel = true;
+				Visible  = false;
+			}
 		}
 
 		private void licenseKeyTextBox_TextChanged( object sender, EventArgs e )

@@ -74,14 +74,16 @@ namespace fennerix.Tests.App
 		}
 
 		[Fact]
-		public void ThePreferencesAndHistoryWindowsHideOnTheUserCloseOnly()
+		public void ReusedWindowsHideOnTheUserCloseOnly()
 		{
 			ProgramRun.Run(application => {
 				application.Preferences();
 				var preferences = ProgramRun.WaitForForm<PreferencesForm>();
 				var history = ProgramRun.Field<HistoryForm>(ProgramRun.Field<ApplicationForm>(application, "m_applicationForm"), "m_historyForm");
 				history.Show();
-				foreach (var form in new System.Windows.Forms.Form[] { preferences, history }) {
+				application.Feedback();
+				application.LicenseInformation();
+				foreach (var form in new System.Windows.Forms.Form[] { preferences, history, ProgramRun.WaitForForm<FeedbackForm>(), ProgramRun.WaitForForm<LicenseForm>() }) {
 					form.Close();
 					Assert.False(form.IsDisposed || form.Visible);
 					// Application.Exit asks each open form so; a cancel would stop the exit.
