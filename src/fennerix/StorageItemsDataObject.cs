@@ -865,20 +865,20 @@ namespace fennerix
       {
         displayNameItems = m_storageItems.Select(item => item.DisplayName).ToList();
       }
-      // Names with indices 0 to 3 are listed, so up to four names appear. For example, five items
-      // give "a,b,c,d...".
+      // Up to three names are listed, and "..." follows when there are more. For example, five
+      // items give "a,b,c...".
       int maxCount = 3;
       String displayName = "";
       for (int ii = 0; ii < displayNameItems.Count(); ++ii)
       {
         String item = displayNameItems[ii];
         displayName += (ii == 0 ? "" : ",") + Path.RemoveFirstSlash(item);
-        if (ii == maxCount)
+        if (ii + 1 == maxCount)
         {
           break;
         }
       }
-      if (maxCount + 1 < displayNameItems.Count())
+      if (maxCount < displayNameItems.Count())
       {
         displayName += "...";
       }
