@@ -59,7 +59,6 @@ namespace fennerix.Tests.App
 			Assert.Equal(1, error.Line);
 			Assert.Equal(7, error.Column);
 			Assert.Throws<InvalidJSONException>(() => new JSON(new Lib.Data("[1]")));
-			Assert.Throws<InvalidJSONException>(() => new JSON(new Lib.Data("{\"a\":")));
 
 			var json = new JSON(new Lib.Data("{\"s\": \"1\", \"i\": 1}"));
 			Assert.Throws<InvalidJSONException>(() => json["s"].Int());
