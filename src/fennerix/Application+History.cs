@@ -231,7 +231,7 @@ namespace fennerix
                     { JSON_ACCOUNT_ID,      e.AccountID },
                     { JSON_REMOTE_PATH,     e.RemotePath },
                     { JSON_LOCAL_PATH,      e.LocalPath },
-                    { JSON_DATE,            e.Date.ToString(JSON_DATE_FORMAT) },
+                    { JSON_DATE,            e.Date.ToString(JSON_DATE_FORMAT, CultureInfo.InvariantCulture) },
                     { JSON_THUMBNAIL_PATH,  e.ThumbnailPath },
                     { JSON_MESSAGE_EN,      e.Message.En },
                     { JSON_MESSAGE_JA,      e.Message.Ja },

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -20,6 +21,7 @@ namespace fennerix.Tests.App
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("FENNERIX_API_URL", m_apiURL);
+			CultureInfo.DefaultThreadCurrentCulture = null;
 			try { Directory.Delete(m_home, true); } catch (Exception) { }
 		}
 
@@ -27,6 +29,8 @@ namespace fennerix.Tests.App
 		public void HistoryIsKeptAcrossStarts_RemovedEntriesStayRemoved()
 		{
 			var localPath = System.IO.Path.Combine(m_home, "down.txt");
+			// The dates are saved and read back alike under a locale whose date separator is not '/'.
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
 			ProgramRun.Run(application => {
 				var account = new AmazonS3CompatibleAccount(Guid.NewGuid().ToString()) { AccountName = "history", EndPoint = "http://127.0.0.1:1" };
 				application.Add(account);
