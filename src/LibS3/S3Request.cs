@@ -190,7 +190,8 @@ namespace LibS3 {
     /// <param name="path">パス</param>
     /// <param name="queries">クエリ情報</param>
     protected string BuildPath(string bucketName, string path, StringMap queries) {
-      // Values are not URL-encoded here; keys and values go in as given.
+      // The path and the values are URL-encoded here, so a '&' or '?' in a key or a prefix stays
+      // part of it; S3URL decodes them again.
       string query = "";
       if (queries != null) {
         foreach(string key in queries.Keys) {
@@ -198,11 +199,11 @@ namespace LibS3 {
           query += (query.Length == 0 ? "?" : "&");
           // A null value writes the key alone. Example: {acl:null} gives "?acl";
           // {prefix:"a",marker:"b"} gives "?prefix=a&marker=b".
-          query += (val == null ? key : string.Format("{0}={1}", key, val));
+          query += (val == null ? key : string.Format("{0}={1}", key, S3Util.UriEncode(val, true)));
         }
       }
       // path must begin with "/" or be empty, since it is joined right after the bucket name.
-      return "/" + bucketName + path + query;
+      return "/" + bucketName + S3Util.UriEncode(path) + query;
     }
 
     protected class Redirect {

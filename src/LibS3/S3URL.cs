@@ -4,8 +4,8 @@ using System.Linq;
 
 namespace LibS3 {
   /// <summary>
-  /// An http(s) URL whose path and query are kept as given (not decoded); EncodedAbsoluteString
-  /// gives the URL with path and query URI-encoded for sending.
+  /// An http(s) URL whose path and query items are kept decoded; EncodedAbsoluteString gives the
+  /// URL with path and query URI-encoded for sending.
   /// </summary>
   public class S3URL {
     public struct QueryItem {
@@ -39,7 +39,7 @@ namespace LibS3 {
       }
       int pathStart = rest.IndexOf('/');
       string authority = pathStart == -1 ? rest : rest.Substring(0, pathStart);
-      Path = pathStart == -1 ? "" : rest.Substring(pathStart);
+      Path = pathStart == -1 ? "" : Uri.UnescapeDataString(rest.Substring(pathStart));
 
       int portStart = authority.LastIndexOf(':');
       if (portStart != -1) {
@@ -52,7 +52,7 @@ namespace LibS3 {
       if (query != null) {
         foreach (string item in query.Split('&')) {
           int eq = item.IndexOf('=');
-          items.Add(eq == -1 ? new QueryItem(item, null, true) : new QueryItem(item.Substring(0, eq), item.Substring(eq + 1), false));
+          items.Add(eq == -1 ? new QueryItem(Uri.UnescapeDataString(item), null, true) : new QueryItem(Uri.UnescapeDataString(item.Substring(0, eq)), Uri.UnescapeDataString(item.Substring(eq + 1)), false));
         }
       }
       QueryItems = items.ToArray();

@@ -67,6 +67,25 @@ namespace fennerix.Tests.LibS3Tests
 		}
 
 		/// <summary>
+		/// A key holding '&' or '?' reaches only its own object: the folder "Tom &amp; Jerry" lists
+		/// and deletes alone, and "what?.txt" downloads as itself.
+		/// </summary>
+		[Fact]
+		public async Task KeysWithQueryCharactersReachOnlyTheirOwnObjects()
+		{
+			var bucket = await NewBucket(Compatible(), "query-chars");
+			await Upload(bucket, new byte[] { 1 }, "/Tom & Jerry/a.txt");
+			await Upload(bucket, new byte[] { 2 }, "/Tom Sawyer.txt");
+			await Upload(bucket, new byte[] { 3 }, "/what");
+			await Upload(bucket, new byte[] { 4, 4 }, "/what?.txt");
+			Assert.Equal(new[] { "a.txt" }, (await List(bucket, "/Tom & Jerry/")).Select(f => f.Name).ToArray());
+			Assert.Equal(new byte[] { 4, 4 }, await Download(bucket, "/what?.txt"));
+
+			await Call<object>(done => bucket.Delete("/Tom & Jerry/", (r, e) => done(null, e)));
+			Assert.Equal(new[] { "Tom Sawyer.txt", "what", "what?.txt" }, (await List(bucket, "/")).Select(f => f.Name).OrderBy(n => n, StringComparer.Ordinal).ToArray());
+		}
+
+		/// <summary>
 		/// The local file is uploaded and closed afterwards.
 		/// </summary>
 		[Fact]
