@@ -209,13 +209,14 @@ namespace fennerix
         }
 
         /// <summary>
-        /// A replacement keeps the number of items the same, so a sort and repaint are enough and
-        /// the selection is not restored.
+        /// A replaced item, such as a renamed one, may sort to another row, so the selection follows
+        /// the items, the new one in place of the old.
         /// </summary>
         public void StorageItemChildReplaced(StorageItem sender, StorageItem oldItem, StorageItem newItem)
         {
+            var selected = base.SelectedItems.Select(item => item == oldItem ? newItem : item).ToList();
             this.UpdateSortedChildren();
-            base.Invalidate();
+            base.Reload(selected);
         }
 
         public void StorageItemChildClosed(StorageItem sender, StorageItem[] children)

@@ -125,6 +125,7 @@ namespace fennerix.Tests.App
 		{
 			var bucket = UniqueName("folder");
 			S3("PUT", "/" + bucket);
+			S3("PUT", "/" + bucket + "/middle/");
 			Run(application => {
 				var form = OpenForm(application, "folder");
 				Activate(form, bucket);
@@ -134,19 +135,20 @@ namespace fennerix.Tests.App
 				Field<TextBox>(createForm, "folderNameTextBox").Text = "made";
 				Field<Button>(createForm, "okButton").PerformClick();
 				Assert.True(WaitFor(() => createForm.IsDisposed && RowNames(form).Contains("made")), "folder not created");
-				Assert.Equal(new[] { "made/" }, ObjectKeys(bucket));
+				Assert.Equal(new[] { "made/", "middle/" }, ObjectKeys(bucket));
 
 				Select(form, "made");
 				Call(form, "Rename");
 				var renameForm = WaitForForm<RenameForm>();
 				Field<TextBox>(renameForm, "newNameTextBox").Text = "renamed";
 				Field<Button>(renameForm, "okButton").PerformClick();
-				Assert.True(WaitFor(() => renameForm.IsDisposed && RowNames(form).SequenceEqual(new[] { "renamed" })), "folder not renamed");
-				Assert.Equal(new[] { "renamed/" }, ObjectKeys(bucket));
+				Assert.True(WaitFor(() => renameForm.IsDisposed && RowNames(form).SequenceEqual(new[] { "middle", "renamed" })), "folder not renamed");
+				Assert.Equal(new[] { "middle/", "renamed/" }, ObjectKeys(bucket));
 
-				form.Delete(Rows(form).ToList());
-				Assert.True(WaitFor(() => RowNames(form).Length == 0), "folder not deleted");
-				Assert.Empty(ObjectKeys(bucket));
+				// The renamed folder sorts after "middle" and stays the selected one.
+				form.Delete(Field<StorageListView>(form, "listView").TargetStorageItems());
+				Assert.True(WaitFor(() => RowNames(form).SequenceEqual(new[] { "middle" })), "folder not deleted");
+				Assert.Equal(new[] { "middle/" }, ObjectKeys(bucket));
 			});
 		}
 
