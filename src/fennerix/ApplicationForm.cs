@@ -109,6 +109,8 @@ namespace fennerix {
 
     public void Reload() {
       m_accountListView.Reload();
+      // The account list window, left open, reads its rows from the same account array.
+      m_editAccountListForm?.Reload();
       UpdateControls();
     }
 

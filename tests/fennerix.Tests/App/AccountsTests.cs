@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -200,9 +201,14 @@ namespace fennerix.Tests.App
                 foreach (var account in accounts.Concat(new[] { removed })) {
                     Application.Instance.Add(account);
                 }
+                var applicationForm = ProgramRun.Field<ApplicationForm>(application, "m_applicationForm");
+                typeof(ApplicationForm).GetMethod("editAccountButton_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(applicationForm, new object[] { null, EventArgs.Empty });
+                var editListForm = ProgramRun.WaitForForm<AccountListForm>();
                 Application.Instance.Remove(removed);
-                // The main window's list follows at once, so it never paints a row that is gone.
-                Assert.Equal(accounts.Length, ProgramRun.Field<AccountListView>(ProgramRun.Field<ApplicationForm>(application, "m_applicationForm"), "m_accountListView").VirtualListSize);
+                // The main window's list and the open account list window follow at once, so
+                // neither paints a row that is gone.
+                Assert.Equal(accounts.Length, ProgramRun.Field<AccountListView>(applicationForm, "m_accountListView").VirtualListSize);
+                Assert.Equal(accounts.Length, ProgramRun.Field<AccountListView>(editListForm, "m_accountListView").VirtualListSize);
 
                 var loaded = new Application().Accounts();
                 Assert.Equal(accounts.Select(item => item.ID), loaded.Select(item => item.ID));
