@@ -857,6 +857,11 @@ namespace fennerix {
     private void SetCurrent(StorageItem storageItem) {
       m_currentStorageItem = storageItem;
       StorageView().Set(m_currentStorageItem);
+      // A folder closed since it was last shown (a refresh of its parent closes it), reached by
+      // Back, Forward or Up, is listed again.
+      if (m_currentStorageItem.Children == null) {
+        StorageView().Refresh();
+      }
       // At the root the title falls back to the application name.
       var folderName = m_currentStorageItem == m_rootStorageItem ? null : m_currentStorageItem.DisplayName;
       SetTitle(folderName);

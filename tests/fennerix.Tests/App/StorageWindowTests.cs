@@ -36,6 +36,14 @@ namespace fennerix.Tests.App
 
 				Field<ToolStripButton>(form, "backToolStripButton").PerformClick();
 				Assert.Equal(new[] { "inner" }, RowNames(form));
+
+				// Refreshing the bucket list closes the buckets: Back into one lists it again.
+				form.UpFolder();
+				form.UpFolder();
+				Field<ToolStripButton>(form, "refreshToolStripButton").PerformClick();
+				Assert.True(WaitFor(() => RowNames(form).Contains(bucket)), "bucket list not refreshed");
+				Field<ToolStripButton>(form, "backToolStripButton").PerformClick();
+				Assert.True(WaitFor(() => RowNames(form).SequenceEqual(new[] { "docs" })), "bucket shown empty");
 			});
 		}
 
