@@ -125,17 +125,13 @@ namespace fennerix
         }
 
         /// <summary>
-        /// Cancels any listing still running, then closes the folder and lists its children again.
-        /// The callback checks that its request is still the current one, so results from a listing
-        /// that was replaced are ignored. Errors other than cancellation are shown through the
-        /// listener's Alert.
+        /// Closes the folder and lists its children again. A listing still running is not
+        /// cancelled, as the folder shares it with the new request; the callback checks that its
+        /// request is still the current one, so results for a replaced request are ignored. Errors
+        /// other than cancellation are shown through the listener's Alert.
         /// </summary>
         public void Refresh()
         {
-            if (this.m_enumChildren != null)
-            {
-                this.m_enumChildren.Cancel();
-            }
             this.m_storageItem.Close();
             var req = this.m_storageItem.EnumChildren();
             var listener = this;

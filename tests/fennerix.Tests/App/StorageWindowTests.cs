@@ -44,6 +44,16 @@ namespace fennerix.Tests.App
 				Assert.True(WaitFor(() => RowNames(form).Contains(bucket)), "bucket list not refreshed");
 				Field<ToolStripButton>(form, "backToolStripButton").PerformClick();
 				Assert.True(WaitFor(() => RowNames(form).SequenceEqual(new[] { "docs" })), "bucket shown empty");
+
+				// A second refresh while the first one still lists, at any point of it, shares its
+				// listing.
+				for (var gap = 0; gap < 8; gap++) {
+					Field<ToolStripButton>(form, "refreshToolStripButton").PerformClick();
+					var end = DateTime.UtcNow.AddMilliseconds(gap);
+					while (DateTime.UtcNow < end) { System.Windows.Forms.Application.DoEvents(); }
+					Field<ToolStripButton>(form, "refreshToolStripButton").PerformClick();
+					Assert.True(WaitFor(() => RowNames(form).SequenceEqual(new[] { "docs" }), 10), "folder shown empty after a double refresh");
+				}
 			});
 		}
 
