@@ -46,7 +46,7 @@ namespace LibS3 {
     /// <param name="body">本文データ。</param>
     /// <param name="headers">ヘッダデータ。</param>
     public async Task<S3RestResponse> Request(string method, string regionName, string path, Data body, StringMap headers, S3DownloadStream downloadStream) {
-      // With a caller's stream the body goes there and Body in the response stays null.
+      // With a caller's stream a success body goes there and Body in the response stays null.
       if (downloadStream != null) {
         m_downloadStream = downloadStream;
       }
@@ -115,6 +115,12 @@ namespace LibS3 {
         // ResponseHeadersRead lets the body be read in chunks below, so download progress can be
         // tracked.
         response = await m_httpClient.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, m_cancel.Token);
+        // An error reply's body goes to the built-in memory stream, where the error is read from,
+        // and never into the caller's stream.
+        if (!response.IsSuccessStatusCode) {
+          m_defaultDownloadStream = new S3MemoryDownloadStream();
+          m_downloadStream = m_defaultDownloadStream;
+        }
 
         long? contentLength = response.Content.Headers.ContentLength;
 
@@ -206,7 +212,8 @@ namespace LibS3 {
       response.ETag = eTag;
       response.Headers = new StringMap();
 
-      // Body is set only for the built-in memory stream; with a caller's stream it stays null.
+      // Body is set only for the built-in memory stream; with a caller's stream it stays null on
+      // success.
       response.Body = m_defaultDownloadStream?.Data;
       foreach(var pair in responseHeaders) {
         if (pair.Value != null) {

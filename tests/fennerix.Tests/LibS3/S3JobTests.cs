@@ -86,6 +86,20 @@ namespace fennerix.Tests.LibS3Tests
 		}
 
 		/// <summary>
+		/// A download the server refuses writes nothing into the caller's stream, which a copy may
+		/// upload, and reports the server's error code.
+		/// </summary>
+		[Fact]
+		public async Task RefusedDownloadWritesNothingAndReportsTheServersCode()
+		{
+			var bucket = await NewBucket(Compatible(), "refused");
+			var stream = new S3MemoryDownloadStream();
+			var error = await Assert.ThrowsAsync<S3Error>(() => Call<object>(done => bucket.Download("/missing.txt", stream, (r, e) => done(null, e))));
+			Assert.Equal(0, stream.Data.Length);
+			Assert.Equal("NoSuchKey", error.Code);
+		}
+
+		/// <summary>
 		/// The local file is uploaded and closed afterwards.
 		/// </summary>
 		[Fact]
