@@ -314,7 +314,7 @@ namespace fennerix {
     }
 
     public void UpFolder() {
-      if (m_currentStorageItem.Parent != null) {
+      if (m_state == State.connected && m_currentStorageItem.Parent != null) {
         MoveCurrent(m_currentStorageItem.Parent);
       }
     }
@@ -1087,7 +1087,10 @@ namespace fennerix {
     }
 
     private void RefreshStorage() {
-      StorageView().Refresh();
+      // As for the Refresh button, only once connected; F5 comes here too.
+      if (m_state == State.connected) {
+        StorageView().Refresh();
+      }
     }
 
     /// <summary>

@@ -71,6 +71,32 @@ namespace fennerix.Tests.App
 			});
 		}
 
+		/// <summary>
+		/// F5 and Alt+Up, like the Refresh button that is disabled then, do nothing while the
+		/// account still connects (to a server that never answers here).
+		/// </summary>
+		[Fact]
+		public void RefreshAndUpKeysWaitForTheConnection()
+		{
+			var server = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			server.Start();
+			try {
+				Run(application => {
+					var account = new AmazonS3CompatibleAccount(Guid.NewGuid().ToString()) { AccountName = "silent", EndPoint = "http://127.0.0.1:" + ((System.Net.IPEndPoint)server.LocalEndpoint).Port, AccessKey = "testing", EncodedSecretAccessKey = EncodeDecodePassword.Encode("testing") };
+					application.Add(account);
+					application.Open(account, null, true, null);
+					var form = WaitForForm<StorageForm>();
+					foreach (var key in new[] { Keys.F5, Keys.Alt | Keys.Up }) {
+						typeof(StorageForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { new Message(), key });
+					}
+					Assert.Null(Current(form));
+				});
+			}
+			finally {
+				server.Stop();
+			}
+		}
+
 		[Fact]
 		public void AnEnumerationPendingOnAccountSwitchDoesNotMoveTheNewAccount()
 		{
