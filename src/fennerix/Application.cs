@@ -119,6 +119,8 @@ namespace fennerix {
                 var m = new InitializeInfoDownloadForm(m_initializeInfo);
                 if(m.ShowDialog() != DialogResult.OK) {
                     logger.N("application:download initialize info failed");
+                    // The history was never loaded, so quitting must not save its empty list over it.
+                    m_historyStore = null;
                     Quit();
                     return false;
                 }

@@ -76,9 +76,14 @@ namespace fennerix.Tests.App
 		[Fact]
 		public void DeclinedOrFailedDownloadQuits()
 		{
+			// A history kept from before is left as it is.
+			SystemInfos.Initialize();
+			var historyPath = System.IO.Path.Combine(SystemInfos.HistoryFileDirectory(null), "history.dat");
+			File.WriteAllText(historyPath, "kept");
 			var declined = Run(accept: false);
 			Assert.True(declined.DialogShown);
 			Assert.False(declined.Initialized);
+			Assert.Equal("kept", File.ReadAllText(historyPath));
 
 			// The stand-in answers an unknown path with a JSON error.
 			Environment.SetEnvironmentVariable("FENNERIX_API_URL", m_apiURL.Replace("/v1", "/missing/v1"));
