@@ -195,8 +195,12 @@ namespace fennerix
         private void NotifyCompletion()
         {
             // When several errors exist, the upload error wins, then the download error, then the
-            // delete error.
+            // delete error; but a cancel that only follows the other side's failure, as the stream
+            // is cancelled then, gives way to that failure.
             StorageError error = this.m_uploadStorageError ?? this.m_downloadStorageError ?? this.m_deleteStorageError;
+            if (error?.IsCanceled == true && this.m_downloadStorageError?.IsCanceled == false) {
+                error = this.m_downloadStorageError;
+            }
             DispatchQueue.Main.Async(() => this.m_completion(error));
         }
 

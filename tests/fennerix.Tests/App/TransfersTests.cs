@@ -245,6 +245,31 @@ namespace fennerix.Tests.App
 		}
 
 		/// <summary>
+		/// A copy whose source is gone since it was listed fails, not ends as cancelled, and stores
+		/// nothing at the target.
+		/// </summary>
+		[Fact]
+		public void CopyOfAVanishedSourceFailsAndStoresNothing()
+		{
+			var from = ProgramRun.UniqueName("gone");
+			var to = ProgramRun.UniqueName("goneto");
+			ProgramRun.S3("PUT", "/" + from);
+			ProgramRun.S3("PUT", "/" + to);
+			ProgramRun.S3("PUT", "/" + from + "/gone.bin", ProgramRun.RandomBytes(5000));
+			ProgramRun.Run(application => {
+				var fromForm = ProgramRun.OpenForm(application, "gonefrom");
+				var toForm = ProgramRun.OpenForm(application, "goneto");
+				ProgramRun.Activate(fromForm, from);
+				ProgramRun.Activate(toForm, to);
+				var gone = ProgramRun.Rows(fromForm).Single();
+				ProgramRun.S3("DELETE", "/" + from + "/gone.bin");
+				toForm.CopyOrMove(new[] { InternalStoragePath.Build(gone) }, ProgramRun.Current(toForm), false);
+				ProgramRun.WaitForQueue(toForm, StorageRequestState.Failed);
+			});
+			Assert.Empty(ProgramRun.ObjectKeys(to));
+		}
+
+		/// <summary>
 		/// Writes a file under this test's folder; "dir/name" makes the folder too.
 		/// </summary>
 		string Local(string name, byte[] data)
