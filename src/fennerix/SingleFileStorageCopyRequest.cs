@@ -144,7 +144,10 @@ namespace fennerix
             String uploadFileName = this.m_fileName ?? this.m_fromFileItem.DisplayName;
             this.m_downloadRequest = this.m_fromFileItem.Download(null, this.m_proxyStream, uploadFileName, false);
             this.m_uploadRequest   = this.m_toFolderItem.Upload(   this.m_proxyStream, uploadFileName, uploadFileName, this.m_notifies);
-            this.m_downloadRequest.Execute((storageError) => this.CopyCompletion(true, storageError));
+            // The download starts on a worker thread, the stream's writer thread, so a full buffer
+            // blocks that thread and not the main one, which the upload may still need to start.
+            var downloadRequest = this.m_downloadRequest;
+            System.Threading.Tasks.Task.Run(() => downloadRequest.Execute((storageError) => this.CopyCompletion(true, storageError)));
             this.m_uploadRequest  .Execute((storageError) => this.CopyCompletion(false, storageError));
         }
 

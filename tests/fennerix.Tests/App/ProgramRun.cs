@@ -78,11 +78,11 @@ namespace fennerix.Tests.App
 		/// A new account of the S3 stand-in, added and opened as the account list does; returns its
 		/// storage window once it shows the root.
 		/// </summary>
-		public static StorageForm OpenForm(global::fennerix.Application application, string name)
+		public static StorageForm OpenForm(global::fennerix.Application application, string name, string endPoint = null)
 		{
 			var account = new AmazonS3CompatibleAccount(Guid.NewGuid().ToString());
 			account.AccountName = name;
-			account.EndPoint = EndPoint;
+			account.EndPoint = endPoint ?? EndPoint;
 			account.AccessKey = "testing";
 			account.EncodedSecretAccessKey = EncodeDecodePassword.Encode("testing");
 			application.Add(account);

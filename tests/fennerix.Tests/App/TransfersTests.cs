@@ -245,6 +245,67 @@ namespace fennerix.Tests.App
 		}
 
 		/// <summary>
+		/// The download writes into the copy's stream on a thread of its own: a target slow to
+		/// start its multipart upload (behind a proxy that holds each POST) while the source fills
+		/// the stream's buffer still gets the file, and the window is not frozen.
+		/// </summary>
+		[Fact]
+		public void CopyToATargetSlowToStartItsUploadFinishes()
+		{
+			var from = ProgramRun.UniqueName("fast");
+			var to = ProgramRun.UniqueName("slow");
+			var data = ProgramRun.RandomBytes(40 * 1024 * 1024);
+			ProgramRun.S3("PUT", "/" + from);
+			ProgramRun.S3("PUT", "/" + to);
+			ProgramRun.S3("PUT", "/" + from + "/big.bin", data);
+			var proxy = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			new Thread(() => {
+				try {
+					while (true) {
+						var client = proxy.AcceptTcpClient().GetStream();
+						var server = new System.Net.Sockets.TcpClient("127.0.0.1", int.Parse(Environment.GetEnvironmentVariable("FENNERIX_S3_PORT") ?? "80")).GetStream();
+						Pipe(client, server, 3000);
+						Pipe(server, client, 0);
+					}
+				} catch (Exception) { }
+			}) { IsBackground = true }.Start();
+			try {
+				ProgramRun.Run(application => {
+					var fromForm = ProgramRun.OpenForm(application, "fast");
+					var toForm = ProgramRun.OpenForm(application, "slow", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+					ProgramRun.Activate(fromForm, from);
+					ProgramRun.Activate(toForm, to);
+					toForm.CopyOrMove(new[] { InternalStoragePath.Build(ProgramRun.Rows(fromForm).Single()) }, ProgramRun.Current(toForm), false);
+					ProgramRun.WaitForQueue(toForm, StorageRequestState.Completed, 120);
+				});
+			} finally {
+				proxy.Stop();
+			}
+			Assert.Equal(data, ProgramRun.Get(to + "/big.bin"));
+		}
+
+		/// <summary>
+		/// Passes bytes on until either side closes, holding each piece that starts a POST for
+		/// holdMilliseconds.
+		/// </summary>
+		static void Pipe(Stream from, Stream to, int holdMilliseconds)
+		{
+			new Thread(() => {
+				var buffer = new byte[64 * 1024];
+				try {
+					for (int n; (n = from.Read(buffer, 0, buffer.Length)) > 0; ) {
+						if (holdMilliseconds != 0 && System.Text.Encoding.ASCII.GetString(buffer, 0, Math.Min(n, 5)) == "POST ") {
+							Thread.Sleep(holdMilliseconds);
+						}
+						to.Write(buffer, 0, n);
+					}
+				} catch (Exception) { }
+				to.Close();
+			}) { IsBackground = true }.Start();
+		}
+
+		/// <summary>
 		/// A copy whose source is gone since it was listed fails, not ends as cancelled, and stores
 		/// nothing at the target.
 		/// </summary>
