@@ -98,7 +98,7 @@ namespace LibS3
 			// ref. http://docs.aws.amazon.com/general/latest/gr/rande.html#s3_region
 			// AWS S3 Endpoints table
 
-			var defaultName = "us-east-1";
+			var regionName = "us-east-1";
 			var httpTokenIndex = endPoint.IndexOf("https://");
 			if (httpTokenIndex == 0) {
 				endPoint = endPoint.Substring("https://".Length);
@@ -132,11 +132,11 @@ namespace LibS3
 				// "s3-eu-west-1.amazonaws.com" gives "eu-west-1"; with nothing between, us-east-1
 				// stays.
 				if (regionEndIndex != -1 && regionStartIndex + skip < regionEndIndex) {
-					defaultName = endPoint.Substring(regionStartIndex + skip, regionEndIndex - (regionStartIndex + skip));
+					regionName = endPoint.Substring(regionStartIndex + skip, regionEndIndex - (regionStartIndex + skip));
 				}
 			}
 
-			return defaultName;
+			return regionName;
 		}
 
 		/// <summary>

@@ -105,7 +105,7 @@ namespace LibS3 {
     const string NETWORK_ERROR_CODE = "NetworkError";
   }
 
-  public static class S3Error_S3CodeExtentions {
+  public static class S3Error_S3CodeExtensions {
     public static string StringValue(this S3Error.S3Code code) {
       return code.ToString("G");
     }

@@ -28,12 +28,10 @@ namespace LibS3 {
         grants.Add(XmlToGrant(xmlGrant));
       }
 
-      var acl = new S3ACL(
+      return new S3ACL(
             new ACL.Owner(xmlOwner.SelectSingleNode("ID", true).InnerText,
                           xmlOwner.SelectSingleNode("DisplayName", false)?.InnerText),
             grants.ToArray());
-
-      return acl;
     }
 
     ACL.Grant XmlToGrant(S3XmlNode xmlGrant) {
@@ -65,11 +63,11 @@ namespace LibS3 {
       }
       if (type == LibS3.ACL.GranteeTypeExtensions.StringValue(LibS3.ACL.GranteeType.Group)) {
         var uri = xmlGrantee.SelectSingleNode("URI", true).InnerText;
-        var type2 = ToGranteeGroupType(uri);
-        if (type2.HasValue == false) {
+        var groupType = ToGranteeGroupType(uri);
+        if (groupType.HasValue == false) {
           throw S3Error.InvalidXml;
         }
-        return new ACL.GranteeGroup(type2.Value);
+        return new ACL.GranteeGroup(groupType.Value);
       }
       throw S3Error.InvalidXml;
     }

@@ -150,8 +150,7 @@ namespace LibS3 {
     protected string MD5String(Data data) {
       using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider()) {
         var hashed = md5.ComputeHash(data.Bytes);
-        var encoded = System.Convert.ToBase64String(hashed);
-        return encoded;
+        return System.Convert.ToBase64String(hashed);
       }
     }
 
@@ -161,9 +160,9 @@ namespace LibS3 {
 
     protected StringMap UrlQueries(S3URL url) {
       var query = new StringMap();
-      foreach (S3URL.QueryItem kf in url.QueryItems) {
+      foreach (S3URL.QueryItem item in url.QueryItems) {
         // A query item written without "=" maps to null, as BuildPath writes it.
-        query[kf.Key] = kf.NoEqual ? null : kf.Value;
+        query[item.Key] = item.NoEqual ? null : item.Value;
       }
       return query;
     }
