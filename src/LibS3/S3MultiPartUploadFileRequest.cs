@@ -81,7 +81,6 @@ namespace LibS3 {
     }
 
     async Task UploadPart() {
-      var mutex = m_mutex;
       var context = m_partContext;
       S3RestResponse? res = null;
       while (context.SendedSize < context.UploadStream.Size || context.Part == 0) {
@@ -112,7 +111,7 @@ namespace LibS3 {
 
         // All counters move together under the lock so Progress never sees SendedSize ahead of
         // Part or ETags.
-        lock (mutex) {
+        lock (m_mutex) {
           context.PartSize = 0;
           context.SendedSize += size;
           context.Part += 1;

@@ -39,7 +39,7 @@ namespace LibS3 {
 
         headers = new StringMap { { "Content-Type", "application/xml" } };
       }
-      S3RestResponse res = await RequestRest("PUT", regionName, path, body, headers, false);
+      await RequestRest("PUT", regionName, path, body, headers, false);
 
       return new S3Bucket(S3Info, bucketName, regionName);
     }

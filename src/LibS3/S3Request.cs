@@ -138,7 +138,7 @@ namespace LibS3 {
       if (response.ContentType == "application/xml" && response.Body != null) {
         try {
           S3XmlDocument doc = ToXml(response.Body);
-          S3Logger.Debug(doc.OuterXml.ToString());
+          S3Logger.Debug(doc.OuterXml);
           error = new S3Error(doc);
         }
         catch (Exception) {
