@@ -9,7 +9,7 @@ namespace fennerix
     /// Keeps the newest history first, capped at Constants.MAX_HISTORY_COUNT, and mirrors every
     /// insert and removal to the listener as list indices.
     /// </summary>
-    internal class HistoryStore : StorageLogHelper, HisotryThumbnailDownloaderAccessor
+    internal class HistoryStore : StorageLogHelper, HistoryThumbnailDownloaderAccessor
     {
 
         /// <summary>
@@ -404,11 +404,11 @@ namespace fennerix
 
         private readonly string LOG = "history";
 
-        private HisotryThumbnailDownloaderAccessor m_accessor;
+        private HistoryThumbnailDownloaderAccessor m_accessor;
         private History m_history;
         private Action<bool> m_completion;
 
-        public HistoryThumbnailDownloader(History history, HisotryThumbnailDownloaderAccessor accessor)
+        public HistoryThumbnailDownloader(History history, HistoryThumbnailDownloaderAccessor accessor)
         {
             m_accessor = accessor;
             m_history = history;

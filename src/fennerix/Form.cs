@@ -28,7 +28,7 @@ namespace fennerix
         public Form()
         {
             m_exceptionHandler = new ExceptionHandler(this);
-            var scale = ControllExtensions.GetCurrentScale(this);
+            var scale = ControlExtensions.GetCurrentScale(this);
             m_dpi = new SizeF(scale.Width * Constants.DEFAULT_DPI, scale.Height * Constants.DEFAULT_DPI);
         }
 

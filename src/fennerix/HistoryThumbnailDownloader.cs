@@ -9,7 +9,7 @@ namespace fennerix
     /// Has the same member as HistoryStoreAccessor. It resolves an account ID to its management
     /// storage asynchronously.
     /// </summary>
-    interface HisotryThumbnailDownloaderAccessor
+    interface HistoryThumbnailDownloaderAccessor
     {
         /// <summary>アカウントの管理ストレージを取得する</summary>
         /// <param name="accountID">アカウントのID</param>

@@ -130,7 +130,7 @@ namespace fennerix
             this.Text = caption;
 
             // 基準サイズ、基準マージン
-            var scale = ControllExtensions.GetCurrentScale(this);
+            var scale = ControlExtensions.GetCurrentScale(this);
 
             // ウィンドウ横幅
             int windowWidth = (int)(200 * scale.Width);
@@ -318,7 +318,7 @@ namespace fennerix
         Button CreateButton(DialogResult result)
         {
             // 基準サイズ、基準マージン
-            var scale = ControllExtensions.GetCurrentScale(this);
+            var scale = ControlExtensions.GetCurrentScale(this);
 
             // A fixed 80x24 size scaled by DPI; longer button texts are not measured and may be
             // clipped.

@@ -27,7 +27,7 @@ namespace fennerix
         public OwnerDrawListView(bool fillColumn)
         {
             m_fillColumn = fillColumn;
-            m_dpiScale = ControllExtensions.GetCurrentScale(this);
+            m_dpiScale = ControlExtensions.GetCurrentScale(this);
             VirtualMode = true;
             OwnerDraw = true;
             FullRowSelect = true;

@@ -46,7 +46,7 @@ namespace fennerix
         /// </summary>
         private void UpdateLayout()
         {
-            var scale = ControllExtensions.GetCurrentScale(this);
+            var scale = ControlExtensions.GetCurrentScale(this);
             var width = System.Math.Min(Width / 2, (int)(200 * scale.Width));
             var height = (int)(16 * scale.Height);
             m_progressBar.SetBounds((Width - width) / 2, (Height - height) / 2, width, height);

@@ -22,7 +22,7 @@ namespace fennerix
         {
             base.MultiSelect = true;
             // The column widths scale with DPI, as in StorageListView.
-            var scale = ControllExtensions.GetCurrentScale(this).Width;
+            var scale = ControlExtensions.GetCurrentScale(this).Width;
             m_requestHeader = base.Columns.Add("", (int)(600 * scale), HorizontalAlignment.Left);
             m_statusHeader = base.Columns.Add("", (int)(150 * scale), HorizontalAlignment.Left);
             m_progressHeader = base.Columns.Add("", (int)(150 * scale), HorizontalAlignment.Right);

@@ -84,7 +84,7 @@ namespace fennerix {
 
       ImageManager imageManager = ImageManager.Instance;
       // Read before UpdateToolStripSize and the combo box drawing, which both use it.
-      m_dpiScale = ControllExtensions.GetCurrentScale(this);
+      m_dpiScale = ControlExtensions.GetCurrentScale(this);
       var stringManager = StringManager.Instance;
       Text = stringManager.Get(StringID.applicationName, null);
 
@@ -481,7 +481,7 @@ namespace fennerix {
     /// any height set before Load is overwritten.
     /// </summary>
     private void StorageForm_Load(Object sender, EventArgs e) {
-      var scale = ControllExtensions.GetCurrentScale(this);
+      var scale = ControlExtensions.GetCurrentScale(this);
       m_queueHeight = (Int32)(120 * scale.Height);
       UpdateSize();
     }

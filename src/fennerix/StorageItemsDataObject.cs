@@ -22,7 +22,7 @@ namespace fennerix
     /// <summary>
     /// コピーフック経由でダウンロードを行うためのアクセサ
     /// </summary>
-    private StorageItemsDataObjectCopyHoolAccessor m_copyHookAccessor;
+    private StorageItemsDataObjectCopyHookAccessor m_copyHookAccessor;
     /// <summary>
     /// SHELL側からの要求待ち受けを開始するためのイベント
     /// </summary>
@@ -100,7 +100,7 @@ namespace fennerix
     };
 
     public StorageItemsDataObject(List<StorageItem> storageItems, bool isClipboard,
-                                  bool moves, StorageItemsDataObjectCopyHoolAccessor copyHookAccessor)
+                                  bool moves, StorageItemsDataObjectCopyHookAccessor copyHookAccessor)
     {
       m_storageItems = storageItems;
       m_usesCopyHook = IsCopyHookAvailable();

@@ -11,7 +11,7 @@ using System.Windows.Forms;
 
 namespace fennerix
 {
-    internal class StorageListView : OwnerDrawListView<StorageItem>, StorageView, StorageItemListener, StorageItemsDataObjectCopyHoolAccessor
+    internal class StorageListView : OwnerDrawListView<StorageItem>, StorageView, StorageItemListener, StorageItemsDataObjectCopyHookAccessor
     {
         public StorageListView() : base(false)
         {
@@ -19,7 +19,7 @@ namespace fennerix
             base.MultiSelect = true;
             base.AllowDrop = true;
             // The column widths scale with DPI, for example at 1.5 the name column becomes 540.
-            var scale = ControllExtensions.GetCurrentScale(this).Width;
+            var scale = ControlExtensions.GetCurrentScale(this).Width;
             this.m_nameHeader = base.Columns.Add("", (int)(360 * scale), HorizontalAlignment.Left);
             this.m_dateHeader = base.Columns.Add("", (int)(150 * scale), HorizontalAlignment.Left);
             this.m_sizeHeader = base.Columns.Add("", (int)(80 * scale), HorizontalAlignment.Right);

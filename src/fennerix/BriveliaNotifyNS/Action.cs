@@ -1,6 +1,6 @@
 namespace fennerix.BriveliaNotifyNS {
   /// <summary>
-  /// The "act" of a notice; BriveliaNotifyActionExtentions gives each its word.
+  /// The "act" of a notice; BriveliaNotifyActionExtensions gives each its word.
   /// </summary>
   enum Action {
     Put,

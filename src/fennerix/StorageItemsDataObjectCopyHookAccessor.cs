@@ -5,7 +5,7 @@ namespace fennerix
 	/// <summary>
 	/// moves is a flag that selects moving rather than copying.
 	/// </summary>
-	internal interface StorageItemsDataObjectCopyHoolAccessor
+	internal interface StorageItemsDataObjectCopyHookAccessor
 	{
 		void Download(List<StorageItem> storageItems, string folderPath, bool moves);
 	}

@@ -4,7 +4,7 @@ namespace fennerix {
   /// <summary>
   /// Inverse of the act parsing in BriveliaNotify. Any value outside the four actions throws.
   /// </summary>
-  static class BriveliaNotifyActionExtentions {
+  static class BriveliaNotifyActionExtensions {
     public static string StringValue(this BriveliaNotifyNS.Action action) {
       switch(action) {
       case BriveliaNotifyNS.Action.Download: return "download";

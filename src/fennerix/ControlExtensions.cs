@@ -7,7 +7,7 @@ namespace fennerix
     /// <summary>
     /// DPI helpers for controls and tool strip items.
     /// </summary>
-    static class ControllExtensions
+    static class ControlExtensions
     {
         /// <summary>
         /// Scale of the control's DPI to 96 DPI; the screen's before the control has a handle.
