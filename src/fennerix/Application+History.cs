@@ -434,9 +434,9 @@ namespace fennerix
                     var tmpPath = path + ".tmp";
                     var stream = new LocalFileStorageWriteStream(tmpPath, null);
                     // Path.Last(path, 3) is passed as the download label.
-                    storageItem.Download(history.ThumbnailPath, stream, Path.Last(path, 3), false).Execute(donloadStorageError =>
+                    storageItem.Download(history.ThumbnailPath, stream, Path.Last(path, 3), false).Execute(downloadStorageError =>
                     {
-                        if (donloadStorageError == null)
+                        if (downloadStorageError == null)
                         {
                             stream.Close();
                             try
@@ -456,7 +456,7 @@ namespace fennerix
                         {
                             // Closes the handle and deletes the partial ".tmp" file.
                             stream.Cancel();
-                            failed(donloadStorageError);
+                            failed(downloadStorageError);
                         }
                     });
                 }

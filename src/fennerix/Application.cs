@@ -285,7 +285,7 @@ namespace fennerix {
                     }
                 }
 
-                CloseinternalStorage(accountInfo);
+                CloseInternalStorage(accountInfo);
                 m_historyStore.Remove(account);
 
                 account.PrepareRemove();
@@ -490,7 +490,7 @@ namespace fennerix {
             SystemInfos.Open(m_initializeInfo.PurchaseURL);
         }
         public void AccountRootStorage(string accountID, Action<StorageItem, StorageError> completion) {
-            OpeninternalRootStorage(accountID, completion);
+            OpenInternalRootStorage(accountID, completion);
         }
 
 
@@ -663,7 +663,7 @@ namespace fennerix {
         }
 
 
-        private void OpeninternalRootStorage(string accountID, Action<StorageItem, StorageError> completion) {
+        private void OpenInternalRootStorage(string accountID, Action<StorageItem, StorageError> completion) {
             foreach(var accountInfo in m_accountInfos) {
                 if(accountInfo.Account.ID == accountID) {
                     switch(accountInfo.InternalStorageState) {
@@ -695,8 +695,8 @@ namespace fennerix {
                             // internal storage. Reaching this branch requires a successful open,
                             // so Value is non-null at this point.
                             if(10 < (DateTimeOffset.Now - accountInfo.InternalStorageLastUseTime.Value).TotalSeconds) {
-                                CloseinternalStorage(accountInfo);
-                                OpeninternalRootStorage(accountID, completion);
+                                CloseInternalStorage(accountInfo);
+                                OpenInternalRootStorage(accountID, completion);
                             } else {
                                 // Posted to the main queue so the completion always runs
                                 // asynchronously, matching the callback timing of the Open path.
@@ -711,7 +711,7 @@ namespace fennerix {
             // the caller waiting.
             DispatchQueue.Main.Async(() => { completion(null, new StorageError(StorageErrorNS.Code.NetworkError, "")); });
         }
-        private void CloseinternalStorage(AccountInfo accountInfo) {
+        private void CloseInternalStorage(AccountInfo accountInfo) {
             // Pending waiters are told Canceled before the list is cleared, so no completion is
             // lost when the internal storage is dropped.
             accountInfo.InternalStorageCompletions.ForEach(item => { item(null, new StorageError(StorageErrorNS.Code.Canceled, "")); });

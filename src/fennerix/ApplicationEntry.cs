@@ -27,7 +27,7 @@ namespace fennerix {
                 System.Windows.Forms.Application.EnableVisualStyles();
                 System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
-                var exceptionHandelr = new ExceptionHandler();
+                var exceptionHandler = new ExceptionHandler();
                 var application = new global::fennerix.Application();
                 var applicationForm = new ApplicationForm();
 
@@ -35,7 +35,7 @@ namespace fennerix {
                 DispatchQueue.InitializeMainThread();
 
                 System.Windows.Forms.Application.ThreadException += (sender, e) => {
-                    exceptionHandelr.Show(e.Exception, null);
+                    exceptionHandler.Show(e.Exception, null);
                 };
 
                 if (application.Initialize(applicationForm)) {

@@ -111,7 +111,7 @@ namespace fennerix {
             string eTag = metaJSON.Value.AsValue("etag") == null ? null : metaJSON.Value.AsValue("etag").Value.String();
             string dateString = metaJSON.Value.AsValue("date") == null ? null : metaJSON.Value.AsValue("date").Value.String();
             double? length = metaJSON.Value.AsValue("length") == null ? (double?)null : metaJSON.Value.AsValue("length").Value.Double();
-            string thumbnaiPath = metaJSON.Value.AsValue("thumbnail") == null ? null : metaJSON.Value.AsValue("thumbnail").Value.String();
+            string thumbnailPath = metaJSON.Value.AsValue("thumbnail") == null ? null : metaJSON.Value.AsValue("thumbnail").Value.String();
           
             // check
             DateTimeOffset dateValue = new DateTimeOffset();
@@ -126,7 +126,7 @@ namespace fennerix {
               eTag, 
               dateValue,
               length == null ? (long?)null : (long)length, 
-              thumbnaiPath == null ? null : "/" + thumbnaiPath
+              thumbnailPath == null ? null : "/" + thumbnailPath
             );
           }
         }

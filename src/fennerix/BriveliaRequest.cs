@@ -11,7 +11,7 @@ namespace fennerix {
   class BriveliaRequest : StorageLogHelper {
     const string ERROR_CODE_FAILED_INVALID_ACCOUNT = "4003";
     const string ERROR_CODE_FAILED_INVALID_PASSWORD = "4005";
-    const string ERROR_CODE_FAILED_AUTHENTIATION = "4007";
+    const string ERROR_CODE_FAILED_AUTHENTICATION = "4007";
     Rest m_rest;
     protected readonly string LOG = Constants.BRIVELIA_API_LOG_TITLE;
     object m_mutex = new object();
@@ -73,7 +73,7 @@ namespace fennerix {
             string message = errorResponse.errors.Count == 0 ? "" : string.Format("{0}: {1}", errorResponse.errors[0].code, errorResponse.errors[0].msg_jp);
             if (errorResponse.errors.Count != 0) {
               ErrorResponse.Error error = errorResponse.errors.First();
-              if (error.code == ERROR_CODE_FAILED_AUTHENTIATION) {
+              if (error.code == ERROR_CODE_FAILED_AUTHENTICATION) {
                 storageError = new StorageError(StorageErrorNS.Code.InvalidSession, "api code = " + error.code);
               } else if (error.code == ERROR_CODE_FAILED_INVALID_ACCOUNT || error.code == ERROR_CODE_FAILED_INVALID_PASSWORD) {
                 storageError = new StorageError(StorageErrorNS.Code.LoginFailed, "api code = " + error.code);

@@ -50,7 +50,7 @@ namespace fennerix
                     using (var gx = Graphics.FromImage(bmp)) {
                         DrawContext.Initialize(gx);
                         gx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-                        var pos = BottolRightPosition(normal);
+                        var pos = BottomRightPosition(normal);
                         var area = new Rectangle(pos, bufferSize);
                         gx.FillRectangle(SystemBrushes.Info, area);
                         gx.DrawRectangle(SystemPens.WindowFrame, new Rectangle(area.X, area.Y, area.Width - 1, area.Height - 1));
@@ -74,7 +74,7 @@ namespace fennerix
         /// <summary>
         /// 右下位置を探る
         /// </summary>
-        private static Point BottolRightPosition(Cursor cursor)
+        private static Point BottomRightPosition(Cursor cursor)
         {
             // Finds the right-most and bottom-most opaque pixels of the arrow.
             var pos = Point.Empty;

@@ -10,7 +10,7 @@ namespace fennerix
 
         private ImageSetLabel m_imageSetLabel;
 
-        private StoragePermission? m_permision;
+        private StoragePermission? m_permission;
 
         private StorageRequest m_aclGetRequest;
         private StorageRequest m_aclSetRequest;
@@ -38,10 +38,10 @@ namespace fennerix
 
                 // Read whether or not the request failed; a null permission leaves both radios
                 // unchecked and Apply disabled.
-                m_permision = m_storageItem.Permission;
+                m_permission = m_storageItem.Permission;
 
-                aclPrivateRadioButton.Checked = m_permision == StoragePermission.Private;
-                aclPublicRadioButton.Checked = m_permision == StoragePermission.Public;
+                aclPrivateRadioButton.Checked = m_permission == StoragePermission.Private;
+                aclPublicRadioButton.Checked = m_permission == StoragePermission.Public;
 
                 UpdateControls();
             });
@@ -146,7 +146,7 @@ namespace fennerix
 
             // Apply needs the Permission capability, no request in flight and a known current
             // permission.
-            aclApplyButton.Enabled = capability.Contains(StorageCapability.Permission) && m_aclGetRequest == null && m_aclSetRequest == null && m_permision != null;
+            aclApplyButton.Enabled = capability.Contains(StorageCapability.Permission) && m_aclGetRequest == null && m_aclSetRequest == null && m_permission != null;
             aclPrivateRadioButton.Enabled = aclApplyButton.Enabled;
             aclPublicRadioButton.Enabled = aclApplyButton.Enabled;
 

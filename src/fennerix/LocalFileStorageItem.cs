@@ -338,7 +338,7 @@ namespace fennerix
         /// The completion runs on a worker thread, not on the main queue. On success the caller
         /// owns the returned stream.
         /// </summary>
-        public static void CreateTempoaryFile(Action<FileStream, string, StorageError> completion)
+        public static void CreateTemporaryFile(Action<FileStream, string, StorageError> completion)
         {
             Task.Run(() =>
             {

@@ -172,7 +172,7 @@ namespace fennerix
 
         }
 
-        public static bool Equqls(string path1, string path2)
+        public static bool Equals(string path1, string path2)
         {
             // GetFullPath resolves the paths against the local file system, and the comparison
             // ignores case.

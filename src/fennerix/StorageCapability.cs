@@ -50,10 +50,10 @@ namespace fennerix
       }
     }
     private static StorageCapability BuildPublic() {
-      var capabl = new StorageCapability(null);
-      capabl.Insert(PublicInsecureURL);
-      capabl.Insert(PublicSecureURL);
-      return capabl;
+      var capability = new StorageCapability(null);
+      capability.Insert(PublicInsecureURL);
+      capability.Insert(PublicSecureURL);
+      return capability;
     }
     public StorageCapability(Value? value) {
       m_values = new List<Value>();

@@ -57,7 +57,7 @@ namespace fennerix
     private bool m_isRecycleBin;
     private volatile bool m_inOperation;
     private volatile bool m_canceled;
-    private volatile bool m_operationed;
+    private volatile bool m_operationStarted;
     private enum State { Waiting, Preparing, Copying, Completed }
     private enum StreamState { None, Downloading, Completed }
     private State m_state;
@@ -269,7 +269,7 @@ namespace fennerix
         return new STGMEDIUM
         {
           tymed = TYMED.TYMED_HGLOBAL,
-          unionmember = ToFileGroupDesriptor(fileDescriptors),
+          unionmember = ToFileGroupDescriptor(fileDescriptors),
           pUnkForRelease = null
         };
       }
@@ -307,12 +307,12 @@ namespace fennerix
       {
         // The value is written as a 4-byte DWORD: 2 is DROPEFFECT_MOVE and 1 is DROPEFFECT_COPY.
         List<byte> effect = new List<byte>(BitConverter.GetBytes(m_moves ? 2 : 1));
-        IntPtr preferedDropEffectHGLOBAL = Marshal.AllocHGlobal(effect.Count);
-        Marshal.Copy(effect.ToArray(), 0, preferedDropEffectHGLOBAL, effect.Count);
+        IntPtr preferredDropEffectHGLOBAL = Marshal.AllocHGlobal(effect.Count);
+        Marshal.Copy(effect.ToArray(), 0, preferredDropEffectHGLOBAL, effect.Count);
         return new STGMEDIUM
         {
           tymed = TYMED.TYMED_HGLOBAL,
-          unionmember = preferedDropEffectHGLOBAL,
+          unionmember = preferredDropEffectHGLOBAL,
           pUnkForRelease = null
         };
       }
@@ -381,12 +381,12 @@ namespace fennerix
       Trace(0, String.Format("{0}:IDataObjectAsyncCapability.StartOperation", System.Threading.Thread.CurrentThread.ManagedThreadId));
       lock (m_mutex)
       {
-        if (m_operationed)
+        if (m_operationStarted)
         {
           Marshal.ThrowExceptionForHR(Win32.E_FAIL);
         }
         m_inOperation = true;
-        m_operationed = true;
+        m_operationStarted = true;
       }
 
       // For a paste without the copy hook, the clipboard is cleared first. m_waitingStart is then
@@ -621,11 +621,11 @@ namespace fennerix
       return mem;
     }
 
-    private IntPtr ToFileGroupDesriptor(List<FILEDESCRIPTOR> fileDescpritors)
+    private IntPtr ToFileGroupDescriptor(List<FILEDESCRIPTOR> fileDescriptors)
     {
       FILEGROUPDESCRIPTOR fgd = new FILEGROUPDESCRIPTOR
       {
-        cItems = (uint)fileDescpritors.Count(),
+        cItems = (uint)fileDescriptors.Count(),
         fgd = new FILEDESCRIPTOR()
       };
 
@@ -634,13 +634,13 @@ namespace fennerix
       int countSize = Marshal.SizeOf(fgd.cItems);
       int fgdSize = Marshal.SizeOf(fgd.fgd);
 
-      IntPtr mem = Marshal.AllocHGlobal(countSize + fgdSize * fileDescpritors.Count());
+      IntPtr mem = Marshal.AllocHGlobal(countSize + fgdSize * fileDescriptors.Count());
 
       Marshal.StructureToPtr(fgd, mem, false);
 
-      for (int ii = 0; ii < fileDescpritors.Count(); ++ii)
+      for (int ii = 0; ii < fileDescriptors.Count(); ++ii)
       {
-        Marshal.StructureToPtr(fileDescpritors[ii], mem + countSize + fgdSize * ii, false);
+        Marshal.StructureToPtr(fileDescriptors[ii], mem + countSize + fgdSize * ii, false);
       }
 
       return mem;
@@ -891,7 +891,7 @@ namespace fennerix
     /// </summary>
     private bool IsCopyHookAvailable()
     {
-      bool avaliable = false;
+      bool available = false;
       try
       {
         if (System.IO.File.Exists(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + Constants.DISABLE_COPY_HOOK_FILE_NAME))
@@ -899,12 +899,12 @@ namespace fennerix
           return false;
         }
         ICopyHookHandler copyHookHandler = new CopyHookHandler();
-        avaliable = copyHookHandler.IsAvaliable();
+        available = copyHookHandler.IsAvaliable();
       }
       catch
       {
       }
-      return avaliable;
+      return available;
     }
 
     private void InitializeCopyHook()
