@@ -296,10 +296,10 @@ namespace fennerix
 
 		internal AmazonS3DeleteBucketRequest DeleteBucket (AmazonS3StorageBucketItem bucketItem, bool notifies)
 		{
-			int bindex = m_bucketItems.FindIndex (item => item == bucketItem);
+			int index = m_bucketItems.FindIndex (item => item == bucketItem);
 			// The bucket must be in m_bucketItems. If it is not, FindIndex returns -1 and the
 			// indexer throws.
-			bucketItem = m_bucketItems [bindex];
+			bucketItem = m_bucketItems [index];
 			return new AmazonS3DeleteBucketRequest (this, m_s3, bucketItem.m_s3Bucket,
 				(request) =>
 				{
@@ -311,10 +311,10 @@ namespace fennerix
 					if (result) {
 						// The index is looked up again at completion, because the list may have
 						// changed while the delete was running; a refreshed list no longer holds it.
-						int bindex2 = m_bucketItems.FindIndex (item => item == bucketItem);
-						if (bindex2 != -1) {
-							m_bucketItems.RemoveAt(bindex2);
-							m_listeners.ForEach (item => item.StorageItemChildRemoved (this, bucketItem, bindex2));
+						int currentIndex = m_bucketItems.FindIndex (item => item == bucketItem);
+						if (currentIndex != -1) {
+							m_bucketItems.RemoveAt(currentIndex);
+							m_listeners.ForEach (item => item.StorageItemChildRemoved (this, bucketItem, currentIndex));
 						}
 					} else {
 						bucketItem.Set (StorageItemState.Normal);

@@ -312,7 +312,7 @@ namespace fennerix
         /// </summary>
         string FullPath(bool withBucket)
         {
-            var s = "/";
+            var path = "/";
             var parent = Parent;
             for (; parent != null; parent = parent.Parent)
             {
@@ -322,16 +322,16 @@ namespace fennerix
                 {
                     break;
                 }
-                s = "/" + parent.Name + s;
+                path = "/" + parent.Name + path;
             }
             // folderOfSelf is true when the loop stopped at the root, meaning this item is itself
             // the bucket; without the bucket its own name is left out so a bucket maps to "/".
             bool folderOfSelf = parent?.Parent == null;
             if (withBucket || !folderOfSelf)
             {
-                s = Path.Append(s, "/" + Name + (IsFolder ? "/" : ""));
+                path = Path.Append(path, "/" + Name + (IsFolder ? "/" : ""));
             }
-            return s;
+            return path;
         }
 
         /// <summary>
@@ -710,7 +710,7 @@ namespace fennerix
             // m_enumChildrenCompletions and share its result.
             if (m_s3EnumChildrenRequest == null)
             {
-                m_s3EnumChildrenRequest = EnumChildren(this, m_s3Bucket, (AmazonS3StorageChildItem[] children__, StorageError storageError) =>
+                m_s3EnumChildrenRequest = EnumChildren(this, m_s3Bucket, (AmazonS3StorageChildItem[] listedChildren, StorageError storageError) =>
                 {
                     m_s3EnumChildrenRequest = null;
                     if (storageError == null)
@@ -718,7 +718,7 @@ namespace fennerix
                         // Pending uploads and created folders are merged into the fresh listing so
                         // their placeholders are not lost. A listed item with the same name is
                         // swapped out and remembered as the item to restore on failure.
-                        this.m_children = new List<AmazonS3StorageChildItem>(children__);
+                        this.m_children = new List<AmazonS3StorageChildItem>(listedChildren);
                         foreach (var key in m_processings.Keys)
                         {
                             var processing = m_processings[key];
@@ -743,14 +743,14 @@ namespace fennerix
                     {
                         completions.AddRange(m_enumChildrenCompletions);
                     }
-                    foreach (var completion_ in completions)
+                    foreach (var waitingCompletion in completions)
                     {
                         if (storageError == null)
                         {
-                            completion_(null);
+                            waitingCompletion(null);
                         }
                         else {
-                            completion_(storageError);
+                            waitingCompletion(storageError);
                         }
                     }
                     m_enumChildrenCompletions = null;
@@ -866,16 +866,16 @@ namespace fennerix
             // The request is dropped from the placeholder first, so progress stops being reported
             // once the upload has ended.
             newItem.m_uploadRequest = null;
-            var key_ = key(request);
+            var requestKey = key(request);
                 
             var isRenamingNewItem = m_root?.IsRenamingNewItem(newItem) == true;
             // On success the size and date from S3 are copied onto the placeholder before it is
             // marked Normal, so listeners see final values.
             if (response != null)
             {
-                var response_ = response.GetValueOrDefault();
-                newItem.Set(response_.Size);
-                newItem.Set(response_.Modified);
+                var uploadResponse = response.GetValueOrDefault();
+                newItem.Set(uploadResponse.Size);
+                newItem.Set(uploadResponse.Modified);
                 newItem.Set(StorageItemState.Normal);
                 if (isRenamingNewItem == true)
                 {
@@ -900,7 +900,7 @@ namespace fennerix
                         {
                             // The entry exists because execution always runs before completion for
                             // this request.
-                            var processing = m_processings[key_];
+                            var processing = m_processings[requestKey];
                             if (processing.ReplaceItem != null)
                             {
                                 var oldItem = m_children[index];
@@ -917,7 +917,7 @@ namespace fennerix
                 }
             }
 
-            m_processings.Remove(key_);
+            m_processings.Remove(requestKey);
 
             if ( notifies && ! isRenamingNewItem )
             {

@@ -135,8 +135,8 @@ namespace fennerix {
         string pathValue = fennerix.Path.Append(fennerix.Path.Append("/", Uri.UnescapeDataString(prefix)), Uri.UnescapeDataString(key));
 
         // date
-        DateTimeOffset dateValue2 = new DateTimeOffset(1970, 1, 1, 0, 0, 0, 0, System.TimeSpan.Zero).AddSeconds(timestampSec);
-        return new BriveliaNotify(notification, id, room, action, pathValue, dateValue2, new BriveliaNotifyNS.Message(messageEn, messageJp), meta, null);
+        DateTimeOffset date = new DateTimeOffset(1970, 1, 1, 0, 0, 0, 0, System.TimeSpan.Zero).AddSeconds(timestampSec);
+        return new BriveliaNotify(notification, id, room, action, pathValue, date, new BriveliaNotifyNS.Message(messageEn, messageJp), meta, null);
       }
     }
   }

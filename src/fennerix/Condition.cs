@@ -8,26 +8,26 @@ namespace fennerix
     /// </summary>
     internal class Condition
     {
-        private object m_object;
+        private object m_mutex;
 
         public Condition(object mutex)
         {
-            m_object = mutex;
+            m_mutex = mutex;
         }
 
         public void Wait(Func<bool> done)
         {
-            lock (m_object) {
+            lock (m_mutex) {
                 while (!done()) {
-                    System.Threading.Monitor.Wait(m_object);
+                    System.Threading.Monitor.Wait(m_mutex);
                 }
             }
         }
 
         public void Pulse()
         {
-            lock (m_object) {
-                System.Threading.Monitor.PulseAll(m_object);
+            lock (m_mutex) {
+                System.Threading.Monitor.PulseAll(m_mutex);
             }
         }
     }

@@ -58,13 +58,13 @@ namespace fennerix {
 			Size iconSize = image.CalcSize(factor);
 			Size size = dc.Size;
 			int space = (int)(Constants.DRAW_ITEM_SPACE * factor.Width);
-			int space2 = (int)(Constants.DRAW_ITEM_SPACE * factor.Height);
+			int verticalSpace = (int)(Constants.DRAW_ITEM_SPACE * factor.Height);
 			int x = space;
 			int y = (size.Height - iconSize.Height) / 2;
 			int h = 0;
 			dc.Draw(image, new Rectangle(new Point(x, y), iconSize), factor);
 			x += iconSize.Width + space;
-			y = space2;
+			y = verticalSpace;
 			h = (int)(20 * factor.Height);
 			using(Font font = DrawContext.CreateLargeFont(Font)) {
 				dc.DrawPath(Path.Last(history.RemotePath ?? "", 1), new Rectangle(x, y, size.Width - x, h), DrawContext.Alignment.Left, font);

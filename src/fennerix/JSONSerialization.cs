@@ -18,12 +18,12 @@ namespace fennerix
         /// JSON → Net Objects read
         /// </summary>
         /// <returns>オブジェクト</returns>
-        public static object JsonObject(Lib.Data with)
+        public static object JsonObject(Lib.Data data)
         {
             // Decode errors are traced and then rethrown unchanged, so callers still receive the
             // InvalidJSONException with its line and column.
             try {
-                return new Decoder(with).Execute();
+                return new Decoder(data).Execute();
             } catch (InvalidJSONException e) {
                 Trace.WriteLine(e);
                 throw;

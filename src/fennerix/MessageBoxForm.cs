@@ -144,18 +144,18 @@ namespace fennerix
             int hMargin = (int)(24 * scale.Height);
 
             // アイコン
-            var icon1 = CreateIcon(icon);
+            var systemIcon = CreateIcon(icon);
             // X and Y start at the margins; width and height stay 0 when there is no icon, so the
             // label then starts at the left margin.
             var iconRect = new Rectangle(vMargin, hMargin, 0, 0);
             int iconLabelMargin = 0;
-            if (icon1 != null)
+            if (systemIcon != null)
             {
-                var imageSize = icon1.Size;
+                var imageSize = systemIcon.Size;
                 iconRect.Width = imageSize.Width;
                 iconRect.Height = imageSize.Height;
 
-                m_iconLabel = new IconLabel(icon1);
+                m_iconLabel = new IconLabel(systemIcon);
                 m_iconLabel.SetBounds(iconRect.X, iconRect.Y, iconRect.Width, iconRect.Height);
 
                 Controls.Add(m_iconLabel);
@@ -212,18 +212,18 @@ namespace fennerix
 
             // ボタン
             var windowRealWidth = vMargin + iconRect.Width + iconLabelMargin + labelWidth + vMargin;
-            var buttons1 = CreateButtons(buttons);
+            var buttonList = CreateButtons(buttons);
             // Sum of the button widths plus one gap between each pair, so the row can be centred.
-            var buttonTotalWidth = buttons1.Aggregate(0, (sum, item) => { return sum + item.Width + vMargin; }) - vMargin;
+            var buttonTotalWidth = buttonList.Aggregate(0, (sum, item) => { return sum + item.Width + vMargin; }) - vMargin;
             var buttonTop = Math.Max(iconRect.Bottom, label.Bounds.Bottom) + hMargin;
-            for (int i = 0; i < buttons1.Count; i++)
+            for (int i = 0; i < buttonList.Count; i++)
             {
-                var button = buttons1[i];
+                var button = buttonList[i];
                 Controls.Add(button);
                 // The left edge is the centring offset plus the widths and gaps of all buttons
                 // before this one.
                 button.SetBounds(
-                    (windowRealWidth - buttonTotalWidth) / 2 + buttons1.Take(i).Aggregate(0, (sum, item) => { return sum + item.Width + vMargin; }),
+                    (windowRealWidth - buttonTotalWidth) / 2 + buttonList.Take(i).Aggregate(0, (sum, item) => { return sum + item.Width + vMargin; }),
                     buttonTop,
                     button.Width,
                     button.Height);
@@ -232,7 +232,7 @@ namespace fennerix
             }
 
             // ウィンドウ縦サイズ
-            var windowRealHeight = buttonTop + buttons1.First().Height + hMargin;
+            var windowRealHeight = buttonTop + buttonList.First().Height + hMargin;
             // The frame size is added back, because the computed sizes are for the client area.
             Size = new Size(
                 Bounds.Width - ClientRectangle.Width + windowRealWidth,

@@ -98,12 +98,12 @@ namespace fennerix
             // both traced.
             var paths = Path.Unique(this.m_paths);
             Trace.WriteLine("from");
-            foreach (var path0 in this.m_paths) {
-                Trace.WriteLine(" " + path0);
+            foreach (var path in this.m_paths) {
+                Trace.WriteLine(" " + path);
             }
             Trace.WriteLine("to");
-            foreach (var path0 in paths) {
-                Trace.WriteLine(" " + path0);
+            foreach (var path in paths) {
+                Trace.WriteLine(" " + path);
             }
             this.m_paths = paths;
             this.CreateDeleteRequests();

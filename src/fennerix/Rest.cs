@@ -75,7 +75,7 @@ namespace fennerix
                     var total = response.Content.Headers.ContentLength;
                     var rawStream = await response.Content.ReadAsStreamAsync();
 
-                    Data body2 = new Data();
+                    Data responseBody = new Data();
 
                     var length = 0;
                     byte[] tmp = new byte[1024 * 1024];
@@ -97,7 +97,7 @@ namespace fennerix
                             break;
                         }
 
-                        body2.Append(tmp, 0, n);
+                        responseBody.Append(tmp, 0, n);
                     }
 
                     // Forced to 100 at the end, because the length may be unknown or the server
@@ -107,7 +107,7 @@ namespace fennerix
                         m_downloadPercent = 100.0;
                     }
 
-                    completion(BuildRestResponse(response, body2));
+                    completion(BuildRestResponse(response, responseBody));
                 }
                 catch (Exception e)
                 {

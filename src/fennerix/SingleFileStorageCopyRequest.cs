@@ -62,7 +62,7 @@ namespace fennerix
         public override void Execute(Action<StorageError> completion)
         {
             this.m_completion = completion;
-            this.Execute0();
+            this.ResolveSourceItem();
         }
 
         public override void Cancel()
@@ -84,11 +84,11 @@ namespace fennerix
         }
 
         /// <summary>
-        /// Resolves the source path if needed, then the target path in Execute1, then confirms and
-        /// copies. Each resolution callback runs on a background thread and continues the chain
-        /// there.
+        /// Resolves the source path if needed, then the target path in ResolveTargetFolder, then
+        /// confirms and copies. Each resolution callback runs on a background thread and continues
+        /// the chain there.
         /// </summary>
-        private void Execute0()
+        private void ResolveSourceItem()
         {
             if (this.m_fromFileItem == null) {
                 this.m_internalPathToStorageItem = new InternalPathToStorageItem(this.m_fromFilePath, true, this.m_accessor);
@@ -99,16 +99,16 @@ namespace fennerix
                             // that has already finished.
                             this.m_internalPathToStorageItem = null;
                             this.m_fromFileItem = storageItem;
-                            this.Execute1();
+                            this.ResolveTargetFolder();
                         } else {
                             DispatchQueue.Main.Async(() => this.m_completion(storageError));
                         }});
             } else {
-                this.Execute1();
+                this.ResolveTargetFolder();
             }
         }
 
-        private void Execute1()
+        private void ResolveTargetFolder()
         {
             if (this.m_toFolderItem == null) {
                 this.m_internalPathToStorageItem = new InternalPathToStorageItem(this.m_toFolderPath, true, this.m_accessor);
@@ -118,16 +118,16 @@ namespace fennerix
                             this.m_internalPathToStorageItem = null;
                             this.m_toFolderItem = storageItem;
                             this.m_toFolderRootItem = targetRootItem;
-                            this.Execute2();
+                            this.ConfirmOverwriteAndCopy();
                         } else {
                             DispatchQueue.Main.Async(() => this.m_completion(storageError));
                         }});
             } else {
-                this.Execute2();
+                this.ConfirmOverwriteAndCopy();
             }
         }
 
-        private void Execute2()
+        private void ConfirmOverwriteAndCopy()
         {
             this.ConfirmOverwrite(this.m_fromFileItem, this.m_toFolderItem, this.m_fileName, () => {
                     this.Copy();

@@ -512,7 +512,7 @@ namespace fennerix {
     protected override bool ProcessCmdKey(ref Message msg, Keys keyData) {
       var key = keyData & Keys.KeyCode;
       var modifiers = keyData & Keys.Modifiers;
-      var on = true;
+      var handled = true;
       switch (modifiers) {
       case Keys.None:
         switch (key) {
@@ -530,7 +530,7 @@ namespace fennerix {
           RefreshStorage();
           break;
         default:
-          on = false;
+          handled = false;
           break;
         }
         break;
@@ -552,7 +552,7 @@ namespace fennerix {
           Close();
           break;
         default:
-          on = false;
+          handled = false;
           break;
         }
         break;
@@ -579,7 +579,7 @@ namespace fennerix {
           CreateFolder();
           break;
         default:
-          on = false;
+          handled = false;
           break;
         }
         break;
@@ -598,16 +598,16 @@ namespace fennerix {
           BackOrForward(false);
           break;
         default:
-          on = false;
+          handled = false;
           break;
         }
         break;
       default:
-        on = false;
+        handled = false;
         break;
       }
 
-      return on || base.ProcessCmdKey(ref msg, keyData);
+      return handled || base.ProcessCmdKey(ref msg, keyData);
     }
 
     private void backToolStripButton_Click(Object sender, EventArgs e) {

@@ -15,10 +15,10 @@ namespace fennerix
     /// </summary>
     public static string FullPath(StorageItem storageItem) {
       var path = "";
-      var w = storageItem;
-      while (w != null && w.Parent != null) {
-        path = "/"+w.DisplayName+path;
-        w = w.Parent;
+      var item = storageItem;
+      while (item != null && item.Parent != null) {
+        path = "/"+item.DisplayName+path;
+        item = item.Parent;
       }
       return path;
     }
