@@ -33,11 +33,11 @@ namespace fennerix
         /// </summary>
         public void ApplyLanguage()
         {
-            StringManager instance = StringManager.Instance;
-            this.m_nameHeader.Text = instance.Get(StringID.storageViewNameColumnTitle, null);
-            this.m_dateHeader.Text = instance.Get(StringID.storageViewDateColumnTitle, null);
-            this.m_sizeHeader.Text = instance.Get(StringID.storageViewSizeColumnTitle, null);
-            this.m_typeHeader.Text = instance.Get(StringID.storageViewTypeColumnTitle, null);
+            StringManager sm = StringManager.Instance;
+            this.m_nameHeader.Text = sm.Get(StringID.storageViewNameColumnTitle, null);
+            this.m_dateHeader.Text = sm.Get(StringID.storageViewDateColumnTitle, null);
+            this.m_sizeHeader.Text = sm.Get(StringID.storageViewSizeColumnTitle, null);
+            this.m_typeHeader.Text = sm.Get(StringID.storageViewTypeColumnTitle, null);
             this.Reload();
             this.m_noCursor = Cursors.No;
             // The cursors of the previous language are released; the arrow a failed build falls
@@ -49,8 +49,8 @@ namespace fennerix
                     cursor.Dispose();
                 }
             }
-            this.m_moveCursor = CursorUtil.CreateDragAndDropCursor(instance.Get(StringID.menuItemMove, null), true);
-            this.m_copyCursor = CursorUtil.CreateDragAndDropCursor(instance.Get(StringID.menuItemCopy, null), false);
+            this.m_moveCursor = CursorUtil.CreateDragAndDropCursor(sm.Get(StringID.menuItemMove, null), true);
+            this.m_copyCursor = CursorUtil.CreateDragAndDropCursor(sm.Get(StringID.menuItemCopy, null), false);
         }
 
         public void Set(StorageViewAccessor accessor, StorageViewListener listener)
@@ -192,10 +192,10 @@ namespace fennerix
         public void StorageItemChildAppended(StorageItem sender, StorageItem child)
         {
             this.Reload(null);
-            int num = this.ItemIndex(child);
-            if (num != -1)
+            int index = this.ItemIndex(child);
+            if (index != -1)
             {
-                base.EnsureVisible(num);
+                base.EnsureVisible(index);
             }
         }
 
@@ -231,9 +231,9 @@ namespace fennerix
         /// </summary>
         public override void Reload(List<StorageItem> restoreSelectedItems = null)
         {
-            var x = base.SelectedItems;
+            var selectedItems = base.SelectedItems;
             this.UpdateSortedChildren();
-            base.Reload(x);
+            base.Reload(selectedItems);
         }
 
         protected override bool HasHeader()
@@ -278,8 +278,8 @@ namespace fennerix
             // In Details view, each cell is inset by the scaled spacing on both sides. Cells start
             // at the total width of the columns before them, in the current display order of the
             // Columns collection.
-            var num = (int)(Constants.DRAW_ITEM_SPACE * this.CurrentDpiScale().Width);
-            var registered = item.DisplayName;
+            var space = (int)(Constants.DRAW_ITEM_SPACE * this.CurrentDpiScale().Width);
+            var name = item.DisplayName;
             var view = base.View;
             if (view == View.Tile || view == View.LargeIcon)
             {
@@ -295,13 +295,13 @@ namespace fennerix
             {
                 return;
             }
-            int num2 = 0;
+            int x = 0;
             int num3 = 0;
             for (int j = 0; j < base.Columns.Count; ++j)
             {
                 ColumnHeader columnHeader = base.Columns[j];
                 int width = columnHeader.Width;
-                Rectangle rect = new Rectangle(num2 + num, num3, width - num * 2, dc.Size.Height);
+                Rectangle rect = new Rectangle(x + space, num3, width - space * 2, dc.Size.Height);
                 if (columnHeader == this.m_nameHeader)
                 {
                     this.DrawIconAndName(dc, rect, item);
@@ -343,14 +343,14 @@ namespace fennerix
                         }
                     } else if (columnHeader == m_typeHeader)
                     {
-                        s = item.IsFolder ? FileInfo.FolderTypeText(item) : FileInfo.TypeText(registered);
+                        s = item.IsFolder ? FileInfo.FolderTypeText(item) : FileInfo.TypeText(name);
                     }
                     if (s != null)
                     {
                         dc.Draw(s, rect, alignment, Font);
                     }
                 }
-                num2 += width;
+                x += width;
             }
         }
 
@@ -364,15 +364,15 @@ namespace fennerix
             var scale = CurrentDpiScale();
             var name = item.DisplayName;
             ImageSet image = ((!item.IsFolder) ? FileInfo.IconImage(name, size) : FileInfo.FolderIconImage(size));
-            Rectangle rectangle = rect;
+            Rectangle iconRect = rect;
             int w = (int)(16F * scale.Width);
             int h = (int)(16F * scale.Height);
-            rectangle.Y += (rectangle.Height - h) / 2;
-            rectangle.Width = w;
-            rectangle.Height = h;
-            dc.Draw(image, rectangle, scale);
-            rect.X += rectangle.Width;
-            rect.Width -= rectangle.Width;
+            iconRect.Y += (iconRect.Height - h) / 2;
+            iconRect.Width = w;
+            iconRect.Height = h;
+            dc.Draw(image, iconRect, scale);
+            rect.X += iconRect.Width;
+            rect.Width -= iconRect.Width;
             dc.DrawPath(name, rect, DrawContext.Alignment.Left, Font);
         }
 
@@ -383,10 +383,10 @@ namespace fennerix
         /// </summary>
         private void DrawVertIconAndName(DrawContext dc, Rectangle rect, StorageItem item)
         {
-            var num = base.SmallIconViewRowHeight();
-            var rectangle = rect;
-            rectangle.Y = rectangle.Y + rectangle.Height - num;
-            rectangle.Height = num;
+            var nameHeight = base.SmallIconViewRowHeight();
+            var nameRect = rect;
+            nameRect.Y = nameRect.Y + nameRect.Height - nameHeight;
+            nameRect.Height = nameHeight;
             var size = IconSize.Middle;
             switch (View)
             {
@@ -406,20 +406,20 @@ namespace fennerix
                     size = IconSize.Small;
                     break;
             }
-            var registered = item.DisplayName;
-            ImageSet image = ((!item.IsFolder) ? FileInfo.IconImage(registered, size) : FileInfo.FolderIconImage(size));
-            var num2 = Math.Min(rect.Width, rect.Height - num);
-            var rectangle2 = new Rectangle(rect.X + (rect.Width - num2) / 2, rect.Y + (rect.Height - num - num2) / 2, num2, num2);
-            var num3 = (int)(image.Size.Width * 1.5);
-            if (size == IconSize.ExtraLarge && num3 < rectangle2.Width)
+            var name = item.DisplayName;
+            ImageSet image = ((!item.IsFolder) ? FileInfo.IconImage(name, size) : FileInfo.FolderIconImage(size));
+            var iconSide = Math.Min(rect.Width, rect.Height - nameHeight);
+            var iconRect = new Rectangle(rect.X + (rect.Width - iconSide) / 2, rect.Y + (rect.Height - nameHeight - iconSide) / 2, iconSide, iconSide);
+            var maxIconSide = (int)(image.Size.Width * 1.5);
+            if (size == IconSize.ExtraLarge && maxIconSide < iconRect.Width)
             {
-                rectangle2.X = rectangle2.X + (rectangle2.Width - num3) / 2;
-                rectangle2.Y = rectangle2.Y + (rectangle2.Height - num3) / 2;
-                rectangle2.Width = num3;
-                rectangle2.Height = num3;
+                iconRect.X = iconRect.X + (iconRect.Width - maxIconSide) / 2;
+                iconRect.Y = iconRect.Y + (iconRect.Height - maxIconSide) / 2;
+                iconRect.Width = maxIconSide;
+                iconRect.Height = maxIconSide;
             }
-            dc.Draw(image, rectangle2, CurrentDpiScale());
-            dc.DrawPath(registered, rectangle, DrawContext.Alignment.Center, Font);
+            dc.Draw(image, iconRect, CurrentDpiScale());
+            dc.DrawPath(name, nameRect, DrawContext.Alignment.Center, Font);
         }
 
         protected override void OnItemDoubleClick(StorageItem item)
@@ -471,10 +471,10 @@ namespace fennerix
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
             base.OnItemDrag(e);
-            var x = m_clipboardDataObject;
-            if (x != null)
+            var previous = m_clipboardDataObject;
+            if (previous != null)
             {
-                x.Dispose();
+                previous.Dispose();
             }
             m_clipboardDataObject = null;
             var selectedItems = this.SelectedItems;
@@ -605,18 +605,18 @@ namespace fennerix
         private DragDropEffects CurrentDraggingEffectForCopyHook()
         {
             // Virtual key 16 is Shift.
-            bool flag = Win32.GetKeyState(16) < 0;
+            bool shift = Win32.GetKeyState(16) < 0;
             // Virtual key 17 is Control.
-            bool flag2 = Win32.GetKeyState(17) < 0;
-            if (!flag && !flag2)
+            bool control = Win32.GetKeyState(17) < 0;
+            if (!shift && !control)
             {
                 return DragDropEffects.Copy;
             }
-            if (flag && flag2)
+            if (shift && control)
             {
                 return DragDropEffects.None;
             }
-            if (!flag2)
+            if (!control)
             {
                 return DragDropEffects.Move;
             }
@@ -629,11 +629,11 @@ namespace fennerix
             // no key state, so off Windows it comes from the modifier keys.
             var keyState = Environment.OSVersion.Platform == PlatformID.Win32NT ? drgevent.KeyState
                 : ((ModifierKeys & Keys.Control) != 0 ? 8 : 0) | ((ModifierKeys & Keys.Shift) != 0 ? 4 : 0);
-            bool flag = (keyState & 8) != 0;
-            bool flag2 = (keyState & 4) != 0;
+            bool control = (keyState & 8) != 0;
+            bool shift = (keyState & 4) != 0;
             // Holding both keys refuses the drop, matching the copy hook rule in
             // CurrentDraggingEffectForCopyHook.
-            if (flag && flag2)
+            if (control && shift)
             {
                 this.m_draggingOverEffect = new DragDropEffects?(DragDropEffects.None);
                 return;
@@ -643,18 +643,18 @@ namespace fennerix
             System.Windows.Forms.IDataObject data = drgevent.Data;
             if (data.GetDataPresent(Constants.CF_DND_INTERNAL_STORAGE_PATH_STR))
             {
-                var defect = this.ProcessDragOverInternalPath(data, storageItem);
+                var effect = this.ProcessDragOverInternalPath(data, storageItem);
                 // A modifier only overrides an effect that is already allowed, so a refused drop
                 // stays refused. Control forces Copy and Shift alone forces Move.
-                if (defect != DragDropEffects.None && (flag2 || flag))
+                if (effect != DragDropEffects.None && (shift || control))
                 {
-                    defect = (flag ? DragDropEffects.Copy : DragDropEffects.Move);
+                    effect = (control ? DragDropEffects.Copy : DragDropEffects.Move);
                 }
-                drgevent.Effect = defect;
+                drgevent.Effect = effect;
             }
             else if (storageItem != null && data.GetDataPresent(DataFormats.FileDrop))
             {
-                if (flag2)
+                if (shift)
                 {
                     drgevent.Effect = DragDropEffects.Move;
                 }
@@ -703,50 +703,50 @@ namespace fennerix
             {
                 return DragDropEffects.None;
             }
-            var item = targetItem;
+            var root = targetItem;
             // Walks up to the root so its name can be matched against the root encoded in the
             // dragged paths.
-            while (item.Parent != null)
+            while (root.Parent != null)
             {
-                item = item.Parent;
+                root = root.Parent;
             }
-            var list = this.DataObjectToInternalPaths(data);
-            if (list == null)
+            var paths = this.DataObjectToInternalPaths(data);
+            if (paths == null)
             {
                 return DragDropEffects.None;
             }
-            var rootName = InternalStoragePath.RootNameFrom(list.First<string>());
+            var rootName = InternalStoragePath.RootNameFrom(paths.First<string>());
             // The drop is refused if the target is a dragged item itself, if the target is the
             // folder a dragged item already sits in, or if a dragged folder (its path ends in '/')
             // is an ancestor of the target.
-            if (item.Name == rootName)
+            if (root.Name == rootName)
             {
-                var hostName = InternalStoragePath.Build(targetItem);
-                var flag = false;
-                foreach (var text in list)
+                var targetPath = InternalStoragePath.Build(targetItem);
+                var refused = false;
+                foreach (var path in paths)
                 {
-                    if (hostName == text)
+                    if (targetPath == path)
                     {
-                        flag = true;
+                        refused = true;
                         break;
                     }
                     // Example: for "root/a/b.txt" this gives the parent "root/a" plus "/". It is
                     // compared with the target's path, so a folder path built by
                     // InternalStoragePath.Build is expected to end with '/'.
-                    var folder = Path.Parent(text) + "/";
-                    if (hostName == folder)
+                    var folder = Path.Parent(path) + "/";
+                    if (targetPath == folder)
                     {
-                        flag = true;
+                        refused = true;
                         break;
                     }
                     // Dropping a folder into its own subtree is refused.
-                    if (text.Last() == '/' && this.IsParent(text, targetItem))
+                    if (path.Last() == '/' && this.IsParent(path, targetItem))
                     {
-                        flag = true;
+                        refused = true;
                         break;
                     }
                 }
-                if (flag)
+                if (refused)
                 {
                     return DragDropEffects.None;
                 }
@@ -774,10 +774,10 @@ namespace fennerix
                 MemoryStream memoryStream;
                 if ((memoryStream = (dataObject.GetData(ClipboardUtil.CFSTR_PREFERREDDROPEFFECT) as MemoryStream)) != null)
                 {
-                    byte[] array = new byte[4];
-                    if (memoryStream.Read(array, 0, array.Count<byte>()) == array.Count<byte>())
+                    byte[] bytes = new byte[4];
+                    if (memoryStream.Read(bytes, 0, bytes.Count<byte>()) == bytes.Count<byte>())
                     {
-                        var num = BitConverter.ToInt32(array, 0);
+                        var num = BitConverter.ToInt32(bytes, 0);
                         moves = (num == 2);
                     }
                 }
@@ -801,24 +801,24 @@ namespace fennerix
                 // are dropped silently.
                 if (effect == DragDropEffects.Move || effect == DragDropEffects.Copy)
                 {
-                    var list = this.DataObjectToInternalPaths(dataObject);
+                    var paths = this.DataObjectToInternalPaths(dataObject);
                     // Moves may be true even when ProcessDragOverInternalPath returned Copy, which
                     // is the case across roots. The requested mode from the effect or the
                     // clipboard is passed on as it stands.
-                    this.m_accessor.CopyOrMove(list.ToArray(), item, moves.Value);
+                    this.m_accessor.CopyOrMove(paths.ToArray(), item, moves.Value);
                     return;
                 }
             }
             else if (dataObject.GetDataPresent(DataFormats.FileDrop))
             {
-                var array2 = (string[])dataObject.GetData(DataFormats.FileDrop, false);
-                array2 = LocalFileStorageItem.ToStoragePath(array2);
+                var localPaths = (string[])dataObject.GetData(DataFormats.FileDrop, false);
+                localPaths = LocalFileStorageItem.ToStoragePath(localPaths);
                 if (moves.Value)
                 {
-                    this.m_accessor.Move(array2, item);
+                    this.m_accessor.Move(localPaths, item);
                     return;
                 }
-                this.m_accessor.Copy(array2, item);
+                this.m_accessor.Copy(localPaths, item);
             }
         }
 
@@ -836,10 +836,10 @@ namespace fennerix
             {
                 return;
             }
-            var x = m_clipboardDataObject;
-            if (x != null)
+            var previous = m_clipboardDataObject;
+            if (previous != null)
             {
-                x.Dispose();
+                previous.Dispose();
             }
             m_clipboardDataObject = null;
             var storageItemsDataObject = new StorageItemsDataObject(selectedItems, true, isCut, this);
@@ -848,16 +848,16 @@ namespace fennerix
         }
 
         /// <summary>
-        /// True when iteminternalPath matches a proper ancestor of folder. The check starts at the
+        /// True when itemInternalPath matches a proper ancestor of folder. The check starts at the
         /// parent, so folder itself never matches.
         /// </summary>
-        private bool IsParent(string iteminternalPath, StorageItem folder)
+        private bool IsParent(string itemInternalPath, StorageItem folder)
         {
             folder = folder.Parent;
             while (folder != null)
             {
                 var folderInternalPath = InternalStoragePath.Build(folder);
-                if (folderInternalPath == iteminternalPath)
+                if (folderInternalPath == itemInternalPath)
                 {
                     return true;
                 }
@@ -872,40 +872,40 @@ namespace fennerix
         /// </summary>
         private List<string> DataObjectToInternalPaths(System.Windows.Forms.IDataObject data)
         {
-            object data2 = data.GetData(Constants.CF_DND_INTERNAL_STORAGE_PATH_STR);
+            object formatData = data.GetData(Constants.CF_DND_INTERNAL_STORAGE_PATH_STR);
             try
             {
-                var memoryStream = data2 as MemoryStream;
+                var memoryStream = formatData as MemoryStream;
                 if (memoryStream == null)
                 {
                     return null;
                 }
-                var list = new List<byte>();
-                byte[] array = new byte[65536];
+                var bytes = new List<byte>();
+                byte[] buffer = new byte[65536];
                 for (; ; )
                 {
-                    int num = memoryStream.Read(array, 0, array.Length);
-                    if (num == 0)
+                    int read = memoryStream.Read(buffer, 0, buffer.Length);
+                    if (read == 0)
                     {
                         break;
                     }
-                    list.AddRange(array.Take(num));
+                    bytes.AddRange(buffer.Take(read));
                 }
-                var list2 = new List<string>();
-                while (0 < list.Count)
+                var paths = new List<string>();
+                while (0 < bytes.Count)
                 {
-                    var array2 = list.TakeWhile(delegate (byte c)
+                    var pathBytes = bytes.TakeWhile(delegate (byte c)
                     {
                         return c != 0;
                     }).ToArray<byte>();
-                    var text = Encoding.UTF8.GetString(array2);
+                    var path = Encoding.UTF8.GetString(pathBytes);
                     // The step skips the string plus its terminator. Math.Min keeps a last string
                     // that has no terminator from overrunning the list. An empty segment between
                     // two zero bytes adds an empty string.
-                    list = list.Skip(Math.Min(list.Count, array2.Length + 1)).ToList<byte>();
-                    list2.Add(text);
+                    bytes = bytes.Skip(Math.Min(bytes.Count, pathBytes.Length + 1)).ToList<byte>();
+                    paths.Add(path);
                 }
-                return list2;
+                return paths;
             }
             catch (Exception)
             {
@@ -1084,73 +1084,73 @@ namespace fennerix
             /// </summary>
             int System.Collections.IComparer.Compare(object x, object y)
             {
-                var container = (this.m_isSortAscending ? x : y) as StorageItem;
-                var container2 = (this.m_isSortAscending ? y : x) as StorageItem;
+                var left = (this.m_isSortAscending ? x : y) as StorageItem;
+                var right = (this.m_isSortAscending ? y : x) as StorageItem;
                 switch (this.m_sortOrder)
                 {
                     case StorageViewSortOrder.Name:
-                        if (container.IsFolder && container2.IsFolder)
+                        if (left.IsFolder && right.IsFolder)
                         {
-                            return container.DisplayName.CompareTo(container2.DisplayName);
+                            return left.DisplayName.CompareTo(right.DisplayName);
                         }
-                        if (container.IsFolder)
+                        if (left.IsFolder)
                         {
                             return -1;
                         }
-                        if (container2.IsFolder)
+                        if (right.IsFolder)
                         {
                             return 1;
                         }
-                        return container.DisplayName.CompareTo(container2.DisplayName);
+                        return left.DisplayName.CompareTo(right.DisplayName);
                     case StorageViewSortOrder.Date:
-                        if (container.Date == null && container2.Date == null)
+                        if (left.Date == null && right.Date == null)
                         {
                             return 0;
                         }
-                        if (container.Date == null)
+                        if (left.Date == null)
                         {
                             return -1;
                         }
-                        if (container2.Date == null)
+                        if (right.Date == null)
                         {
                             return 1;
                         } else
                         {
-                            var v = container.Date.Value;
-                            return v.CompareTo(container2.Date.Value);
+                            var v = left.Date.Value;
+                            return v.CompareTo(right.Date.Value);
                         }
                     case StorageViewSortOrder.Size:
-                        if (container.Size == null && container2.Size == null)
+                        if (left.Size == null && right.Size == null)
                         {
                             return 0;
                         }
-                        if (container.Size == null)
+                        if (left.Size == null)
                         {
                             return -1;
                         }
-                        if (container2.Size == null)
+                        if (right.Size == null)
                         {
                             return 1;
                         } else
                         {
-                            long v = container.Size.Value;
-                            return v.CompareTo(container2.Size.Value);
+                            long v = left.Size.Value;
+                            return v.CompareTo(right.Size.Value);
                         }
                     case StorageViewSortOrder.Type:
-                        if (container.IsFolder && container2.IsFolder)
+                        if (left.IsFolder && right.IsFolder)
                         {
                             return 0;
                         }
-                        if (container.IsFolder)
+                        if (left.IsFolder)
                         {
                             return -1;
                         }
-                        if (container2.IsFolder)
+                        if (right.IsFolder)
                         {
                             return 1;
                         }
                         // Type is compared on Name here, while drawing uses DisplayName.
-                        return FileInfo.TypeText(container.Name).CompareTo(FileInfo.TypeText(container2.Name));
+                        return FileInfo.TypeText(left.Name).CompareTo(FileInfo.TypeText(right.Name));
                     default:
                         return 0;
                 }
