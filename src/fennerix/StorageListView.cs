@@ -134,12 +134,11 @@ namespace fennerix
         {
             this.m_storageItem.Close();
             var req = this.m_storageItem.EnumChildren();
-            var listener = this;
             req.Execute(delegate (StorageError storageError)
             {
-                if (req == listener.m_enumChildren)
+                if (req == this.m_enumChildren)
                 {
-                    listener.m_enumChildren = null;
+                    this.m_enumChildren = null;
                     if (storageError == null)
                     {
                         this.Reload(null);
@@ -296,12 +295,11 @@ namespace fennerix
                 return;
             }
             int x = 0;
-            int num3 = 0;
             for (int j = 0; j < base.Columns.Count; ++j)
             {
                 ColumnHeader columnHeader = base.Columns[j];
                 int width = columnHeader.Width;
-                Rectangle rect = new Rectangle(x + space, num3, width - space * 2, dc.Size.Height);
+                Rectangle rect = new Rectangle(x + space, 0, width - space * 2, dc.Size.Height);
                 if (columnHeader == this.m_nameHeader)
                 {
                     this.DrawIconAndName(dc, rect, item);
@@ -777,8 +775,7 @@ namespace fennerix
                     byte[] bytes = new byte[4];
                     if (memoryStream.Read(bytes, 0, bytes.Count<byte>()) == bytes.Count<byte>())
                     {
-                        var num = BitConverter.ToInt32(bytes, 0);
-                        moves = (num == 2);
+                        moves = (BitConverter.ToInt32(bytes, 0) == 2);
                     }
                 }
             }
@@ -1116,8 +1113,7 @@ namespace fennerix
                             return 1;
                         } else
                         {
-                            var v = left.Date.Value;
-                            return v.CompareTo(right.Date.Value);
+                            return left.Date.Value.CompareTo(right.Date.Value);
                         }
                     case StorageViewSortOrder.Size:
                         if (left.Size == null && right.Size == null)
@@ -1133,8 +1129,7 @@ namespace fennerix
                             return 1;
                         } else
                         {
-                            long v = left.Size.Value;
-                            return v.CompareTo(right.Size.Value);
+                            return left.Size.Value.CompareTo(right.Size.Value);
                         }
                     case StorageViewSortOrder.Type:
                         if (left.IsFolder && right.IsFolder)
