@@ -150,14 +150,14 @@ namespace fennerix
         public void Load()
         {
             // A missing file leaves the current list untouched and does not notify the listener.
-            var to = HistoryPath();
-            if (!System.IO.File.Exists(to)) { return; }
+            var path = HistoryPath();
+            if (!System.IO.File.Exists(path)) { return; }
 
             try
             {
                 var accounts = Application.Instance.Accounts();
-                var data = Lib.Data.Read(to);
-                logger.D($"{LOG}:load from {to}");
+                var data = Lib.Data.Read(path);
+                logger.D($"{LOG}:load from {path}");
                 var histories = new List<InternalHistory>();
                 // A parse error keeps the entries read so far; the partial list still replaces
                 // m_histories and the listener is told it loaded.

@@ -45,10 +45,9 @@ namespace fennerix
         {
             // The finalizer releases only media accepted by SetData; media returned from Data are
             // owned by the caller.
-            var items = m_setItems;
-            foreach (var media in items)
+            foreach (var item in m_setItems)
             {
-                StgMediumUtil.Release(media.Medium);
+                StgMediumUtil.Release(item.Medium);
             }
         }
 

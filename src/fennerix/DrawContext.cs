@@ -108,9 +108,9 @@ namespace fennerix
             Bottom,
         }
 
-        public void Draw(string path, Rectangle rect, Alignment alignment, Font font)
+        public void Draw(string text, Rectangle rect, Alignment alignment, Font font)
         {
-            Draw(path, rect, alignment, LineAlignment.Center, StringTrimming.EllipsisWord, true,  font);
+            Draw(text, rect, alignment, LineAlignment.Center, StringTrimming.EllipsisWord, true,  font);
         }
 
         public void DrawPath(string path, Rectangle rect, Alignment alignment, Font font)

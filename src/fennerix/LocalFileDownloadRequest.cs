@@ -18,12 +18,12 @@ namespace fennerix
         {
             // The file size is read once here, when the request is built, and is only used for the
             // log line.
-            var stItem = new LocalFileStorageReadStream(remotePath);
+            var readStream = new LocalFileStorageReadStream(remotePath);
             m_remotePath = remotePath;
-            m_remoteSize = stItem.Size;
+            m_remoteSize = readStream.Size;
             m_stream = stream;
             m_streamName = streamName;
-            m_copy = new StorageStreamCopy(stItem, m_stream);
+            m_copy = new StorageStreamCopy(readStream, m_stream);
         }
 
         #region StorageRequest

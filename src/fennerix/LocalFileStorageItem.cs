@@ -284,8 +284,8 @@ namespace fennerix
                             );
 
                         var application = Application.Instance;
-                        var localFileStorageItem = stream.AssociatedStorageItem;
-                        var acc = application.Account(localFileStorageItem);
+                        var associatedItem = stream.AssociatedStorageItem;
+                        var acc = application.Account(associatedItem);
 
                         if (acc != null)
                         {

@@ -136,12 +136,12 @@ namespace fennerix
             {
                 m_event.WaitOne();
 
-                bool isContinue = false;
+                bool drained = false;
                 try
                 {
                     // Keeps draining until a pass finds the list empty, so entries added while
                     // writing are not left waiting for the next signal.
-                    while(!isContinue)
+                    while(!drained)
                     {
                         List<LogEntry> entries = null;
                         lock(m_mutex)
@@ -151,7 +151,7 @@ namespace fennerix
                         }
 
                         // An empty batch ends the drain; a non-empty one forces another pass.
-                        isContinue = entries.Count == 0;
+                        drained = entries.Count == 0;
 
                         foreach (LogEntry one in entries)
                         {

@@ -97,7 +97,7 @@ namespace fennerix
 			}
 		}
 
-		private void autoLaunchCheckBox_CheckedChanged(object sender, EventArgs e)
+		private void openAtLoginCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
 			m_modifiedOpenAtLogin = true;
 			UpdateControls();
@@ -269,7 +269,7 @@ namespace fennerix
             this.openAtLoginCheckBox.TabIndex = 0;
             this.openAtLoginCheckBox.Text = "Open at logon";
             this.openAtLoginCheckBox.UseVisualStyleBackColor = true;
-            this.openAtLoginCheckBox.CheckedChanged += new System.EventHandler(this.autoLaunchCheckBox_CheckedChanged);
+            this.openAtLoginCheckBox.CheckedChanged += new System.EventHandler(this.openAtLoginCheckBox_CheckedChanged);
             // 
             // languageLabel
             // 

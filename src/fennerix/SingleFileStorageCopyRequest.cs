@@ -321,11 +321,11 @@ namespace fennerix
                     this.m_writeCondition.Wait(() => this.m_receivedData.Length < this.m_writeLimitSize || this.m_canceled);
                     this.debugTrace(0, "w:waitint...done");
                 }
-                bool arrived = false;
+                bool canceled = false;
                 lock (this.m_mutex) {
-                    arrived = this.m_canceled;
+                    canceled = this.m_canceled;
                 }
-                if (arrived) {
+                if (canceled) {
                     StorageError.ThrowCancelError();
                 }
             }

@@ -674,7 +674,7 @@ namespace fennerix {
       }
     }
 
-    private void removeQueueButton_Click(Object sender, EventArgs e) {
+    private void queueClearButton_Click(Object sender, EventArgs e) {
       // Walks backwards so RemoveAt does not shift entries not yet visited. Only finished requests
       // (completed, failed, canceled) are removed; pending and running ones stay.
       for (var index = m_storageRequestQueue.Count() - 1; 0 <= index; index--) {
@@ -1293,7 +1293,7 @@ namespace fennerix {
       queueClearButton.TabIndex                 = 0;
       queueClearButton.Text                     = "結果消去";
       queueClearButton.UseVisualStyleBackColor  = true;
-      queueClearButton.Click                   += removeQueueButton_Click;
+      queueClearButton.Click                   += queueClearButton_Click;
 
       requestQueueListView.BorderStyle                      = BorderStyle.None;
       requestQueueListView.FullRowSelect                    = true;
