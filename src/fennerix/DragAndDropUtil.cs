@@ -42,7 +42,7 @@ namespace fennerix
             // Runs the OLE drag loop directly with this class's DropSource. dataObject must also
             // implement the COM IDataObject, or the cast throws.
             var dropSource = new DropSource();
-            var pdwEffect = (uint)DROPEFFECT_NONE;
+            var pdwEffect = DROPEFFECT_NONE;
             var result = Win32.DoDragDrop((IDataObject)dataObject, dropSource, (uint)effects, out pdwEffect);
             Trace.WriteLine(String.Format("{0}:DoDragDrop result = {1:X} {2}",
                 System.Threading.Thread.CurrentThread.ManagedThreadId, result, pdwEffect));

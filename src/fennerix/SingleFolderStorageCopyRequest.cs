@@ -125,7 +125,7 @@ namespace fennerix
                                             if (childItem.IsFolder) {
                                                 copyRequests.Add(new SingleFolderStorageCopyRequest(childItem, newToItem, null, this.m_listener, this.DoNotConfirm, this.m_moves, this.m_notifies));
                                             } else {
-                                                copyRequests.Add(new SingleFileStorageCopyRequest(childItem, newToItem, (String)null, this.m_listener, this.DoNotConfirm, this.m_moves, this.m_notifies));
+                                                copyRequests.Add(new SingleFileStorageCopyRequest(childItem, newToItem, null, this.m_listener, this.DoNotConfirm, this.m_moves, this.m_notifies));
                                             }
                                         }
                                         this.m_copyRequests = copyRequests;

@@ -464,8 +464,8 @@ namespace fennerix {
       base.ProcessUpdateDpi(oldDpi, newDpi);
       // The scale is the new DPI divided by Constants.DEFAULT_DPI; the strips and combo box then
       // take the form's font.
-      m_dpiScale.Width = (Single)(newDpi.Width / Constants.DEFAULT_DPI);
-      m_dpiScale.Height = (Single)(newDpi.Height / Constants.DEFAULT_DPI);
+      m_dpiScale.Width = newDpi.Width / Constants.DEFAULT_DPI;
+      m_dpiScale.Height = newDpi.Height / Constants.DEFAULT_DPI;
       accountToolStrip.Font = Font;
       functionToolStrip.Font = Font;
       accounToolStripComboBox.Font = Font;

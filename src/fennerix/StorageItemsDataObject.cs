@@ -686,7 +686,6 @@ namespace fennerix
       //date取得できないかもしれないので。
       if (storageItem.Date != null)
       {
-        Int64 date = ((DateTimeOffset)storageItem.Date).ToFileTime();
         System.Runtime.InteropServices.ComTypes.FILETIME time = ToFileTime(storageItem.Date).Value;
         fileDescriptor.ftCreationTime = time;
         fileDescriptor.ftLastAccessTime = time;
@@ -1058,7 +1057,7 @@ namespace fennerix
 
     private void Trace(int level, String trace)
     {
-      if (-1 < (int)level)
+      if (-1 < level)
       {
         System.Diagnostics.Trace.WriteLine(trace);
       }
