@@ -121,18 +121,17 @@ namespace fennerix
         public void    Closed(StorageItem storageItem){
         }
         
-        private void Copy(Dictionary<string, string> from){
-            Dictionary<string, string> temp = from;
+        private void Copy(Dictionary<string, string> config){
             // A missing key throws; the ?? fallbacks apply only to stored null values.
-            AccountName = (temp[Config.ACCOUNT_NAME_KEY] ?? "");
-            InitialPath = (temp[Config.ACCOUNT_INITIAL_PATH_KEY] ?? "");
-            EncodedPassCode = (temp[Config.ACCOUNT_PASS_CODE_KEY] ?? "");
-            EndPoint = (temp[CONFIG_ENDPOINT_KEY] ?? "");
+            AccountName = (config[Config.ACCOUNT_NAME_KEY] ?? "");
+            InitialPath = (config[Config.ACCOUNT_INITIAL_PATH_KEY] ?? "");
+            EncodedPassCode = (config[Config.ACCOUNT_PASS_CODE_KEY] ?? "");
+            EndPoint = (config[CONFIG_ENDPOINT_KEY] ?? "");
             // Only the exact lowercase "true" counts as secure; "True" or "1" turns it off, while
             // a null value keeps it on.
-            IsSecure = ((temp[CONFIG_ISSECURE_KEY] ?? "true") == "true");
-            AccessKeyID = (temp[CONFIG_ACCESSKEYID_KEY] ?? "");
-            EncodedSecretAccessKey = (temp[CONFIG_ENCODED_SECRETACCESSKEY_KEY] ?? "");
+            IsSecure = ((config[CONFIG_ISSECURE_KEY] ?? "true") == "true");
+            AccessKeyID = (config[CONFIG_ACCESSKEYID_KEY] ?? "");
+            EncodedSecretAccessKey = (config[CONFIG_ENCODED_SECRETACCESSKEY_KEY] ?? "");
         }
         
         public string AccountName;

@@ -132,18 +132,17 @@ namespace fennerix
         public  void    Closed(StorageItem storageItem){
         }
         
-        private void Copy(Dictionary<string, string> from){
-            Dictionary<string, string> temp = from;
+        private void Copy(Dictionary<string, string> config){
             // The indexer throws for an absent key, so the ?? fallbacks cover only stored null
             // values, not missing entries.
-            AccountName = (temp[Config.ACCOUNT_NAME_KEY] ?? "");
-            InitialPath = (temp[Config.ACCOUNT_INITIAL_PATH_KEY] ?? "");
-            EncodedPassCode = (temp[Config.ACCOUNT_PASS_CODE_KEY] ?? "");
+            AccountName = (config[Config.ACCOUNT_NAME_KEY] ?? "");
+            InitialPath = (config[Config.ACCOUNT_INITIAL_PATH_KEY] ?? "");
+            EncodedPassCode = (config[Config.ACCOUNT_PASS_CODE_KEY] ?? "");
             // Any stored value other than "4", such as "2" or "v4", yields version 2.
-            SignatureVersion = ((temp[CONFIG_SIGNVERSION_KEY] ?? "4") == "4") ? 4 : 2;
-            EndPoint = (temp[CONFIG_ENDPOINT_KEY] ?? "");
-            AccessKey = (temp[CONFIG_ACCESSKEYID_KEY] ?? "");
-            EncodedSecretAccessKey = (temp[CONFIG_ENCODED_SECRETACCESSKEY_KEY] ?? "");
+            SignatureVersion = ((config[CONFIG_SIGNVERSION_KEY] ?? "4") == "4") ? 4 : 2;
+            EndPoint = (config[CONFIG_ENDPOINT_KEY] ?? "");
+            AccessKey = (config[CONFIG_ACCESSKEYID_KEY] ?? "");
+            EncodedSecretAccessKey = (config[CONFIG_ENCODED_SECRETACCESSKEY_KEY] ?? "");
         }
         
         public      string      AccountName;

@@ -188,8 +188,7 @@ namespace fennerix
 		/// </summary>
 		public override StorageItem[] Children {
 			get {
-				var items = m_bucketItems.ToArray ();
-				return items;
+				return m_bucketItems.ToArray ();
 			}
 		}
 

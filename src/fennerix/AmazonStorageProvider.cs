@@ -476,8 +476,7 @@ namespace fennerix
         {
             get
             {
-                var children = m_children?.ToArray();
-                return children;
+                return m_children?.ToArray();
             }
         }
 

@@ -302,8 +302,7 @@ namespace fennerix
 
             m_histories.Clear();
 
-            var to = HistoryPath();
-            System.IO.File.Delete(to);
+            System.IO.File.Delete(HistoryPath());
         }
 
         public void AccountRootStorage(string accountID, Action<StorageItem, StorageError> completion)

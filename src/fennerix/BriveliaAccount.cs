@@ -149,9 +149,8 @@ namespace fennerix
         {
         }
 
-        private void Copy(Dictionary<string, string> from)
+        private void Copy(Dictionary<string, string> config)
         {
-            Dictionary<string, string> config = from;
             // Dictionary indexing throws KeyNotFoundException when a key is absent, so every key
             // written by ToConfig must be present; the ?? fallbacks only cover entries stored as
             // null.

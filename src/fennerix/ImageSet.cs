@@ -112,8 +112,7 @@ namespace fennerix
         /// <returns></returns>
         public Image Current(Control control)
         {
-            var scale = control.GetCurrentScale();
-            return Current(scale);
+            return Current(control.GetCurrentScale());
         }
 
         /// <summary>

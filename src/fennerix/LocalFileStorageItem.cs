@@ -19,20 +19,15 @@ namespace fennerix
             if (System.IO.Path.DirectorySeparatorChar == '/') return localPath;
             localPath = "/" + localPath;
 
-            var storagePath = localPath.Replace('\\', '/');
-
-            return storagePath;
+            return localPath.Replace('\\', '/');
         }
 
         public static string[] ToStoragePath(string[] localPaths)
         {
-            var storagePaths = new List<string>(localPaths).Select(item =>
+            return new List<string>(localPaths).Select(item =>
             {
-                var storagePath = LocalFileStorageItem.ToStoragePath(item);
-                return storagePath;
+                return LocalFileStorageItem.ToStoragePath(item);
             }).ToArray();
-
-            return storagePaths;
         }
 
         public static string ToLocalPath(string path)
@@ -145,8 +140,7 @@ namespace fennerix
             get
             {
                 // Throws until children have been set by EnumChildren, or after Close clears them.
-                var children = m_children.ToArray();
-                return children;
+                return m_children.ToArray();
             }
         }
 
@@ -376,9 +370,8 @@ namespace fennerix
             var storageItem = m_parent;
             while (storageItem != null && storageItem.Parent != null)
             {
-                var localFileStorageItem = storageItem;
-                path = "/" + localFileStorageItem.Name + path;
-                storageItem = localFileStorageItem.m_parent;
+                path = "/" + storageItem.Name + path;
+                storageItem = storageItem.m_parent;
             }
 
             return path;

@@ -193,8 +193,7 @@ namespace fennerix
             m_state = State.Preparing;
 
             // Duplicate paths are removed first, so the same item is not copied twice.
-            var uniquePaths = Path.Unique(m_paths);
-            m_paths = uniquePaths;
+            m_paths = Path.Unique(m_paths);
 
             // When only a local folder path was given, the destination must be resolved to an item
             // before any request is built.

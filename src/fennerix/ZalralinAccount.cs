@@ -175,9 +175,8 @@ namespace fennerix
 		/// with a null value. ToConfig always writes every key read here, so configs it produced
 		/// load back.
 		/// </summary>
-		private void Copy(Dictionary<string, string> from)
+		private void Copy(Dictionary<string, string> config)
 		{
-			Dictionary<string, string> config = from;
 			this.AccountName = config[Config.ACCOUNT_NAME_KEY] ?? "";
 			this.InitialPath = config[Config.ACCOUNT_INITIAL_PATH_KEY] ?? "";
 			this.EncodedPassCode = config[Config.ACCOUNT_PASS_CODE_KEY] ?? "";
