@@ -55,7 +55,7 @@ namespace fennerix
                         // The integer division by the DPI factor, truncated to an int, keeps the
                         // extra-large size at 256 physical pixels. Example: at 144 DPI the factor
                         // truncates to 1, so the size stays 256; at 192 DPI it becomes 128.
-                        size /= (int)(graphics.DpiX / 96.0f);
+                        size /= (int)(graphics.DpiX / Constants.DEFAULT_DPI);
                     }
                     break;
             }

@@ -184,7 +184,7 @@ namespace fennerix
                                 s += CR;
                                 break;
                             case 't':
-                                s += '\t';
+                                s += TAB;
                                 break;
                             case 'u':
                                 s += GetHexaDecimalDigit();
@@ -348,7 +348,7 @@ namespace fennerix
             {
                 // The line count advances when stepping off a newline, and the column restarts at
                 // 0.
-                if (Current() == '\n') {
+                if (Current() == LF) {
                     m_line++;
                     m_column = 0;
                 } else {
