@@ -60,7 +60,7 @@ namespace fennerix {
     private ToolStrip                               accountToolStrip;
     private ToolStripButton                         backToolStripButton;
     private ToolStripButton                         forwardToolStripButton;
-    private ToolStripComboBox                       accounToolStripComboBox;
+    private ToolStripComboBox                       accountToolStripComboBox;
     private RequestQueueListView                    requestQueueListView;
     private ToolStripDropDownButton                 viewTypeToolStripDropDownButton;
     private ToolStrip                               functionToolStrip;
@@ -112,12 +112,12 @@ namespace fennerix {
       treeView.Visible = false;
       listView.Set(this, this);
 
-      accounToolStripComboBox.ComboBox.DrawMode   = DrawMode.OwnerDrawFixed;
-      accounToolStripComboBox.ComboBox.DrawItem += (object o, DrawItemEventArgs ea) => {
+      accountToolStripComboBox.ComboBox.DrawMode  = DrawMode.OwnerDrawFixed;
+      accountToolStripComboBox.ComboBox.DrawItem += (object o, DrawItemEventArgs ea) => {
         // DrawItem can be raised with an index of -1, so only valid indexes into m_accounts are
         // drawn.
         if (0 <= ea.Index && ea.Index < m_accounts.Count) {
-          MenuItem.DrawItem(ea, accounToolStripComboBox.ComboBox.Font, m_accounts[ea.Index].Description, m_accounts[ea.Index].Image, m_dpiScale);
+          MenuItem.DrawItem(ea, accountToolStripComboBox.ComboBox.Font, m_accounts[ea.Index].Description, m_accounts[ea.Index].Image, m_dpiScale);
         }
       };
 
@@ -148,16 +148,16 @@ namespace fennerix {
     public void Update(Account account, Account[] accounts) {
       // Unhooked while the list is rebuilt, so clearing the items and setting SelectedIndex cannot
       // re-enter Update through the selection handler.
-      accounToolStripComboBox.SelectedIndexChanged -= accounToolStripComboBox_SelectedIndexChanged;
-      accounToolStripComboBox.Items.Clear();
+      accountToolStripComboBox.SelectedIndexChanged -= accountToolStripComboBox_SelectedIndexChanged;
+      accountToolStripComboBox.Items.Clear();
       m_accounts = accounts.ToList();
       m_accounts.ForEach(item => {
-        accounToolStripComboBox.Items.Add(item.Description);
+        accountToolStripComboBox.Items.Add(item.Description);
       });
       // FindIndex gives -1 when the account is not in the list, which leaves the combo box without
       // a selection.
-      accounToolStripComboBox.SelectedIndex = m_accounts.FindIndex(item => item.ID == account.ID);
-      accounToolStripComboBox.SelectedIndexChanged += accounToolStripComboBox_SelectedIndexChanged;
+      accountToolStripComboBox.SelectedIndex = m_accounts.FindIndex(item => item.ID == account.ID);
+      accountToolStripComboBox.SelectedIndexChanged += accountToolStripComboBox_SelectedIndexChanged;
 
       // For the account already shown, the view is rebuilt only when it was waiting on a
       // connection that has since completed; any other repeat call just refreshes the combo box
@@ -468,7 +468,7 @@ namespace fennerix {
       m_dpiScale.Height = newDpi.Height / Constants.DEFAULT_DPI;
       accountToolStrip.Font = Font;
       functionToolStrip.Font = Font;
-      accounToolStripComboBox.Font = Font;
+      accountToolStripComboBox.Font = Font;
       UpdateToolStripSize();
       listView.ProcessUpdateDpi(oldDpi, newDpi);
       requestQueueListView.ProcessUpdateDpi(oldDpi, newDpi);
@@ -662,8 +662,8 @@ namespace fennerix {
     /// <summary>
     /// Ignored before the first Update and when the already shown account is reselected.
     /// </summary>
-    private void accounToolStripComboBox_SelectedIndexChanged(Object sender, EventArgs e) {
-      var index = accounToolStripComboBox.SelectedIndex;
+    private void accountToolStripComboBox_SelectedIndexChanged(Object sender, EventArgs e) {
+      var index = accountToolStripComboBox.SelectedIndex;
       if (index != -1 && m_account != null && m_account.ID != m_accounts[index].ID) {
         var account = m_accounts[index];
         // An empty account InitialPath opens the root; otherwise the path is rooted at "/".
@@ -764,7 +764,7 @@ namespace fennerix {
       backToolStripButton.ProcessUpdateDpi(scale);
       forwardToolStripButton.ProcessUpdateDpi(scale);
 
-      accounToolStripComboBox.ProcessUpdateDpi(scale);
+      accountToolStripComboBox.ProcessUpdateDpi(scale);
       viewTypeToolStripDropDownButton.ProcessUpdateDpi(scale);
 
       refreshToolStripButton.ProcessUpdateDpi(scale);
@@ -773,7 +773,7 @@ namespace fennerix {
       queueToolStripButton.ProcessUpdateDpi(scale);
       removeToolStripButton.ProcessUpdateDpi(scale);
       // The drop-down width follows the combo box after scaling.
-      accounToolStripComboBox.DropDownWidth = accounToolStripComboBox.Width;
+      accountToolStripComboBox.DropDownWidth = accountToolStripComboBox.Width;
     }
 
     private Boolean CanBack {
@@ -1210,7 +1210,7 @@ namespace fennerix {
       accountToolStrip                    = new ToolStrip();
       backToolStripButton                 = new ToolStripButton();
       forwardToolStripButton              = new ToolStripButton();
-      accounToolStripComboBox             = new ToolStripComboBox();
+      accountToolStripComboBox            = new ToolStripComboBox();
       viewTypeToolStripDropDownButton     = new ToolStripDropDownButton();
       viewTypeLargeIconToolStripMenuItem  = new ToolStripMenuItem();
       viewTypeMiddleIconToolStripMenuItem = new ToolStripMenuItem();
@@ -1310,7 +1310,7 @@ namespace fennerix {
       accountToolStrip.AutoSize         = false;
       accountToolStrip.GripStyle        = ToolStripGripStyle.Hidden;
       accountToolStrip.ImageScalingSize = new Size(32, 32);
-      accountToolStrip.Items.AddRange(new ToolStripItem[] { backToolStripButton, forwardToolStripButton, accounToolStripComboBox });
+      accountToolStrip.Items.AddRange(new ToolStripItem[] { backToolStripButton, forwardToolStripButton, accountToolStripComboBox });
       accountToolStrip.Location         = new Point(0, 0);
       accountToolStrip.Name             = "accountToolStrip";
       accountToolStrip.Padding          = new Padding(0, 0, 2, 0);
@@ -1338,16 +1338,16 @@ namespace fennerix {
       forwardToolStripButton.ToolTipText            = "forward";
       forwardToolStripButton.Click                 += forwardToolStripButton_Click;
 
-      accounToolStripComboBox.DropDownHeight        = 256;
-      accounToolStripComboBox.DropDownStyle         = ComboBoxStyle.DropDownList;
-      accounToolStripComboBox.DropDownWidth         = 600;
-      accounToolStripComboBox.FlatStyle             = FlatStyle.System;
-      accounToolStripComboBox.Image                 = null;
-      accounToolStripComboBox.IntegralHeight        = false;
-      accounToolStripComboBox.MaxDropDownItems      = 16;
-      accounToolStripComboBox.Name                  = "accounToolStripComboBox";
-      accounToolStripComboBox.Size                  = new Size(600, 40);
-      accounToolStripComboBox.SelectedIndexChanged += accounToolStripComboBox_SelectedIndexChanged;
+      accountToolStripComboBox.DropDownHeight       = 256;
+      accountToolStripComboBox.DropDownStyle        = ComboBoxStyle.DropDownList;
+      accountToolStripComboBox.DropDownWidth        = 600;
+      accountToolStripComboBox.FlatStyle            = FlatStyle.System;
+      accountToolStripComboBox.Image                = null;
+      accountToolStripComboBox.IntegralHeight       = false;
+      accountToolStripComboBox.MaxDropDownItems     = 16;
+      accountToolStripComboBox.Name                 = "accountToolStripComboBox";
+      accountToolStripComboBox.Size                 = new Size(600, 40);
+      accountToolStripComboBox.SelectedIndexChanged += accountToolStripComboBox_SelectedIndexChanged;
 
       viewTypeToolStripDropDownButton.DropDownItems.AddRange(new ToolStripItem[] { viewTypeLargeIconToolStripMenuItem, viewTypeMiddleIconToolStripMenuItem, viewTypeSmallIconToolStripMenuItem, viewTypeListToolStripMenuItem, viewTypeDetailsToolStripMenuItem });
       viewTypeToolStripDropDownButton.ImageScaling          = ToolStripItemImageScaling.None;

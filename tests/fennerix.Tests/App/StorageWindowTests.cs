@@ -106,7 +106,7 @@ namespace fennerix.Tests.App
 				var form = OpenForm(application, "left");
 				var other = OpenForm(application, "switched to").Account;
 				form.Activate(Field<StorageListView>(form, "listView"), Rows(form).Single(row => row.Name == bucket));
-				var combo = Field<ToolStripComboBox>(form, "accounToolStripComboBox");
+				var combo = Field<ToolStripComboBox>(form, "accountToolStripComboBox");
 				combo.SelectedIndex = Field<List<Account>>(form, "m_accounts").FindIndex(item => item.ID == other.ID);
 				WaitFor(() => false, 2);
 				Assert.Same(other, form.Account);
@@ -125,7 +125,7 @@ namespace fennerix.Tests.App
 				var first = form.Account;
 				var other = (AmazonS3CompatibleAccount)OpenForm(application, "initial path").Account;
 				other.InitialPath = bucket;
-				var combo = Field<ToolStripComboBox>(form, "accounToolStripComboBox");
+				var combo = Field<ToolStripComboBox>(form, "accountToolStripComboBox");
 				var accounts = Field<List<Account>>(form, "m_accounts");
 				combo.SelectedIndex = accounts.FindIndex(item => item.ID == other.ID);
 				combo.SelectedIndex = accounts.FindIndex(item => item.ID == first.ID);
